@@ -49,7 +49,7 @@ namespace MELDARA.Common
             dtHeader.Columns.Add("IsVisible", typeof(String));
             // Description is the primary key, so adding a second header row with the same
             // description throws a constraint exception.
-            dtHeader.PrimaryKey = new DataColumn[1] { dtHeader.Columns["Description"] };
+            dtHeader.PrimaryKey = new System.Data.DataColumn[1] { dtHeader.Columns["Description"] };
 
             initLookUp();
         }
@@ -361,7 +361,7 @@ namespace MELDARA.Common
             
             headerSort();            
             // Resets the primary key on Description after the rows were rebuilt by headerSort.
-            dtHeader.PrimaryKey = new DataColumn[1] { dtHeader.Columns["Description"] };
+            dtHeader.PrimaryKey = new System.Data.DataColumn[1] { dtHeader.Columns["Description"] };
 
             // result is never set to true, so callers always receive false.
             return result;
@@ -599,7 +599,7 @@ namespace MELDARA.Common
                DataView dv = mapToWrite.dtHeader.DefaultView;
                dv.Sort = "[Description] ASC";
                mapToWrite.dtHeader = dv.ToTable();
-               mapToWrite.dtHeader.PrimaryKey = new DataColumn[1] { mapToWrite.dtHeader.Columns["Description"] };
+               mapToWrite.dtHeader.PrimaryKey = new System.Data.DataColumn[1] { mapToWrite.dtHeader.Columns["Description"] };
 
 
 

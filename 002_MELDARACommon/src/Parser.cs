@@ -794,6 +794,27 @@ namespace MELDARA.Common
 		}
 
 		/// <summary>
+		/// Splits the current line, trimming white space from the tokens.
+		/// </summary>
+		public int splitLine ( string delimiter, bool ignoreDelimiters )
+		{
+			return splitLine( line, delimiter, ignoreDelimiters, true );
+		}
+
+		/// <summary>
+		/// Splits the given line, repeated delimiters ignored and tokens trimmed.
+		/// </summary>
+		public int splitLine ( string line, string delimiter )
+		{
+			return splitLine( line, delimiter, true, true );
+		}
+
+		public int splitLine ( string line, string delimiter, bool ignoreDelimiters )
+		{
+			return splitLine( line, delimiter, ignoreDelimiters, true );
+		}
+
+		/// <summary>
 		/// Removes empty tokens from data list and returns count of result.
 		/// </summary>
 		/// <returns>integer count of data.</returns>

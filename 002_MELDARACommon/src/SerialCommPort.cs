@@ -22,7 +22,12 @@ namespace MELDARA.Common
             Text,
             Hex,
             TextBin,
-            Xmodem
+            Xmodem,
+            Binary = TextBin,
+            BinaryRead = TextBin,
+            TextLines = Text,
+            Separated = Text,
+            modeSync = Text
         }
         public enum LogMsgType
         {
@@ -90,6 +95,9 @@ namespace MELDARA.Common
         public const byte ACK = 0x06;   // Acknowledge, message accepted or received
         public const byte NAK = 0x15;   // Not acknowledge, rejected or message not recieved
         public const byte CAN = 0x18;   // Cancel, message aborted
+        public const string Ctrl_Esc = "\x1b";
+        public const byte Ctrl_M = 0x0D;
+        public const byte Ctrl_C = 0x03;
 
         private char binaryProtocol = ' ';
         int binaryMaxSize = 0;

@@ -1,0 +1,4 @@
+namespace MeldaraUtil
+{
+    // Namespace named by a using in DataTableProp.cs; nothing in it is used.
+}

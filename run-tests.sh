@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Builds every part of the solution and runs the xunit tests under Mono (and Xvfb for the forms).
+set -uo pipefail
+cd "$(dirname "$0")"
+dotnet build DataWorks.slnx -nologo -v q || exit 1
+gcc -shared -fPIC -o tests/bin/ptyshim.so tests/pty/ptyshim.c -ldl || exit 1
+export MONO_IOMAP=all LD_PRELOAD="$PWD/tests/bin/ptyshim.so"
+out=$(cd tests/bin/Debug/net48 && xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none 2>&1)
+rc=$?
+echo "$out"
+unset LD_PRELOAD
+sum=$(echo "$out" | grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' | tail -1)
+[ -z "$sum" ] && { echo "0 passed, 1 failed"; exit 1; }
+read -r t e f s <<<"$(echo "$sum" | tr -dc '0-9 ' | tr -s ' ')"
+echo "$((t - e - f - s)) passed, $((e + f)) failed"
+[ "$rc" -eq 0 ] && [ "$((e + f))" -eq 0 ] && [ "$t" -gt 0 ]
