@@ -242,6 +242,18 @@ namespace DataWorks
             logger = new MELDARA.Common.Logger(tmp, logPrefix, 500000);
             Logger.defaultLog = logger;
 
+            // Databases are optional: an ODBC connect string ("DSN=...") per name, e.g. DATAWORKS_CALDATA_DSN.
+            foreach (string dbName in new string[] { "CalData", "GRCOFFICE" })
+            {
+                string dsn = System.Environment.GetEnvironmentVariable("DATAWORKS_" + dbName.ToUpper() + "_DSN");
+                if (!String.IsNullOrEmpty(dsn))
+                {
+                    DataConnection dc = new DataConnection();
+                    dc.setConnectString(dsn);
+                    DataConnections.add(dbName, dc);
+                }
+            }
+
             //used for storing user files
             dataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             // User data uses the same subfolder name but lives under the Personal (Documents)

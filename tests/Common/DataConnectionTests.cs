@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using MELDARA.Common;
+using Xunit;
+
+namespace Tests.Common
+{
+    /// <summary>
+    /// Runs against the MariaDB server that db/start-db.sh starts (DATAWORKS_CALDATA_DSN); without it
+    /// there is no database and the test has nothing to check.
+    /// </summary>
+    public class DataConnectionTests
+    {
+        [Fact]
+        public void rowIsStoredAndReadBack()
+        {
+            string dsn = Environment.GetEnvironmentVariable("DATAWORKS_CALDATA_DSN");
+            if (String.IsNullOrEmpty(dsn))
+                return;
+            if (Logger.defaultLog == null)
+                Logger.defaultLog = new Logger(Path.GetTempPath(), "tests", 100000);
+            DataConnection dc = new DataConnection();
+            dc.setConnectString(dsn);
+            DataConnections.add("CalData", dc);
+            string sn = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int id1, id2;
+            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", out id1);
+            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',80,100)", "batteryPackID", out id2);
+            Assert.Equal(id1 + 1, id2);
+            Assert.Equal(2, dc.getCount("BatteryPack", "BatterySN='" + sn + "'"));
+            DCDataSet ds = dc.openCursor("Select [BatteryPackID],[BatterySN] from BatteryPack where BatteryPackID=" + id2);
+            Assert.True(ds.Read());
+            Assert.Equal(id2, ds.GetInt32(0));
+            Assert.Equal(sn, ds.GetStringTrimmed(1));
+            ds.Close();
+        }
+    }
+}
