@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 
 using MELDARA.Common;
+using DataColumn = System.Data.DataColumn;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
