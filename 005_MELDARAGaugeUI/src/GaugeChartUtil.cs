@@ -514,7 +514,7 @@ namespace MELDARA.GaugeUI
                 else {
                     gridView.Columns["Spare1"].Visible = false;
                 }
-                if (!g.hasFeature(GaugeFeature.MotorTemperature))
+                if (!g.hasFeature(GaugeFeature.MotorRTD))
                 {
                     gridView.Columns["MotorRTDOhms"].Visible = false;
                 }
@@ -522,7 +522,7 @@ namespace MELDARA.GaugeUI
                 {
                     gridView.Columns["MotorRTDOhms"].Caption = "Motor Temp";
                 }
-                if (!g.hasFeature(GaugeFeature.DischargePressure))
+                if (!g.hasFeature(GaugeFeature.DPress))
                 {
                     gridView.Columns["DischargePressureFrequency"].Visible = false;
                     gridView.Columns["DischargeCalculatedPressure"].Visible = false;

@@ -73,7 +73,7 @@ namespace MELDARA.GaugeUI {
 			int wParam;
 			// portManager must be assigned before device-change messages arrive, since it is used
 			// without a null check. base.WndProc still runs, so normal processing goes on.
-			if (msg.Msg == Win32.WM_DEVICECHANGE) {
+			if (msg.Msg == PortManager.WM_DEVICECHANGE) {
 				wParam = (int)msg.WParam;
 				portManager.handleWindowsMessage(wParam);
 			}// if

@@ -194,6 +194,12 @@ namespace DevExpress.XtraBars
                 bar.strip.Dock = vertical ? System.Windows.Forms.DockStyle.Left : System.Windows.Forms.DockStyle.Top;
                 if (vertical) bar.strip.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
                 LinkPersistInfo.addLinks(bar.strip.Items, bar.LinksPersistInfo);
+                // Sized to the tallest item so large glyphs with captions fit.
+                if (!vertical && bar.strip.Items.Count > 0)
+                {
+                    bar.strip.AutoSize = false;
+                    bar.strip.Height = Math.Max(bar.strip.Height, bar.strip.Items.Cast<ToolStripItem>().Max(i => i.GetPreferredSize(Size.Empty).Height) + 4);
+                }
                 bar.strip.SizeChanged += (s, e) => fit(vertical);
                 Controls.Add(bar.strip);
             }

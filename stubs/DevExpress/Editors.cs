@@ -38,7 +38,6 @@ namespace DevExpress.XtraEditors
         public object MenuManager { get; set; }
         bool IEdit.Quiet { get => q; set => q = value; }
         public object EditValue { get => Text; set => Text = Convert.ToString(value); }
-        public event EventHandler EditValueChanged { add => Properties.EditValueChanged += value; remove => Properties.EditValueChanged -= value; }
         void apply() { ReadOnly = Properties.ReadOnly; Look.apply(this, Properties.Appearance); }
         protected override void OnHandleCreated(EventArgs e) { Look.apply(this, Properties.Appearance); base.OnHandleCreated(e); }
         protected override void OnTextChanged(EventArgs e) { base.OnTextChanged(e); if (!q) Properties.raiseEditValueChanged(this); }
@@ -55,7 +54,6 @@ namespace DevExpress.XtraEditors
         bool IEdit.Quiet { get => q; set => q = value; }
         public object EditValue { get => SelectedIndex >= 0 ? SelectedItem : Text; set => Text = Convert.ToString(value); }
         public new event EventHandler SelectedIndexChanged { add => Properties.SelectedIndexChanged += value; remove => Properties.SelectedIndexChanged -= value; }
-        public event EventHandler EditValueChanged { add => Properties.EditValueChanged += value; remove => Properties.EditValueChanged -= value; }
 
         void apply()
         {
@@ -88,7 +86,6 @@ namespace DevExpress.XtraEditors
         public object EditValue { get => Value; set => Value = value == null || value is DBNull ? 0 : Convert.ToDecimal(value); }
         public new bool ReadOnly { get => Properties.ReadOnly; set => Properties.ReadOnly = value; }
         public new event EventHandler ValueChanged { add => Properties.ValueChanged += value; remove => Properties.ValueChanged -= value; }
-        public event EventHandler EditValueChanged { add => Properties.EditValueChanged += value; remove => Properties.EditValueChanged -= value; }
 
         public new decimal Value
         {

@@ -33,6 +33,7 @@ namespace DevExpress.XtraGrid
             ReadOnly = true; MultiSelect = false;
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             BackgroundColor = SystemColors.Window;
+            ColumnHeadersDefaultCellStyle.WrapMode = DataGridViewTriState.False;
             ViewCollection = new ViewCollection(this);
         }
 
@@ -107,7 +108,7 @@ namespace DevExpress.XtraGrid.Columns
         string fname = "", caption;
 
         public GridColumn() { dc.Tag = this; }
-        public string Name { get; set; }
+        public string Name { get; set; } = "";
         public string FieldName { get => fname; set { fname = value ?? ""; dc.DataPropertyName = fname; dc.HeaderText = GetCaption(); } }
         public string Caption { get => caption ?? ""; set { caption = value; dc.HeaderText = GetCaption(); } }
         // Without a caption the field name is split into words, e.g. "CalculatedPressure" -> "Calculated Pressure".
@@ -489,6 +490,13 @@ namespace DevExpress.XtraGrid.Views.Grid
             foreach (var r in FormatRules) if (r.Column == col && r.Rule != null && r.Rule.fits(e.Value)) a.combine(r.Rule.Appearance);
             var s = e.CellStyle;
             if (a.Font != null) s.Font = a.Font;
+            if (a.Font != null && a.Font.Height + 7 > gc.RowTemplate.Height)
+            {
+                // Rows grow to fit the largest font used, as the real grid's do.
+                gc.RowTemplate.Height = a.Font.Height + 7;
+                Action grow = () => { foreach (DataGridViewRow r in gc.Rows) r.Height = Math.Max(r.Height, gc.RowTemplate.Height); };
+                if (gc.IsHandleCreated) gc.BeginInvoke(grow); else grow();
+            }
             if (a.Options.UseForeColor) s.ForeColor = a.ForeColor;
             if (a.Options.UseBackColor && a.BackColor.A == 255) s.BackColor = a.BackColor;
             if (a.TextOptions.HAlignment != HorzAlignment.Default) s.Alignment = align(a.TextOptions.HAlignment);

@@ -54,7 +54,7 @@ namespace DevExpress.Utils
 
         public void DrawString(GraphicsCache cache, string text, Rectangle r)
         {
-            var sf = new StringFormat { LineAlignment = StringAlignment.Center, Alignment =
+            var sf = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter, LineAlignment = StringAlignment.Center, Alignment =
                 TextOptions.HAlignment == HorzAlignment.Center ? StringAlignment.Center :
                 TextOptions.HAlignment == HorzAlignment.Far ? StringAlignment.Far : StringAlignment.Near };
             using (var b = new SolidBrush(foreColor.IsEmpty ? SystemColors.ControlText : foreColor))

@@ -59,7 +59,7 @@ namespace MELDARA.Gauge
         public int vibCount; // VibCount
         public int Ratio;
 
-        public enum SelectedModes { NormalTP, AutoTP, TempOnly, PressOnly };
+        public enum SelectedModes { NormalTP, AutoTP, TempOnly, PressOnly, Normal = NormalTP, Fast = AutoTP, FastLowTemp = TempOnly, FastLowPress = PressOnly };
 
         // GENII PROGRAMMING ATTRIBUTES
         public SelectedModes currentMode;

@@ -2340,7 +2340,7 @@ namespace MELDARA.Gauge
 					ram = surfaceBoard.ramChannels[ramGauge];
 					// Found is false when the chosen gauge is not idle, and only in that case are
 					// the new sampling settings sent.
-					if(ram.currentMode != FSKChannel.TrigState.IDLEMODE)
+					if(ram.Busy)
 					{
 						Found = false;
 					}

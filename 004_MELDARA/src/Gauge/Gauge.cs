@@ -14,7 +14,8 @@ namespace MELDARA.Gauge
         Amps = 0x06,
         Flow = 0x07,
         Cond = 0x08,
-        Press = 0x09
+        Press = 0x09,
+        Temperature = Temp, Press_0_1 = Press, Vibration = Vibe
     }
 
     /// <summary>
@@ -28,7 +29,8 @@ namespace MELDARA.Gauge
         Amps = 0x0C,
         Flow = 0x10,
         Cond = 0x18,
-        Press = 0x20
+        Press = 0x20,
+        Ieee754Float = Temp, IeeeFloat0_1 = Press, None = Count
     }  
 
     /// <summary>
@@ -38,14 +40,16 @@ namespace MELDARA.Gauge
     {
 	    SQLTable = 0,
 	    Binary,
-	    Text
+	    Text,
+        SERIAL, TRANSIENT, TEXT, DB, DataComplete, R900PC, v3dot00, Ram, Teac, STATISTIC, GAUGES_AND_DATA
     };
 
     public enum GaugePointType
     {
         Combined = 0,
         Single = 1,
-        BurnIn = 2
+        BurnIn = 2,
+        AUDIT = 3
     };
 
     /// <summary>
@@ -81,6 +85,20 @@ namespace MELDARA.Gauge
             Wye
     }
 
+    public enum GaugeModbusOrder { AB = 0, BA = 1 }
+
+    public enum eCalibrationType { None = 0, Standard = 1, TwoPoint = 2 }
+
+    /// <summary>
+    /// Same order as ESPChannel.motorTempSensorDesc.
+    /// </summary>
+    public enum eMotorTempSensors { RTD = 0, ThermocoupleJ, ThermocoupleK, UserDefined }
+
+    /// <summary>
+    /// GIC time formats, in the order of the time format list; REALTIME needs the clock.
+    /// </summary>
+    public enum timeFormat { DeltaHours = 0, DeltaMinutes, DeltaSeconds, DDDHHMMSS, REALTIME }
+
     /// <summary>
     /// Implicit values from 0 upward. Appending keeps existing values stable.
     /// </summary>
@@ -106,6 +124,8 @@ namespace MELDARA.Gauge
         Stopping,
         Pausing,
         Paused,
-        Resetting
+        Resetting,
+        None, HighSpeed, LowPower, SensorAudit, SensorConfig, RawData,
+        CLOSING, CLOSED, PAUSED, STOPPED, IN_PROGRESS, SUSPENDED, IDLE
    }
 }
