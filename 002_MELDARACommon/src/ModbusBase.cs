@@ -41,7 +41,7 @@ namespace MELDARA.Common
         public static ushort _noNetwork = 0;
 
         private byte[] commandList = new byte[8] { 1, 3, 5, 6, 15, 16, 17, 24 };
-        private byte[] commandLength = new byte[8] { 6, 6, 6, 6, 7, 7, 3, 5 };
+        private byte[] commandLength = new byte[8] { 6, 6, 6, 6, 7, 7, 2, 4 };
 
         public static string[] commandDesc = new string[8] { "Read Coil(s)", 
 			"Read Register(s)", "Force Coil(s)", "Write Register(s)", "Preset Coil(s)", 
@@ -398,7 +398,8 @@ namespace MELDARA.Common
                 // decoding. Being ushort, it wraps from 65535 to 0.
                 writeHighLowInt(writer, transid++);
                 writeHighLowInt(writer, protocolId);
-                writeHighLowInt(writer, getCommandLength(cmd));
+                // The length counts the preset values that follow the fixed fields.
+                writeHighLowInt(writer, getCommandLength(cmd) + ((cmd == cmd_MBPresetCoils || cmd == cmd_MBPresetRegs) ? modRegValues.Length : 0));
             }
 
             writer.Write((byte)address);

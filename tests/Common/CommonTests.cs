@@ -101,6 +101,18 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void tcpHeaderLengthCountsTheBytesThatFollow()
+        {
+            ModbusTCP mb = new ModbusTCP("127.0.0.1", 502, 1, false);
+            int expected;
+            foreach (byte[] frame in new byte[][] {
+                mb.formatCommand(ModbusBase.cmd_MBReadRegs, 0, 2, null, out expected),
+                mb.formatCommand(ModbusBase.cmd_MBPresetRegs, 0, 2, new byte[] { 0, 7, 0, 8 }, out expected),
+                mb.formatCommand(ModbusBase.cmd_MBReportID, -1, 0, null, out expected) })
+                Assert.Equal(frame.Length - 6, (frame[4] << 8) | frame[5]);
+        }
+
+        [Fact]
         public void responseIsDecodedOrRejected()
         {
             ModbusBase mb = new ModbusBase();
