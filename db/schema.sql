@@ -31,11 +31,16 @@ CREATE TABLE CalBatchExtra (CalBatchExtraID INT AUTO_INCREMENT PRIMARY KEY, CalB
 CREATE TABLE CalBatchSteps (CalBatchStepsID INT AUTO_INCREMENT PRIMARY KEY, CalBatchID INT, TempPoint DOUBLE,
   GroupType VARCHAR(20), Seq INT, ValueType VARCHAR(20), Value DOUBLE, Time DOUBLE, StepType VARCHAR(20),
   Enabled CHAR(1), Started DATETIME, Ended DATETIME, StartEstimate DATETIME, EndEstimate DATETIME, Paused DATETIME,
-  Restart DATETIME, LastAdj DATETIME, LastUpdate DATETIME, PausedReason VARCHAR(255));
+  Restart DATETIME, LastAdj DATETIME, LastUpdate DATETIME, PausedReason VARCHAR(255), Elapsed DOUBLE);
+CREATE TABLE CalTimes (CalTimesID INT AUTO_INCREMENT PRIMARY KEY, GaugeType VARCHAR(50), PressureLevel VARCHAR(50),
+  TempLevel VARCHAR(50), PressController VARCHAR(50), Seq INT, TempPoint DOUBLE, GroupType VARCHAR(20), ValueType VARCHAR(20),
+  Value DOUBLE, Time DOUBLE, StepType VARCHAR(20));
+CREATE TABLE ControllerNIST (ControllerNISTID INT AUTO_INCREMENT PRIMARY KEY, ControllerID INT, Certificate VARCHAR(50),
+  CalibrationDate DATETIME, DueDate DATETIME);
 
 CREATE TABLE Gauges (GaugeID INT AUTO_INCREMENT PRIMARY KEY, GaugeSN VARCHAR(50), Model VARCHAR(50), GaugeType VARCHAR(50),
   MemToolsType INT DEFAULT 0, Sensor VARCHAR(50), Sensor2 VARCHAR(50), Sensor3 VARCHAR(50), Firmware VARCHAR(50),
-  ConfigDate DATETIME, WorkOrder VARCHAR(50), FirmwareDate VARCHAR(50));
+  ConfigDate DATETIME, WorkOrder VARCHAR(50), FirmwareDate VARCHAR(50), BatterySN VARCHAR(50));
 CREATE TABLE GaugeSensors (SensorID INT AUTO_INCREMENT PRIMARY KEY, GaugeID INT, GaugeSN VARCHAR(50), SensorName VARCHAR(50),
   SensorSN VARCHAR(50), Firmware VARCHAR(50), FirmwareDate VARCHAR(50), InProcessID INT DEFAULT 0, PCB_SN VARCHAR(50),
   CalHdrID INT DEFAULT 0, Transducer VARCHAR(50), TempRange INT DEFAULT -1, OperatorName VARCHAR(50));
@@ -46,30 +51,31 @@ CREATE TABLE GaugeAccuracy (GaugeAccuracyID INT AUTO_INCREMENT PRIMARY KEY, Name
   RepeatTest CHAR(1), MaxCFPressError DOUBLE, MaxHysteresisError DOUBLE, MaxRepeatError DOUBLE,
   MaxOverallPressError DOUBLE, MaxCFTempError DOUBLE, AuditTemps VARCHAR(100), AuditPressPoints VARCHAR(255),
   MaxAuditPressError DOUBLE, MaxAuditTempError DOUBLE, CustomerCertificate CHAR(1), SendCalData CHAR(1),
-  EffectiveDate DATETIME);
+  CurveFitIndex INT);
 CREATE TABLE GaugeAnotations (GaugeAnotationsID INT AUTO_INCREMENT PRIMARY KEY, LinkType INT, LinkKey INT,
   LinkKeyDt DATETIME, Content TEXT);
 
-CREATE TABLE GaugeRun (GaugeRunID INT AUTO_INCREMENT PRIMARY KEY, GaugeID INT, GaugeSN VARCHAR(50), CalBatchDtlID INT,
-  CalDataID INT, WellID INT, GaugeType VARCHAR(50), Started DATETIME, Ended DATETIME, TempSrc VARCHAR(50),
-  Program VARCHAR(50), Firmware VARCHAR(50), Source VARCHAR(50), Path VARCHAR(255), DataPointType INT);
+CREATE TABLE GaugeRun (GaugeRunID INT AUTO_INCREMENT PRIMARY KEY, GaugeID INT, GaugeSN VARCHAR(50), GaugeType VARCHAR(50),
+  CalBatchDtlID INT, CalDataID INT, WellID INT, Started DATETIME, Ended DATETIME, DataType VARCHAR(10), PointType VARCHAR(10),
+  Source VARCHAR(50), TempSrc VARCHAR(50), Path VARCHAR(255), PointCount INT);
 CREATE TABLE GaugeRunHdr (GaugeRunHdrID INT AUTO_INCREMENT PRIMARY KEY, GaugeRunID INT, Seq INT, VarName VARCHAR(100),
   VarValue VARCHAR(255));
 CREATE TABLE GaugeCombinedPt (GaugeCombinedPtID INT AUTO_INCREMENT PRIMARY KEY, GaugeRunID INT, Seq INT, DT DATETIME,
-  ET DOUBLE, PressFreq DOUBLE, TempFreq DOUBLE, CalcPr DOUBLE, CalcTe DOUBLE, ExtPress DOUBLE, ExtTemp DOUBLE,
-  DischPressFreq DOUBLE, DischTempFreq DOUBLE, DischCalcPr DOUBLE, DischCalcTe DOUBLE, VibeX DOUBLE, VibeY DOUBLE,
-  VibeTempFreq DOUBLE, VibeCalcTe DOUBLE, LineVolt DOUBLE, LineADC DOUBLE, MotorRTDOhms DOUBLE, WaterCut DOUBLE,
-  Spare1 DOUBLE);
+  ET DOUBLE, ExtTemp DOUBLE, ExtPress DOUBLE, TempFreq DOUBLE, PressFreq DOUBLE, CalcTe DOUBLE, CalcPr DOUBLE,
+  DischTempFreq DOUBLE, DischPressFreq DOUBLE, DischCalcTe DOUBLE, DischCalcPr DOUBLE, VibeTempFreq DOUBLE, VibeCalcTe DOUBLE,
+  VibeX DOUBLE, VibeY DOUBLE, MotorRTDOhms DOUBLE, MotorRTDCalc DOUBLE, LineADC DOUBLE, LineVolt DOUBLE, WaterCut DOUBLE,
+  Spare1 DOUBLE, Flow DOUBLE);
 
 CREATE TABLE CalHdr (CalHdrID INT AUTO_INCREMENT PRIMARY KEY, GaugeID INT, SensorID INT, GaugeSN VARCHAR(50),
-  SensorSN VARCHAR(50), SensorName VARCHAR(50), SensorType CHAR(1), CalDate DATETIME, DateCalib VARCHAR(50),
+  SensorSN VARCHAR(50), SensorName VARCHAR(50), SensorType CHAR(1), Model VARCHAR(50), CalDate DATETIME, DateCalib VARCHAR(50),
   DateVerified VARCHAR(50), Rev INT, CalibType INT, NoPrPts INT, NoTePts INT, NoTemps INT, PrFit INT, TeFit INT,
   PrFitTe INT, PrGenMode INT, TeGenMode INT, OverallError DOUBLE, CurveFitError DOUBLE, PrHyst DOUBLE,
   LTPrRepeat DOUBLE, TempError DOUBLE, AuditPressError DOUBLE, AuditTempError DOUBLE, GaugePR VARCHAR(50),
   PFreqMult DOUBLE, POffset DOUBLE, PScaleFactor DOUBLE, TFreqMult DOUBLE, TOffset DOUBLE, TScaleFactor DOUBLE,
   MotorTempFlag INT, MotorTempResistor DOUBLE, AuditHdrID INT, Source VARCHAR(50), Path VARCHAR(255));
 CREATE TABLE CalCoeffs (CalCoeffsID INT AUTO_INCREMENT PRIMARY KEY, CalHdrID INT, Type CHAR(1), Seq INT,
-  Temperature DOUBLE, TempFreq DOUBLE, TempFreqAdj DOUBLE, TempFreqAvg DOUBLE);
+  Temperature DOUBLE, TempFreq DOUBLE, TempFreqAdj DOUBLE, TempFreqAvg DOUBLE, CalibTemp DOUBLE, TC0 DOUBLE, TC1 DOUBLE,
+  C0 DOUBLE, C1 DOUBLE, C2 DOUBLE, C3 DOUBLE, C4 DOUBLE, C5 DOUBLE, C6 DOUBLE, C7 DOUBLE);
 CREATE TABLE CalPoints (CalPointsID INT AUTO_INCREMENT PRIMARY KEY, CalHdrID INT, Type CHAR(1), Seq INT, StepType CHAR(1),
   PrIdx INT, TeIdx INT, ExtPressure DOUBLE, ExtTemp DOUBLE, PressFreq DOUBLE, TempFreq DOUBLE, PressCalc DOUBLE,
   TempCalc DOUBLE, PressError DOUBLE, TempError DOUBLE, RawDataDtlID INT, RunIdx INT);
@@ -100,7 +106,8 @@ CREATE TABLE GClassSerial (id INT AUTO_INCREMENT PRIMARY KEY, [Date] DATETIME, L
   Reason VARCHAR(255), Comments VARCHAR(255), Name VARCHAR(100), ValKey VARCHAR(50), BlobValue LONGBLOB);
 
 USE grcoffice;
-CREATE TABLE InProcess (ID INT AUTO_INCREMENT PRIMARY KEY, Status VARCHAR(50), Calibration VARCHAR(50),
+CREATE TABLE InProcess (ID INT AUTO_INCREMENT PRIMARY KEY, [Serial Number] VARCHAR(50), Model VARCHAR(50),
+  [Work Order] VARCHAR(50), Pressure VARCHAR(20), Temperature VARCHAR(20), Status VARCHAR(50), Calibration VARCHAR(50),
   [Start P-Cal] VARCHAR(50), [estimated completion] VARCHAR(50), [Over all] VARCHAR(20), [Curve Fit Error] VARCHAR(20),
   Hysteresis VARCHAR(20), [Repeat] VARCHAR(20), [Max Temp Error] VARCHAR(20), [Audit Press] VARCHAR(20),
   [Audit Temp] VARCHAR(20), [Curve Type] VARCHAR(50), [T Fit] VARCHAR(20), [P Fit] VARCHAR(20), DACSStatus VARCHAR(50));
