@@ -178,8 +178,8 @@ namespace MELDARA.Gauge
     }
 
     /// <summary>
-    /// Scout control block: the rest of the first 1024-byte block of a map file, kept as read
-    /// and written back unchanged.
+    /// Scout control block: the first 1024-byte block of a map file (revision bytes included),
+    /// kept as read and written back unchanged.
     /// </summary>
     public struct ScoutControlStruct
     {
@@ -188,7 +188,8 @@ namespace MELDARA.Gauge
 
         public void read(BinaryReader reader, byte rev)
         {
-            data = reader.ReadBytes(blockSize - (int)reader.BaseStream.Position);
+            reader.BaseStream.Seek(0, SeekOrigin.Begin);
+            data = reader.ReadBytes(blockSize);
         }
 
         public void write(BinaryWriter writer, byte rev)
