@@ -162,7 +162,20 @@ namespace MELDARA.Common
         {
             defaultThreshHold = count;
             if (comport != null)
+                setThreshold(count);
+        }
+        /// <summary>
+        /// Mono does not implement the threshold and throws; its ports keep their default of 1 byte.
+        /// </summary>
+        private void setThreshold(int count)
+        {
+            try
+            {
                 comport.ReceivedBytesThreshold = count;
+            }
+            catch (NotImplementedException)
+            {
+            }
         }
         /// <summary>
         /// Receives a file with XModem in Xmodem mode, so the DataReceived handler leaves the bytes
@@ -1324,7 +1337,7 @@ namespace MELDARA.Common
             comport.DataReceived -= new SerialDataReceivedEventHandler(port_DataReceived); 
             comport.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
             if (useDataEvents)
-                comport.ReceivedBytesThreshold = defaultThreshHold;
+                setThreshold(defaultThreshHold);
 
             string op = "";
             int rt = 3;
@@ -1505,7 +1518,7 @@ namespace MELDARA.Common
         }
         /// <summary>
         /// Parses "port,speed,parity,databits,stopbits[,address]", with ';', ',' or space as
-        /// separators. The first field is taken as the port only when it contains "com" or "port";
+        /// separators. The first field is taken as the port only when it contains "com" or "port" or is a /dev/ path;
         /// otherwise parsing starts at speed and the port stays as it was. Example:
         /// "COM3,9600,N,8,1" gives 9600 baud, no parity, 8 data bits and 1 stop bit. Returns false
         /// if a field is missing.
@@ -1520,7 +1533,7 @@ namespace MELDARA.Common
                 p.splitLine(commstr, ";, ", false, true);
                 int pos = 0;
                 string com = p[pos].ToLower();
-                if (!com.Contains("com") && !com.Contains("port"))
+                if (!com.Contains("com") && !com.Contains("port") && !com.StartsWith("/dev/"))
                     pos = 0;
                 else
                     port = p[pos++];
@@ -1613,6 +1626,9 @@ namespace MELDARA.Common
             string portname = port.ToUpper();
             if ( portname.StartsWith("COM"))
                 return portname;
+            // A device path, as ports are named under Mono on Linux, is used as it is.
+            if (port.StartsWith("/dev/"))
+                return port;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PnPEntity"))
             {
                 ManagementObjectCollection collection = searcher.Get();

@@ -197,9 +197,11 @@ namespace DevExpress.XtraEditors
     }
 
     // ItemCheck is raised after the check state has changed.
-    public class CheckedListBoxControl : CheckedListBox
+    public class CheckedListBoxControl : CheckedListBox, System.ComponentModel.ISupportInitialize
     {
         bool inSet;
+        public void BeginInit() { }
+        public void EndInit() { }
         public CheckedListBoxControl() { Items = new CheckedListBoxItemCollection(this); }
         public new CheckedListBoxItemCollection Items { get; }
         public new event Controls.ItemCheckEventHandler ItemCheck;

@@ -504,11 +504,11 @@ namespace DataWorks
                         {
                             switch (gf)
                             {
-                                case GaugeFeature.DTempFreq:
+                                case GaugeFeature.ITempFreq:
                                     gridView1.Columns["TempFrequency"].Caption = "ITemp Freq";
                                     gridView1.Columns["TempFrequency"].Visible = true;
                                     break;
-                                case GaugeFeature.DTemp:
+                                case GaugeFeature.ITemp:
                                     sb.Clear();
                                     sb.Append("ITemp");
                                     // Units are looked up by the feature's enum name. With unit F
@@ -521,11 +521,11 @@ namespace DataWorks
                                     gridView1.Columns["CalculatedTemperature"].Caption = sb.ToString();
                                     gridView1.Columns["CalculatedTemperature"].Visible = true;
                                     break;
-                                case GaugeFeature.PressFreq:
+                                case GaugeFeature.IPressFreq:
                                     gridView1.Columns["PressureFrequency"].Caption = "IPress Freq";
                                     gridView1.Columns["PressureFrequency"].Visible = true;
                                     break;
-                                case GaugeFeature.Press:
+                                case GaugeFeature.IPress:
                                     sb.Clear();
                                     sb.Append("IPress");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -535,11 +535,11 @@ namespace DataWorks
                                     gridView1.Columns["CalculatedPressure"].Caption = sb.ToString();
                                     gridView1.Columns["CalculatedPressure"].Visible = true;
                                     break;
-                                case GaugeFeature.DischargeTempFreq:
+                                case GaugeFeature.DTempFreq:
                                     gridView1.Columns["DischargeTemperatureFrequency"].Caption = "DTemp Freq";
                                     gridView1.Columns["DischargeTemperatureFrequency"].Visible = true;
                                     break;
-                                case GaugeFeature.DischargeTemp:
+                                case GaugeFeature.DTemp:
                                     sb.Clear();
                                     sb.Append("DTemp");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -549,11 +549,11 @@ namespace DataWorks
                                     gridView1.Columns["DischargeCalculatedTemperature"].Caption = sb.ToString();
                                     gridView1.Columns["DischargeCalculatedTemperature"].Visible = true;
                                     break;
-                                case GaugeFeature.DischargePressFreq:
+                                case GaugeFeature.DPressFreq:
                                     gridView1.Columns["DischargePressureFrequency"].Caption = "DPress Freq";
                                     gridView1.Columns["DischargePressureFrequency"].Visible = true;
                                     break;
-                                case GaugeFeature.DischargePress:
+                                case GaugeFeature.DPress:
                                     sb.Clear();
                                     sb.Append("DPres");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -563,7 +563,7 @@ namespace DataWorks
                                     gridView1.Columns["DischargeCalculatedPressure"].Caption = sb.ToString();
                                     gridView1.Columns["DischargeCalculatedPressure"].Visible = true;
                                     break;
-                                case GaugeFeature.VibrationX:
+                                case GaugeFeature.VibX:
                                     sb.Clear();
                                     sb.Append("Vib X");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -573,7 +573,7 @@ namespace DataWorks
                                     gridView1.Columns["VibrationX"].Caption = sb.ToString();
                                     gridView1.Columns["VibrationX"].Visible = true;
                                     break;
-                                case GaugeFeature.VibrationY:
+                                case GaugeFeature.VibY:
                                     sb.Clear();
                                     sb.Append("Vib Y");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -583,11 +583,11 @@ namespace DataWorks
                                     gridView1.Columns["VibrationY"].Caption = sb.ToString();
                                     gridView1.Columns["VibrationY"].Visible = true;
                                     break;
-                                case GaugeFeature.VibrationZ:
+                                case GaugeFeature.VibZ:
                                     gridView1.Columns["Spare1"].Caption = "Vib Z";
                                     gridView1.Columns["Spare1"].Visible = true;
                                     break;
-                                case GaugeFeature.WaterCutVoltage:
+                                case GaugeFeature.WaterCut:
                                     sb.Clear();
                                     sb.Append("Water Cut");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -597,7 +597,7 @@ namespace DataWorks
                                     gridView1.Columns["WaterCut"].Caption = sb.ToString();
                                     gridView1.Columns["WaterCut"].Visible = true;
                                     break;
-                                case GaugeFeature.LineVoltage:
+                                case GaugeFeature.LineVolt:
                                     sb.Clear();
                                     sb.Append("Line Volt");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -607,7 +607,7 @@ namespace DataWorks
                                     gridView1.Columns["LineVolt"].Caption = sb.ToString();
                                     gridView1.Columns["LineVolt"].Visible = true;
                                     break;
-                                case GaugeFeature.LeakageVoltage:
+                                case GaugeFeature.Leakage:
                                     sb.Clear();
                                     sb.Append("Leakage");
                                     if (units.TryGetValue(gf.ToString(), out unit))
@@ -617,7 +617,7 @@ namespace DataWorks
                                     gridView1.Columns["Leakage"].Caption = sb.ToString();
                                     gridView1.Columns["Leakage"].Visible = true;
                                     break;
-                                case GaugeFeature.RTDResistance:
+                                case GaugeFeature.MotorRTD:
                                     sb.Clear();
                                     sb.Append("Motor Temp");
                                     if (units.TryGetValue(gf.ToString(), out unit))

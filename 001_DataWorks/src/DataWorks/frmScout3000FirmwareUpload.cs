@@ -27,17 +27,17 @@ namespace DataWorks
 
         private void btnUpdateSPS_Click(object sender, EventArgs e)
         {
-            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.SPS_FIRMWARE);
+            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.SPS);
         }
 
         private void btnUpdateRCM_Click(object sender, EventArgs e)
         {
-            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.RCM_FIRMWARE);
+            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.RCM);
         }
 
         private void btnUpdateLCD_Click(object sender, EventArgs e)
         {
-            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.LCD_FIRMWARE);
+            ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType.LCD);
         }
 
         private void ShowGaugeUpdateForm(MELDARA.Gauge.ScoutGaugeIO.uploadType ut)

@@ -17,7 +17,7 @@ namespace MELDARA.Gauge
     {
         #region identity
         public int gaugeID = -1;
-        public string serialNumber = "", prevSerialNumber = "", model = "", type = "", comm = "", comType = "";
+        public string serialNumber, prevSerialNumber = "", model = "", type = "", comm = "", comType = "";
         public string firmwareRev = "", firmwareDate = "", configDate = "", workOrder = "", batterySN = "";
         public string sensor = "", sensor2 = "", sensor3 = "", partNo = "", toolDate = "", toolInfoText = "";
         public int memToolsType = -1, emsToolsType = -1;
