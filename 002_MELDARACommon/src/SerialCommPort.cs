@@ -1626,9 +1626,10 @@ namespace MELDARA.Common
             string portname = port.ToUpper();
             if ( portname.StartsWith("COM"))
                 return portname;
-            // A device path, as ports are named under Mono on Linux, is used as it is.
+            // A device path, as ports are named under Mono on Linux, is matched to the listed
+            // port of that name in any case, since callers may have lowered it.
             if (port.StartsWith("/dev/"))
-                return port;
+                return Array.Find(SerialPort.GetPortNames(), n => n.Equals(port, StringComparison.OrdinalIgnoreCase)) ?? port;
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_PnPEntity"))
             {
                 ManagementObjectCollection collection = searcher.Get();
