@@ -13,6 +13,7 @@ namespace DataWorks
             // As on Windows, an error in a screen is shown and the program goes on.
             Application.ThreadException += delegate (object sender, System.Threading.ThreadExceptionEventArgs e)
             {
+                MELDARA.Common.Logger.writeItem("DataWorks", e.Exception.ToString());
                 MessageBox.Show(e.Exception.Message, "DataWorks");
             };
             Application.Run(new MainForm());
