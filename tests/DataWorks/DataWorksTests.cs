@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using DataWorks;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using MELDARA.Gauge;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Tests.DataWorks
+{
+    public class ByName : ITestCaseOrderer
+    {
+        public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> cases) where T : ITestCase => cases.OrderBy(c => c.TestMethod.Method.Name);
+    }
+
+    // The program is started once by its Main (the entry assembly, as in use); Settings.dat and the
+    // log go under a private XDG_DATA_HOME. Tests run by name: the last hides the connect prompt.
+    [TestCaseOrderer("Tests.DataWorks.ByName", "Tests")]
+    public class DataWorksTests
+    {
+        static readonly string appData = Path.Combine(Path.GetTempPath(), "dwtests" + Process.GetCurrentProcess().Id);
+        static string settingsFile(string dir) => dir + "\\Taldetra-MELDARA\\DataWorks\\Settings.dat";
+        static List<string> started;
+
+        static void withAppData(string dir, Action body)
+        {
+            string old = Environment.GetEnvironmentVariable("XDG_DATA_HOME"), export = GaugeRunMgr.exportPath;
+            string docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Taldetra-MELDARA";
+            bool hadDocs = Directory.Exists(docs);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            try { body(); }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
+                GaugeRunMgr.exportPath = export;
+                if (!hadDocs && Directory.Exists(docs))
+                    Directory.Delete(docs, true);
+            }
+        }
+
+        static List<string> start()
+        {
+            if (started == null)
+            {
+                AppDomain.CurrentDomain.DomainUnload += delegate { Directory.Delete(appData, true); };
+                withAppData(appData, () => started = answer(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(MainForm).Assembly.Location), close));
+            }
+            return started;
+        }
+
+        static IEnumerable<Control> all(Control c) => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(all(k)));
+        static void toolbar(Form f, string text) => all(f).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).Single(i => i.Text == text).PerformClick();
+
+        // Answers each modal window (or the main window at start) the click opens; gives their types.
+        static List<string> answer(Action click, params Action<Form>[] answers)
+        {
+            List<string> seen = new List<string>();
+            HashSet<Form> done = new HashSet<Form>();
+            using (Timer t = new Timer { Interval = 100 })
+            {
+                t.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        if ((f.Modal || f is MainForm && started == null) && f.Visible && done.Add(f))
+                        {
+                            seen.Add(f.GetType().Name);
+                            answers[Math.Min(seen.Count, answers.Length) - 1](f);
+                        }
+                };
+                t.Start();
+                click();
+                t.Stop();
+            }
+            return seen;
+        }
+
+        static readonly Action<Form> close = f => f.Close();
+        static Action<Form> prompt(bool tick, bool ok) => f =>
+        {
+            all(f).OfType<CheckBox>().Single().Checked = tick;
+            (ok ? f.AcceptButton : f.CancelButton).PerformClick();
+        };
+        static Action<Form> file(string path) => f =>
+        {
+            all(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            all(f).OfType<Button>().First(k => k.Text.Contains("Save") || k.Text.Contains("Open")).PerformClick();
+        };
+
+        class TestChart : Chart
+        {
+            public void mouse(int x, int delta, bool down = false, int y = 295) // 295: over the X axis
+            {
+                MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 0, x, y, delta);
+                if (delta != 0) OnMouseWheel(e); else if (down) OnMouseDown(e); else OnMouseMove(e);
+            }
+        }
+
+        // Job 2: wheel zoom and drag scroll act on the axis under the mouse only.
+        [Fact]
+        public void chartExtensionZoomsAndScrollsTheAxisUnderTheMouse()
+        {
+            using (TestChart c = new TestChart { Size = new System.Drawing.Size(400, 300) })
+            {
+                c.ChartAreas.Add(new ChartArea("a"));
+                Axis x = c.ChartAreas[0].AxisX;
+                x.Minimum = 0;
+                x.Maximum = 100;
+                ChartExtension ext = new ChartExtension(c);
+                ext.AddZoomAndScroll();
+                c.mouse(200, 120, y: 150);
+                c.mouse(200, 120);
+                Assert.Equal(new[] { 10.0, 90 }, new[] { x.Minimum, x.Maximum });
+                c.mouse(200, -120);
+                Assert.Equal(new[] { 2.0, 98 }, new[] { x.Minimum, x.Maximum });
+                ext.ZoomMouseWheelReversed = true;
+                c.mouse(200, -120);
+                c.mouse(200, 0, true);
+                double moved = Math.Round(x.PixelPositionToValue(250) - x.PixelPositionToValue(200), 2);
+                c.mouse(250, 0);
+                Assert.Equal(11.6 - moved, x.Minimum, 6);
+                Assert.Equal(88.4 - moved, x.Maximum, 6);
+            }
+        }
+
+        // Job 2: a saved GIC text file in File mode: a pressure and temperature series per gauge,
+        // its rows in the grid; Save Data writes a text file that loads back.
+        [Fact]
+        public void plotSavedDataShowsChartAndGridAndSavesText()
+        {
+            string f1 = Path.GetTempFileName(), f2 = Path.GetTempFileName() + ".txt";
+            File.WriteAllLines(f1, new[] { "Type: GIC", "GaugeSN: 12345", "Column Heading", "Date, Time, GaugeSN, Press, Temp, TempFreq, PressFreq", "Audit Data" }
+                .Concat(new[] { 0, 1, 2 }.Select(i => string.Format("2024-01-01, 1{0}:00:00.000, 12345, 0, 0, 2500{0}.000, 3005{0}.000", i))));
+            GaugeRunMgr run = new GaugeRunMgr();
+            Assert.True(new GaugeDataManager().loadTextFile(run, f1));
+            start();
+            withAppData(appData, delegate
+            {
+                using (frmPlotData frm = new frmPlotData())
+                {
+                    frm.setMode(frmPlotData.Modes.File);
+                    frm.AddGauges(run);
+                    Assert.Empty(answer(frm.Show));
+                    Assert.Equal(DevExpress.XtraBars.BarItemVisibility.Never, frm.bbtnEraseMemory.Visibility);
+                    Chart chart = all(frm).OfType<Chart>().Single();
+                    Assert.Equal(new[] { "12345 Pressure", "12345 Temperature" }, chart.Series.Select(s => s.Name));
+                    Assert.Equal(new[] { 0.0, 1, 2 }, chart.Series[0].Points.Select(p => p.XValue));
+                    Assert.Equal(new[] { 30050.0, 30051, 30052 }, chart.Series[0].Points.Select(p => p.YValues[0]));
+                    GridControl grid = all(frm).OfType<GridControl>().Single();
+                    Assert.Same(run.cdata, grid.DataSource);
+                    Assert.Equal(30052.0, ((GridView)grid.MainView).GetRowCellValue(2, "PressureFrequency"));
+                    Assert.Equal(new[] { "DialogForm", "MessageBoxForm" }, answer(() => toolbar(frm, "Save Data"), file(f2), close));
+                }
+            });
+            GaugeRunMgr back = new GaugeRunMgr();
+            Assert.True(new GaugeDataManager().loadTextFile(back, f2));
+            Assert.Equal(run.cdata.Select(p => p.dt.ToString() + p.pressFreq + p.tempFreq), back.cdata.Select(p => p.dt.ToString() + p.pressFreq + p.tempFreq));
+            File.Delete(f1);
+            File.Delete(f2);
+        }
+
+        // Job 4: a .gicc file loaded into the form (connect prompt refused: no device read), one
+        // field edited and saved: the same image with that field changed.
+        [Fact]
+        public void gicConfigFileLoadsIntoTheFormAndSavesBack()
+        {
+            GICConfig c = new GICConfig { enabledMux = true, enabledMuxChan2 = true, enabledRealTimeClock = true, modbusBaud = 3, pressureUnit = 2,
+                temperatureUnit = true, timeFormat = 2, sampleRateLow = 600, lineVolts = 240, alarmHigh = 21000, enabled420TempLoop = true, LoHi32 = true };
+            c.channels[1].vibControlSamples = 0x8064;
+            c.colDataType[3] = 9;
+            foreach (GICConfig.GICInterval i in c.intervals)
+            {
+                i.method = "Delta Pressure";
+                i.mode = "Normal";
+                i.escape = "Escape Off";
+            }
+            string f1 = Path.GetTempFileName(), f2 = Path.GetTempFileName() + ".gicc";
+            File.WriteAllBytes(f1, c.createConfig());
+            start();
+            withAppData(appData, delegate
+            {
+                using (frmGICConfig frm = new frmGICConfig())
+                {
+                    Assert.Equal(new[] { "CheckedMessageBox" }, answer(frm.Show, prompt(false, false)));
+                    Assert.Equal(new[] { "DialogForm" }, answer(() => toolbar(frm, "Load From File"), file(f1)));
+                    Assert.Equal(60, all(frm).OfType<SpinEdit>().Single(k => k.Name == "seSampleRate").Value);
+                    all(frm).OfType<SpinEdit>().Single(k => k.Name == "seModbusAdd").Value = 7;
+                    Assert.Equal(new[] { "DialogForm", "MessageBoxForm" }, answer(() => toolbar(frm, "Save To File"), file(f2), close));
+                }
+            });
+            c.modbusAddress = 7;
+            Assert.Equal(c.createConfig(), File.ReadAllBytes(f2));
+            File.Delete(f1);
+            File.Delete(f2);
+        }
+
+        // A tool is one settings value (no '='); Settings.dat keeps Type=Key=Value lines and a
+        // version: none is taken as current, another calls for defaults.
+        [Fact]
+        public void settingsFileKeepsTypeKeyValueLinesAndItsVersion()
+        {
+            string ts = new SupportedType { Name = "SPS-3000", ComPortName = "/dev/ttyUSB0", ModBusAdd = 17 }.getSettingsString(), d = appData + "s";
+            SupportedType u = new SupportedType();
+            u.parseSettingString(ts);
+            Assert.Equal(ts, u.getSettingsString());
+            Assert.DoesNotContain("=", ts);
+            withAppData(d, delegate
+            {
+                SettingsManager m = new SettingsManager();
+                Assert.False(m.LoadSettings());
+                Assert.False(m.SaveSettings());
+                m.addSetting("Settings", "HideComMessage", "True");
+                m.addSetting("SupportedType", "AvailableTools", "A");
+                m.addSetting("SupportedType", "AvailableTools", "B");
+                m.updateSetting("SupportedType", "AvailableTools", ts);
+                SettingsManager r = new SettingsManager();
+                Assert.True(r.LoadSettings());
+                Assert.Equal(new[] { ts, ts }, r.retrieveSettings("SupportedType", "AvailableTools").Select(k => k.Value));
+                Assert.Equal("File=Version=" + r.DatVersion, File.ReadAllLines(settingsFile(d)).Last());
+                File.WriteAllLines(settingsFile(d), new[] { "File=Version=6.3", "Settings=HideComMessage=True" });
+                Assert.False(new SettingsManager().LoadSettings());
+            });
+            Directory.Delete(d, true);
+        }
+
+        // Job 1: the program starts with default settings and a log; a tool picked from the list
+        // (only a click commits it) and its port are saved; the connect prompt is stored as
+        // hidden only when ticked and confirmed.
+        [Fact]
+        public void startSavesDefaultsThenToolPortAndConnectPrompt()
+        {
+            Assert.Equal(new[] { "MainForm" }, start());
+            string dir = appData + "\\Taldetra-MELDARA\\DataWorks\\";
+            List<SupportedType> tools = SupportedType.DefaultList();
+            Func<string[]> lines = () => File.ReadAllLines(dir + "Settings.dat");
+            Assert.Equal(new[] { "File=Version=6.4", "Settings=HideComMessage=False", "SupportedType=CurrentIntefaceType=" + tools[0].getSettingsString() }
+                .Concat(tools.Select(k => "SupportedType=AvailableTools=" + k.getSettingsString())), lines());
+            Assert.True(File.Exists(dir + "current_log_DataWorks.txt"));
+            withAppData(appData, delegate
+            {
+                using (MainForm m = new MainForm())
+                {
+                    m.Show();
+                    ComboBox tool = all(m).OfType<ComboBox>().First(), port = all(m).OfType<ComboBox>().ElementAt(1);
+                    Assert.Equal(tools.Select(k => k.Name), tool.Items.Cast<string>());
+                    int i = File.Exists("/usr/bin/xdotool") ? 2 : 0;
+                    if (i > 0)
+                    {
+                        tool.DroppedDown = true;
+                        Application.DoEvents();
+                        System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height + tool.ItemHeight * i + tool.ItemHeight / 2 + 2));
+                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit();
+                        for (int k = 0; k < 20 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
+                            Application.DoEvents();
+                    }
+                    port.Text = tools[i].ComPortName = "/dev/ttyUSB7";
+                    Assert.True(m.ValidateChildren());
+                    SettingsManager back = new SettingsManager();
+                    Assert.True(back.LoadSettings());
+                    Assert.Equal(tools[i].getSettingsString(), back.retrieveSettings("SupportedType", "CurrentIntefaceType").Single().Value);
+                    Assert.Equal(tools.Select(k => k.getSettingsString()), back.retrieveSettings("SupportedType", "AvailableTools").Select(k => k.Value));
+
+                    Button upload = all(m).OfType<Button>().Single(b => b.Text == "Scout-3000 Firmware Upload");
+                    string text = null;
+                    Assert.Equal(new[] { "CheckedMessageBox" }, answer(upload.PerformClick, f => { text = all(f).Single(c => c.Name == "lblText").Text; prompt(true, false)(f); }));
+                    Assert.Equal("Verify that the " + tools[i].Name + " is connected to /DEV/TTYUSB7 and press 'OK' to continue.", text);
+                    Assert.Contains("Settings=HideComMessage=False", lines());
+                    Assert.Equal(new[] { "CheckedMessageBox", "frmScout3000FirmwareUpload" }, answer(upload.PerformClick, prompt(true, true), close));
+                    Assert.Contains("Settings=HideComMessage=True", lines());
+                    Assert.Equal(new[] { "frmScout3000FirmwareUpload" }, answer(upload.PerformClick, close));
+                }
+            });
+        }
+    }
+}
