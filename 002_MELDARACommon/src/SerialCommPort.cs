@@ -1356,6 +1356,9 @@ namespace MELDARA.Common
                         comport.DiscardInBuffer();
                         op = "discardOutBuffer";
                         comport.DiscardOutBuffer();
+                        // Mono's SerialPort never raises DataReceived, so there a thread polls for it.
+                        if (Type.GetType("Mono.Runtime") != null)
+                            new Thread(pollReceived) { IsBackground = true }.Start(comport);
                         if (openCallBack != null)
                             openCallBack();
                     }
@@ -1369,6 +1372,25 @@ namespace MELDARA.Common
                 if (!fail)
                     break;
             } while (--rt > 0 && !shutdown);
+        }
+        /// <summary>
+        /// Calls the DataReceived handler whenever bytes wait, until this port is closed.
+        /// </summary>
+        private void pollReceived(object sp)
+        {
+            SerialPort p = (SerialPort)sp;
+            try
+            {
+                while (p.IsOpen)
+                {
+                    if (p == comport && p.BytesToRead > 0)
+                        port_DataReceived(p, null);
+                    Thread.Sleep(10);
+                }
+            }
+            catch (Exception)
+            {
+            }
         }
         public void flush()
         {
