@@ -5,7 +5,7 @@ namespace MELDARA.Common
     /// </summary>
     public enum ProgressMeterEventType
     {
-        close = 0, CLOSE = close, meterClose = close, Complete = close, Success = close, Terminate = close,
+        close = 0, CLOSE = close, meterClose = close, Success = close, Terminate = close,
         error = 1, ERROR = error, Error = error,
         message = 2, MESSAGE = message, Message = message, TextMessage = message,
         percent = 3, UPDATE = percent,
@@ -16,6 +16,7 @@ namespace MELDARA.Common
         SHOW = 8,
         ProgressStart = 9,
         Progress = 10,
-        Button = 11
+        Button = 11,
+        Complete = 12
     }
 }

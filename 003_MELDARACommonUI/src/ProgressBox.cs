@@ -53,6 +53,7 @@ namespace MELDARA.CommonUI
             switch (pme.type)
             {
                 case ProgressMeterEventType.close:
+                case ProgressMeterEventType.Complete:
                 case ProgressMeterEventType.meterEnd:
                     closeMeter();
                     break;

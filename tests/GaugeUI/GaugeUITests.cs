@@ -225,6 +225,19 @@ namespace Tests.GaugeUI
                 Assert.Equal(new double[] { 1234.5, 88.25, 2345.5, 480, 30123.5, 20456.25, 77 },
                     new double[] { pt.CalculatedPressure, pt.CalculatedTemperature, pt.DischargeCalculatedPressure, pt.LineVolt, pt.pressFreq, pt.tempFreq, pt.vibeCalcTe });
                 io.close();
+
+                // As the main window opens the settings screen: it reads the unit and stays open.
+                SerialCommPort port2 = new SerialCommPort();
+                port2.setCommString(string.Format("{0},{1}", name.ToLower(), "115200;N;8;1;None"));
+                port2.address = "1";
+                using (ScoutConfigForm form = new ScoutConfigForm { io = new ScoutGaugeIO(GaugeStorageMode.v3dot00, port2) })
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.False(form.IsDisposed);
+                    Assert.Equal(5, form.io.board.MapType);
+                    form.Close();
+                }
                 running = false;
                 peer.Join(2000);
             }
