@@ -202,8 +202,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 r.Axis = a.AxisY;
             else if (y >= p.Top && y <= p.Bottom && x > p.Right && x < p.Right + 70 + Font.Height && usesY2())
                 r.Axis = a.AxisY2;
-            if (r.Axis != null)
-                r.ChartElementType = ChartElementType.Axis;
             return r;
         }
 

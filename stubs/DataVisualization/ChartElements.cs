@@ -9,8 +9,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
     public enum SeriesChartType { Line = 3, FastLine = 6 }
     public enum AxisType { Primary, Secondary }
     public enum AxisName { X, Y, X2, Y2 }
-    public enum ChartColorPalette { None = 0, Bright = 1, BrightPastel = 12 }
-    public enum ChartElementType { Nothing = 0, Axis = 3 }
+    public enum ChartColorPalette { Bright = 1, BrightPastel = 12 }
+    public enum ChartElementType { Axis = 3 }
     public enum DateTimeIntervalType { Number = 1, Milliseconds = 9 }
 
     public class ChartElement
@@ -200,7 +200,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public class HitTestResult
     {
-        public ChartElementType ChartElementType { get; set; }
         public Axis Axis { get; set; }
     }
 }

@@ -11,11 +11,11 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraBars
 {
-    public enum BarDockStyle { None, Left, Top, Right, Bottom, Standalone }
-    [Flags] public enum BarCanDockStyle { Floating = 1, Left = 2, Top = 4, Right = 8, Bottom = 16, Standalone = 32, All = 63 }
-    public enum BarItemVisibility { Always, Never, OnlyInCustomizing, OnlyInRuntime }
-    public enum BarItemPaintStyle { Standard, Caption, CaptionInMenu, CaptionGlyph }
-    [Flags] public enum BarLinkUserDefines { None = 0, PaintStyle = 4 }
+    public enum BarDockStyle { None, Left, Top, Right, Bottom }
+    [Flags] public enum BarCanDockStyle { Bottom = 16, All = 63 }
+    public enum BarItemVisibility { Always, Never, OnlyInRuntime }
+    public enum BarItemPaintStyle { CaptionGlyph }
+    [Flags] public enum BarLinkUserDefines { PaintStyle = 4 }
 
     public class ItemClickEventArgs : EventArgs
     {
@@ -238,17 +238,12 @@ namespace DevExpress.XtraBars
 
 namespace DevExpress.XtraBars.Docking
 {
-    public enum DockingStyle { Float, Top, Bottom, Left, Right, Fill }
+    public enum DockingStyle { Float }
 
-    // A panel that floats is left out of the layout until docked.
+    // Callers only float it, so it stays out of the form's layout.
     public class DockPanel : Panel
     {
-        DockingStyle dock;
-        public new DockingStyle Dock
-        {
-            get => dock;
-            set { dock = value; base.Dock = value == DockingStyle.Float ? System.Windows.Forms.DockStyle.None : (System.Windows.Forms.DockStyle)Enum.Parse(typeof(System.Windows.Forms.DockStyle), value.ToString()); }
-        }
+        public new DockingStyle Dock { get; set; }
         public Point FloatLocation { get; set; }
         public Guid ID { get; set; }
         public Size OriginalSize { get; set; }

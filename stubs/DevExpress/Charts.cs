@@ -11,11 +11,11 @@ using DevExpress.Utils;
 
 namespace DevExpress.XtraCharts
 {
-    public enum ViewType { Line, Spline, SwiftPlot }
-    public enum ScaleType { Auto, Qualitative, Numerical, DateTime }
-    public enum PointView { Undefined, Argument, Values, ArgumentAndValues, SeriesName }
-    public enum DataFilterCondition { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual }
-    public enum ConjunctionTypes { And, Or }
+    public enum ViewType { Spline, SwiftPlot }
+    public enum ScaleType { Numerical }
+    public enum PointView { Argument }
+    public enum DataFilterCondition { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan }
+    public enum ConjunctionTypes { And }
 
     public class TitleBase
     {
@@ -97,7 +97,6 @@ namespace DevExpress.XtraCharts
     public abstract class SwiftPlotSeriesViewBase : SeriesViewBase { public SwiftPlotDiagramAxisYBase AxisY { get; set; } }
     public class SwiftPlotSeriesView : SwiftPlotSeriesViewBase { }
     public class SplineSeriesView : SeriesViewBase { }
-    public class LineSeriesView : SeriesViewBase { }
 
     public class PointOptions { public PointView PointView { get; set; } }
     public class SeriesLabelBase { public PointOptions PointOptions { get; } = new PointOptions(); }
@@ -152,7 +151,7 @@ namespace DevExpress.XtraCharts
         public Series(string name, ViewType viewType)
         {
             Name = name;
-            View = viewType == ViewType.SwiftPlot ? new SwiftPlotSeriesView() : viewType == ViewType.Spline ? (SeriesViewBase)new SplineSeriesView() : new LineSeriesView();
+            View = viewType == ViewType.SwiftPlot ? new SwiftPlotSeriesView() : (SeriesViewBase)new SplineSeriesView();
             points = new SeriesPointCollection(this);
             bound = new SeriesPointCollection(this);
         }
@@ -178,7 +177,7 @@ namespace DevExpress.XtraCharts
 
         SeriesPointCollection bind()
         {
-            string key = ArgumentDataMember + "|" + string.Join("|", ValueDataMembers) + "|" + DataFilters.Count + DataFiltersConjunctionMode;
+            string key = ArgumentDataMember + "|" + string.Join("|", ValueDataMembers) + "|" + DataFilters.Count;
             if (!stale && key == boundKey && DataSource == boundSource) return bound;
             stale = false; boundKey = key; boundSource = DataSource;
             bound.Clear();
@@ -194,7 +193,7 @@ namespace DevExpress.XtraCharts
                 if (pf.Length > 0)
                 {
                     Func<int, bool> ok = j => pf[j].p != null && pf[j].f.test(pf[j].p.GetValue(row));
-                    bool pass = DataFiltersConjunctionMode == ConjunctionTypes.And ? Enumerable.Range(0, pf.Length).All(ok) : Enumerable.Range(0, pf.Length).Any(ok);
+                    bool pass = Enumerable.Range(0, pf.Length).All(ok);
                     if (!pass) continue;
                 }
                 bound.Add(new SeriesPoint(pa == null ? i : num(pa.GetValue(row)), pv.Select(p => p == null ? double.NaN : num(p.GetValue(row))).ToArray()));
@@ -219,8 +218,8 @@ namespace DevExpress.XtraCharts
     }
     public class TextAnnotation : Annotation
     {
-        internal readonly string name, text;
-        public TextAnnotation(string name, string text) { this.name = name; this.text = text; }
+        internal readonly string text;
+        public TextAnnotation(string name, string text) { this.text = text; }
     }
 
     // Changes repaint the owning chart; BeginUpdate/EndUpdate batch them.
@@ -253,6 +252,6 @@ namespace DevExpress.XtraCharts
 
 namespace DevExpress.XtraCharts.Printing
 {
-    public enum PrintSizeMode { None, Stretch, Zoom }
+    public enum PrintSizeMode { None, Stretch }
     public class ChartOptionsPrint { public PrintSizeMode SizeMode { get; set; } }
 }

@@ -54,9 +54,7 @@ namespace DevExpress.XtraCharts
             doc.PrintPage += (s, e) =>
             {
                 Rectangle m = e.MarginBounds;
-                float k = Math.Min(m.Width / (float)Width, m.Height / (float)Height);
-                draw(e.Graphics, OptionsPrint.SizeMode == PrintSizeMode.Stretch ? m : OptionsPrint.SizeMode == PrintSizeMode.Zoom ?
-                    new Rectangle(m.X, m.Y, (int)(Width * k), (int)(Height * k)) : new Rectangle(m.Location, Size));
+                draw(e.Graphics, OptionsPrint.SizeMode == PrintSizeMode.Stretch ? m : new Rectangle(m.Location, Size));
             };
             using (var dlg = new PrintPreviewDialog { Document = doc }) dlg.ShowDialog(FindForm());
             Invalidate();

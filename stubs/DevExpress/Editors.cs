@@ -35,7 +35,6 @@ namespace DevExpress.XtraEditors
         public TextEdit() : this(new RepositoryItemTextEdit()) { }
         internal TextEdit(RepositoryItemTextEdit p) { Properties = p; p.Changed += apply; apply(); q = false; }
         public RepositoryItemTextEdit Properties { get; }
-        public object MenuManager { get; set; }
         bool IEdit.Quiet { get => q; set => q = value; }
         public object EditValue { get => Text; set => Text = Convert.ToString(value); }
         void apply() { ReadOnly = Properties.ReadOnly; Look.apply(this, Properties.Appearance); }
@@ -50,7 +49,6 @@ namespace DevExpress.XtraEditors
         public ComboBoxEdit() : this(new RepositoryItemComboBox()) { }
         internal ComboBoxEdit(RepositoryItemComboBox p) { Properties = p; p.Changed += apply; apply(); q = false; }
         public RepositoryItemComboBox Properties { get; }
-        public object MenuManager { get; set; }
         bool IEdit.Quiet { get => q; set => q = value; }
         public object EditValue { get => SelectedIndex >= 0 ? SelectedItem : Text; set => Text = Convert.ToString(value); }
         public new event EventHandler SelectedIndexChanged { add => Properties.SelectedIndexChanged += value; remove => Properties.SelectedIndexChanged -= value; }
@@ -168,7 +166,6 @@ namespace DevExpress.XtraEditors
         public RadioGroup() { BorderStyle = BorderStyle.FixedSingle; Properties.Changed += build; }
         public RepositoryItemRadioGroup Properties { get; } = new RepositoryItemRadioGroup();
         public object MenuManager { get; set; }
-        public event EventHandler SelectedIndexChanged;
         public int SelectedIndex
         {
             get => Array.FindIndex(btns, b => b.Checked);
@@ -179,7 +176,6 @@ namespace DevExpress.XtraEditors
         {
             Controls.Clear();
             btns = Properties.Items.Select(it => new RadioButton { Text = it.Description }).ToArray();
-            foreach (var b in btns) b.CheckedChanged += (s, e) => { if (((RadioButton)s).Checked) SelectedIndexChanged?.Invoke(this, EventArgs.Empty); };
             Controls.AddRange(btns);
             Look.apply(this, Properties.Appearance);
             PerformLayout();
@@ -211,13 +207,13 @@ namespace DevExpress.XtraEditors
         {
             int i = base.Items.IndexOf(it);
             inSet = true; SetItemCheckState(i, s); inSet = false;
-            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(i, s));
+            ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs());
         }
 
         protected override void OnItemCheck(System.Windows.Forms.ItemCheckEventArgs e)
         {
             base.OnItemCheck(e);
-            if (!inSet && IsHandleCreated) BeginInvoke((Action)(() => ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs(e.Index, e.NewValue))));
+            if (!inSet && IsHandleCreated) BeginInvoke((Action)(() => ItemCheck?.Invoke(this, new Controls.ItemCheckEventArgs())));
         }
     }
 
@@ -298,28 +294,27 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    public enum FormatCondition { None, Equal, NotEqual }
+    public enum FormatCondition { None, Equal }
 
     public class FormatConditionRuleValue
     {
         public AppearanceObject Appearance { get; } = new AppearanceObject();
         public FormatCondition Condition { get; set; }
         public object Value1 { get; set; }
-        internal bool fits(object v) => Condition != FormatCondition.None && (Convert.ToString(v) == Convert.ToString(Value1)) == (Condition == FormatCondition.Equal);
+        internal bool fits(object v) => Condition == FormatCondition.Equal && Convert.ToString(v) == Convert.ToString(Value1);
     }
 }
 
 namespace DevExpress.XtraEditors.Controls
 {
     public enum TextEditStyles { Standard, DisableTextEditor, HideTextEditor }
-    public enum ButtonPredefines { Glyph, Ellipsis, Combo }
+    public enum ButtonPredefines { Combo }
     public enum ExceptionMode { DisplayError, ThrowException, NoAction, Ignore }
-    public enum EditValueChangedFiringMode { Default, Buffered }
+    public enum EditValueChangedFiringMode { Default }
 
     public class EditorButton
     {
-        public EditorButton(ButtonPredefines kind) { Kind = kind; }
-        public ButtonPredefines Kind { get; }
+        public EditorButton(ButtonPredefines kind) { }
     }
 
     public class EditorButtonCollection : System.Collections.Generic.List<EditorButton> { }
@@ -340,8 +335,7 @@ namespace DevExpress.XtraEditors.Controls
 
     public class RadioGroupItem
     {
-        public RadioGroupItem(object value, string description) { Value = value; Description = description; }
-        public object Value { get; set; }
+        public RadioGroupItem(object value, string description) { Description = description; }
         public string Description { get; set; }
     }
 
@@ -358,12 +352,7 @@ namespace DevExpress.XtraEditors.Controls
         public override string ToString() => Convert.ToString(Value);
     }
 
-    public class ItemCheckEventArgs : EventArgs
-    {
-        public ItemCheckEventArgs(int index, CheckState state) { Index = index; State = state; }
-        public int Index { get; }
-        public CheckState State { get; }
-    }
+    public class ItemCheckEventArgs : EventArgs { }
 
     public delegate void ItemCheckEventHandler(object sender, ItemCheckEventArgs e);
 }

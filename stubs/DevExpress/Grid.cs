@@ -115,7 +115,6 @@ namespace DevExpress.XtraGrid.Columns
         public string GetCaption() => !string.IsNullOrEmpty(caption) ? caption : Regex.Replace(fname, "(?<=[a-z0-9])(?=[A-Z])", " ");
         public bool Visible { get => vi >= 0; set { if (value != Visible) VisibleIndex = value ? int.MaxValue : -1; } }
         public int VisibleIndex { get => vi; set { if (view != null) view.setVisibleIndex(this, value); else vi = value; } }
-        public int Width { get => dc.Width; set => dc.Width = value; }
         public RepositoryItem ColumnEdit { get; set; }
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
         public AppearanceObject AppearanceHeader { get; } = new AppearanceObject();
@@ -141,7 +140,7 @@ namespace DevExpress.XtraGrid.Columns
 
 namespace DevExpress.XtraGrid.Views.Base
 {
-    public enum ShowFilterPanelMode { Default, ShowAlways, Never }
+    public enum ShowFilterPanelMode { Never }
 
     public abstract class BaseView : Component, ISupportInitialize
     {
@@ -160,18 +159,15 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class CellValueChangedEventArgs : EventArgs
     {
-        public CellValueChangedEventArgs(int rowHandle, GridColumn column, object value) { RowHandle = rowHandle; Column = column; Value = value; }
-        public int RowHandle { get; }
+        public CellValueChangedEventArgs(GridColumn column) { Column = column; }
         public GridColumn Column { get; }
-        public object Value { get; }
     }
 
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
-        internal CustomColumnDisplayTextEventArgs(GridColumn c, int row, object value, string text) { Column = c; ListSourceRowIndex = row; Value = value; DisplayText = text; }
+        internal CustomColumnDisplayTextEventArgs(GridColumn c, int row, string text) { Column = c; ListSourceRowIndex = row; DisplayText = text; }
         public GridColumn Column { get; }
         public int ListSourceRowIndex { get; }
-        public object Value { get; }
         public string DisplayText { get; set; }
     }
 
@@ -185,18 +181,16 @@ namespace DevExpress.XtraGrid.Views.Base
 
     public class ValidateRowEventArgs : EventArgs
     {
-        internal ValidateRowEventArgs(int h, object row) { RowHandle = h; Row = row; }
+        internal ValidateRowEventArgs(int h) { RowHandle = h; }
         public int RowHandle { get; }
-        public object Row { get; }
         public bool Valid { get; set; } = true;
         public string ErrorText { get; set; } = "Invalid row";
     }
 
     public class InvalidRowExceptionEventArgs : EventArgs
     {
-        internal InvalidRowExceptionEventArgs(string text, int h) { ErrorText = text; RowHandle = h; }
+        internal InvalidRowExceptionEventArgs(string text) { ErrorText = text; }
         public string ErrorText { get; set; }
-        public int RowHandle { get; }
         public ExceptionMode ExceptionMode { get; set; } = ExceptionMode.DisplayError;
     }
 
@@ -394,7 +388,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             p.SetValue(r, v);
             if (h == FocusedRowHandle) dirtyRow = h;
             RefreshRow(h);
-            CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(h, c, v));
+            CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(c));
         }
 
         public void RefreshRow(int h) { if (gc != null && h >= 0 && h < gc.RowCount) gc.InvalidateRow(h); }
@@ -504,7 +498,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             object v = e.Value;
             string fs = string.IsNullOrEmpty(f.FormatString) ? "{0}" : f.FormatString.Contains("{") ? f.FormatString : "{0:" + f.FormatString + "}";
             string text = v == null || v is DBNull ? "" : string.Format(f.Format, fs, v);
-            if (CustomColumnDisplayText != null) { var d = new CustomColumnDisplayTextEventArgs(col, e.RowIndex, v, text); CustomColumnDisplayText(this, d); text = d.DisplayText; }
+            if (CustomColumnDisplayText != null) { var d = new CustomColumnDisplayTextEventArgs(col, e.RowIndex, text); CustomColumnDisplayText(this, d); text = d.DisplayText; }
             e.Value = text;
             e.FormattingApplied = true;
         }
@@ -600,11 +594,11 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             if (dirtyRow < 0 || row != dirtyRow) return true;
             foreach (var c in errors.Keys.ToList()) SetColumnError(c, null);
-            var e = new ValidateRowEventArgs(row, GetRow(row));
+            var e = new ValidateRowEventArgs(row);
             ValidateRow?.Invoke(this, e);
             if (!e.Valid)
             {
-                var x = new InvalidRowExceptionEventArgs(e.ErrorText, row);
+                var x = new InvalidRowExceptionEventArgs(e.ErrorText);
                 InvalidRowException?.Invoke(this, x);
                 if (x.ExceptionMode == ExceptionMode.DisplayError) MessageBox.Show(x.ErrorText, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 else if (x.ExceptionMode == ExceptionMode.ThrowException) throw new Exception(x.ErrorText);

@@ -16,12 +16,7 @@ namespace DevExpress.XtraTab
         public bool PageEnabled { get; set; } = true;
     }
 
-    public class TabPageChangedEventArgs : EventArgs
-    {
-        public TabPageChangedEventArgs(XtraTabPage prevPage, XtraTabPage page) { PrevPage = prevPage; Page = page; }
-        public XtraTabPage PrevPage { get; }
-        public XtraTabPage Page { get; }
-    }
+    public class TabPageChangedEventArgs : EventArgs { }
     public delegate void TabPageChangedEventHandler(object sender, TabPageChangedEventArgs e);
 
     public class PageAppearance { public AppearanceObject HeaderDisabled { get; } = new AppearanceObject(); }
@@ -79,9 +74,8 @@ namespace DevExpress.XtraTab
         {
             var page = SelectedTabPage;
             if (syncing || page == last) return;
-            var prev = last;
             last = page;
-            SelectedPageChanged?.Invoke(this, new TabPageChangedEventArgs(prev, page));
+            SelectedPageChanged?.Invoke(this, new TabPageChangedEventArgs());
         }
         protected override void OnSelectedIndexChanged(EventArgs e) { base.OnSelectedIndexChanged(e); changed(); }
         protected override void OnSelecting(TabControlCancelEventArgs e)

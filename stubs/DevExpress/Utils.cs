@@ -11,7 +11,7 @@ namespace DevExpress.Utils
 {
     public enum DefaultBoolean { True, False, Default }
     public enum HorzAlignment { Default, Near, Center, Far }
-    public enum FormatType { None, Numeric, DateTime, Custom }
+    public enum FormatType { Numeric }
 
     public class AppearanceOptions
     {
@@ -104,7 +104,6 @@ namespace DevExpress.Utils
     {
         readonly ToolTip tip = new ToolTip();
         object shown;
-        public ToolTipController() { }
         public ToolTipController(IContainer container) { container?.Add(this); }
         public event ToolTipControllerGetActiveObjectInfoEventHandler GetActiveObjectInfo;
 
@@ -132,7 +131,7 @@ namespace DevExpress.Utils.Drawing
             r.Width > 0 && r.Height > 0 ? new LinearGradientBrush(r, c1, c2, mode) : (Brush)new SolidBrush(c1);
     }
 
-    public class ObjectInfoArgs { public Rectangle Bounds { get; set; } }
+    public class ObjectInfoArgs { }
     public class ObjectPainter
     {
         public virtual void DrawObject(ObjectInfoArgs e, GraphicsCache cache) { }

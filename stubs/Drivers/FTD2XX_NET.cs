@@ -4,12 +4,11 @@ namespace FTD2XX_NET
 {
     public class FTDI
     {
-        public enum FT_STATUS { FT_OK = 0, FT_INVALID_HANDLE, FT_DEVICE_NOT_FOUND, FT_DEVICE_NOT_OPENED }
+        public enum FT_STATUS { FT_OK = 0, FT_DEVICE_NOT_FOUND, FT_DEVICE_NOT_OPENED }
 
         public class FT_DEVICE_INFO_NODE
         {
-            public uint Flags, Type, ID, LocId;
-            public string SerialNumber = "", Description = "";
+            public string Description = "";
         }
 
         public FT_STATUS GetNumberOfDevices(ref uint devcount)

@@ -8,7 +8,7 @@ namespace MELDARA.Cal
     /// </summary>
     public class CalBatchDtl
     {
-        public int calBatchDtlID, calBatchID, gaugeID, inProcessID, xferDtlID, xferFromDtlID;
+        public int calBatchDtlID, gaugeID, xferDtlID, xferFromDtlID;
         public string gaugeSN = "", comPort = "", position = "", status = "";
         public bool autoConfig;
 
@@ -19,21 +19,19 @@ namespace MELDARA.Cal
         {
             List<CalBatchDtl> list = new List<CalBatchDtl>();
             DCDataSet ds = DataConnections.getConnection("CalData").openCursor(
-                "Select CalBatchDtlID,CalBatchID,GaugeID,GaugeSN,ComPort,Position,Status,AutoConfig,XferDtlID,XferFromDtlID,InProcessID from CalBatchDtl where " + where);
+                "Select CalBatchDtlID,GaugeID,GaugeSN,ComPort,Position,Status,AutoConfig,XferDtlID,XferFromDtlID from CalBatchDtl where " + where);
             while (ds.Read())
             {
                 CalBatchDtl d = new CalBatchDtl();
                 d.calBatchDtlID = ds.GetInt32(0);
-                d.calBatchID = ds.GetInt32(1);
-                d.gaugeID = ds.GetInt32(2);
-                d.gaugeSN = ds.GetStringTrimmed(3);
-                d.comPort = ds.GetStringTrimmed(4);
-                d.position = ds.GetStringTrimmed(5);
-                d.status = ds.GetStringTrimmed(6);
-                d.autoConfig = ds.GetBooleanChar(7);
-                d.xferDtlID = ds.GetInt32(8);
-                d.xferFromDtlID = ds.GetInt32(9);
-                d.inProcessID = ds.GetInt32(10);
+                d.gaugeID = ds.GetInt32(1);
+                d.gaugeSN = ds.GetStringTrimmed(2);
+                d.comPort = ds.GetStringTrimmed(3);
+                d.position = ds.GetStringTrimmed(4);
+                d.status = ds.GetStringTrimmed(5);
+                d.autoConfig = ds.GetBooleanChar(6);
+                d.xferDtlID = ds.GetInt32(7);
+                d.xferFromDtlID = ds.GetInt32(8);
                 list.Add(d);
             }
             ds.Close();

@@ -16,7 +16,7 @@ namespace MELDARA.Cal
         public static string[] validValueTypes = { "T", "P" };
         public static string[] validStepTypes = { "Calibration", "Audit", "Pre-Pressure" };
 
-        public int calBatchStepsID, calBatchID, seq;
+        public int calBatchStepsID, seq;
         public double tempPoint, value, time;
         public string groupType = "", valueType = "", stepType = "";
         public bool disabled, transitionToNext;

@@ -15,7 +15,7 @@ namespace MELDARA.Cal
         /// <summary>The schedule as stored, before expandSteps.</summary>
         public List<CalibrationStep> schedule = new List<CalibrationStep>();
         public int currStepIdx;
-        public string gaugeType, processPress, processTemp, pressController;
+        public string gaugeType, processPress, processTemp;
         public DateTime dtStarted = DateTime.MinValue, dtRestarted = DateTime.MinValue, dtEndDate = DateTime.MinValue;
         public DateTime dtStartEstimate = DateTime.MinValue, dtEndEstimate = DateTime.MinValue;
         public TimeSpan tsElapsed, tsRunStepsActual;
@@ -26,7 +26,6 @@ namespace MELDARA.Cal
         /// </summary>
         public void getTimes(string pc, string gt, string pp, string pt)
         {
-            pressController = pc;
             gaugeType = gt;
             processPress = pp;
             processTemp = pt;
@@ -163,7 +162,6 @@ namespace MELDARA.Cal
             while (ds.Read())
             {
                 CalibrationStep s = new CalibrationStep();
-                s.calBatchID = calBatchID;
                 s.calBatchStepsID = ds.GetInt32(0);
                 s.tempPoint = ds.GetDouble(1);
                 s.groupType = ds.GetStringTrimmed(2);

@@ -68,14 +68,12 @@ namespace MELDARA.Gauge
         public const int AddingPort = 6;
         public const int DownloadStatusUpdate = 7;
         public const int DownloadFinished = 8;
-        public const int BEGIN = 9;
         public const int DONE = 10, STATUS = 10, GET_READING = 10;
         public const int UPLOAD_MESSAGE = 11;
         public const int UPLOAD_COMPLETE = 12;
         public const int PERCENT = 13, NEW_PROGRESS = 13, UPLOAD_DONE = 13, PROGRESS_UPDATE = 13,
             READING_RECEVIED = 13, ReceivedPercentage = 13, MasterDebugLevel = 13;
         public const int OPENFILE_COMPLETE = 14;
-        public const int COMM_LOSS = 15;
         public const int MasterError = 16;
         public const int RETRY_START = 17;
     }

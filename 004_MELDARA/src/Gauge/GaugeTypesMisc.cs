@@ -207,7 +207,7 @@ namespace MELDARA.Gauge
     public class ScoutDataHeader
     {
         const int blockSize = 1024;
-        public byte headerID, packetType;
+        public byte headerID;
         public DateTime startDate, dataStart;
         public double elapsedTime, prevHeaderElapsedTime;
         public List<byte[]> packets = new List<byte[]>();
@@ -221,7 +221,6 @@ namespace MELDARA.Gauge
 
         public void read(BinaryReader reader, byte type, byte id)
         {
-            packetType = type;
             headerID = id;
             try
             {

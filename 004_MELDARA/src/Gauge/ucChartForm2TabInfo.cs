@@ -12,7 +12,7 @@ namespace MELDARA.Gauge
     /// </summary>
     public class ucChartForm2TabInfo : UserControl
     {
-        public enum Mode { RealTime, File }
+        public enum Mode { RealTime }
         public delegate void ClearData(object sender);
 
         public Mode CurrentMode = Mode.RealTime;
