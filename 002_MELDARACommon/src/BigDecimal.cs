@@ -211,9 +211,12 @@ namespace MELDARA.Common
                 if (scale > int.MaxValue)
                     return "[Undisplayable]";
 
+                // A positive scale adds zeros: 12 with scale 2 gives "1200".
+                if (scale > 0)
+                    return digString + new string('0', scale);
                 // For a negative scale, the point goes -scale places from the right. For example,
                 // 31415 with scale -4 gives "3.1415".
-                int swapIndex = digString.Length - scale;
+                int swapIndex = digString.Length + scale;
                 // When every digit is fractional, a leading "0." is written instead of ".".
                 digString = digString.Insert(swapIndex, swapIndex == 0 ? "0." : ".");
 

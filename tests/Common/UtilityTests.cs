@@ -22,6 +22,10 @@ namespace Tests.Common
             Assert.Equal("-1.15E+000", diff.ToString("E4"));
             Assert.Equal(1953125, (int)cube.digits);
             Assert.Equal(-6, cube.scale);
+            Assert.Equal("1.953125", cube.ToString());
+            Assert.Equal("0.3", sum.ToString());
+            Assert.Equal("1200", new BigDecimal(12, 2).ToString());
+            Assert.Equal("-1.15", diff.ToString());
             Assert.True((a - a).isZero());
         }
 
