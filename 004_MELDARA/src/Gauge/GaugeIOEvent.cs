@@ -53,7 +53,7 @@ namespace MELDARA.Gauge
     /// <summary>
     /// Gauge event codes, one number per meaning; names used by different screens for the same
     /// meaning share it. The numbers are the ones the gauge IO classes send as literals:
-    /// 0 data, 1 status, 2 error, 3 found, 4 not found, 5/6 port removed/added, 7 model or
+    /// 0 data, 1 status, 2 error, 3 found (its port is added), 4 not found, 5 port removed, 7 model or
     /// progress text, 8 serial or download done, 9 begin, 10 done (ProgressMeterEventType.Progress),
     /// 11 upload begin, 12 upload end, 13 percent as text, 14 file open done, 15 comm lost.
     /// </summary>
@@ -62,10 +62,9 @@ namespace MELDARA.Gauge
         public const int RECEIVED_DATA = 0, NewData = 0, TransferPacketReceived = 0;
         public const int STATUS_MESSAGE = 1, StatusUpdate = 1, Terminate = 1;
         public const int ERROR = 2, Error = 2;
-        public const int FOUND = 3, UploadBoardSuccessful = 3;
+        public const int FOUND = 3, UploadBoardSuccessful = 3, AddingPort = 3;
         public const int NoToolFound = 4;
         public const int RemovingPort = 5;
-        public const int AddingPort = 6;
         public const int DownloadStatusUpdate = 7;
         public const int DownloadFinished = 8;
         public const int DONE = 10, STATUS = 10, GET_READING = 10;
