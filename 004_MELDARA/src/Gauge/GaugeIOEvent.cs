@@ -73,7 +73,7 @@ namespace MELDARA.Gauge
         public const int PERCENT = 13, NEW_PROGRESS = 13, UPLOAD_DONE = 13, PROGRESS_UPDATE = 13,
             READING_RECEVIED = 13, ReceivedPercentage = 13, MasterDebugLevel = 13;
         public const int OPENFILE_COMPLETE = 14;
-        public const int MasterError = 16;
+        public const int MasterError = 15;
         public const int RETRY_START = 17;
     }
 
