@@ -7,7 +7,7 @@ gcc -shared -fPIC -o tests/bin/ptyshim.so tests/pty/ptyshim.c -ldl || exit 1
 # The database tests use a private MariaDB server where one is installed.
 if command -v mariadbd >/dev/null; then eval "$(db/start-db.sh)" || exit 1; fi
 export MONO_IOMAP=all LD_PRELOAD="$PWD/tests/bin/ptyshim.so"
-out=$(cd tests/bin/Debug/net48 && xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none 2>&1)
+out=$(cd tests/bin/Debug/net48 && timeout 1200 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none 2>&1)
 rc=$?
 echo "$out"
 unset LD_PRELOAD

@@ -39,7 +39,8 @@ namespace Tests.Gauge
             Assert.True(waitFor(() => io.readingMode == GaugeReadingMode.Done));
             Assert.Equal("12345", io.tool.serialNumber);
             Assert.Equal("1.0", io.tool.variables["FW"]);
-            Assert.Contains(msgs, m => m.StartsWith("Found 1 Demo Gauge on Port DEMO1"));
+            // The found event follows the switch to Done.
+            Assert.True(waitFor(() => { lock (msgs) return msgs.Exists(m => m.StartsWith("Found 1 Demo Gauge on Port DEMO1")); }));
 
             io.pollingRate = io.pollingIntervalSlice = 20;
             io.setAuditMode();
