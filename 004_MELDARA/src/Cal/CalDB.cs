@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
-using System.Text;
 using MELDARA.Common;
 
 namespace MELDARA.Cal
@@ -18,26 +16,15 @@ namespace MELDARA.Cal
 
         static DbCommand command(string sql, object[] vals)
         {
-            DbCommand cmd = DataConnections.getConnection(dbName).getNewConnector("");
-            StringBuilder sb = new StringBuilder();
-            int n = 0;
-            foreach (char c in sql)
-            {
-                if (c == '?' && cmd is SqlCommand) sb.Append("@p" + n++);
-                else sb.Append(c);
-            }
-            cmd.CommandText = sb.ToString();
+            object[] values = new object[vals.Length];
             for (int i = 0; i < vals.Length; i++)
             {
                 object v = vals[i];
                 if (v is DateTime && ((DateTime)v == DateTime.MinValue || (DateTime)v == DateTime.MaxValue)) v = null;
                 if (v is char) v = v.ToString();
-                DbParameter p = cmd.CreateParameter();
-                p.ParameterName = "@p" + i;
-                p.Value = v ?? DBNull.Value;
-                cmd.Parameters.Add(p);
+                values[i] = v;
             }
-            return cmd;
+            return MELDARA.Gauge.BaseGauge.dbCommand(dbName, sql, values);
         }
 
         static Exception fail(Exception e, string sql)
