@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using MELDARA.Common;
 using Xunit;
 
@@ -14,14 +13,9 @@ namespace Tests.Common
         [Fact]
         public void rowIsStoredAndReadBack()
         {
-            string dsn = Environment.GetEnvironmentVariable("DATAWORKS_CALDATA_DSN");
-            if (String.IsNullOrEmpty(dsn))
+            if (!Db.open())
                 return;
-            if (Logger.defaultLog == null)
-                Logger.defaultLog = new Logger(Path.GetTempPath(), "tests", 100000);
-            DataConnection dc = new DataConnection();
-            dc.setConnectString(dsn);
-            DataConnections.add("CalData", dc);
+            DataConnection dc = DataConnections.getConnection("CalData");
             string sn = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
             int id1, id2;
             dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", out id1);

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using MELDARA.Common;
 using MELDARA.CommonUI;
 using Xunit;
@@ -16,14 +15,9 @@ namespace Tests.CommonUI
         [Fact]
         public void changedColumnsAreWrittenBack()
         {
-            string dsn = Environment.GetEnvironmentVariable("DATAWORKS_CALDATA_DSN");
-            if (String.IsNullOrEmpty(dsn))
+            if (!Db.open())
                 return;
-            if (Logger.defaultLog == null)
-                Logger.defaultLog = new Logger(Path.GetTempPath(), "tests", 100000);
-            DataConnection dc = new DataConnection();
-            dc.setConnectString(dsn);
-            DataConnections.add("CalData", dc);
+            DataConnection dc = DataConnections.getConnection("CalData");
             string sn = "G" + Guid.NewGuid().ToString("N").Substring(0, 8);
             int id;
             dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", out id);

@@ -11,12 +11,6 @@ namespace Tests.Gauge
 {
     public class GaugeJobTests
     {
-        static void log()
-        {
-            if (Logger.defaultLog == null)
-                Logger.defaultLog = new Logger(Path.GetTempPath(), "tests", 100000);
-        }
-
         static bool waitFor(Func<bool> done)
         {
             Stopwatch sw = Stopwatch.StartNew();
@@ -29,7 +23,7 @@ namespace Tests.Gauge
         [Fact]
         public void demoGaugeIOReadsToolAndAddsPoints()
         {
-            log();
+            Db.log();
             SerialCommPort port = new SerialCommPort { port = "DEMO1" };
             port.setCommString(GaugeTypes.getDefaultCommParams("DEMO"));
             DemoGaugeIO io = Assert.IsType<DemoGaugeIO>(GaugeTypes.getGaugeIO(GaugeStorageMode.SQLTable, "DEMO", port));
@@ -56,13 +50,8 @@ namespace Tests.Gauge
         [Fact]
         public void runWithPointsIsStoredAndReadBack()
         {
-            string dsn = Environment.GetEnvironmentVariable("DATAWORKS_CALDATA_DSN");
-            if (String.IsNullOrEmpty(dsn))
+            if (!Db.open())
                 return;
-            log();
-            DataConnection dc = new DataConnection();
-            dc.setConnectString(dsn);
-            DataConnections.add("CalData", dc);
             string sn = "R" + Guid.NewGuid().ToString("N").Substring(0, 8);
             DateTime t0 = new DateTime(2024, 5, 6, 7, 8, 9);
             GaugeRunMgr r = new GaugeRunMgr { gaugeSN = sn, gaugeType = "DEMO", dataType = "C", started = t0 };
@@ -96,7 +85,7 @@ namespace Tests.Gauge
         [Fact]
         public void scoutMapFileIsRead()
         {
-            log();
+            Db.log();
             byte[] b = new byte[3 * 1024];
             put(b, 0, 16, 1, 13, 0x42);
             put(b, 1024, 6, 9, 0xE8, 0x07, 3, 4, 5, 6, 7, 100, 0, 0, 0);
@@ -153,7 +142,7 @@ namespace Tests.Gauge
         {
             if (!winPaths)
                 return;
-            log();
+            Db.log();
             string d = tempDir();
             File.WriteAllLines(Path.Combine(d, "12345.egc"), new[] { "GaugeSN=12345", "SensorName=12345I", "Model=ESP-1500", "PFreqMult=2", "End" });
             File.WriteAllLines(Path.Combine(d, "12345_1.txt"), new[] { "GaugeSN: 12345I", "Column Heading",

@@ -38,8 +38,7 @@ namespace Tests.GaugeUI
 
         private SerialPort peerPort()
         {
-            if (Logger.defaultLog == null)
-                Logger.defaultLog = new Logger(Path.GetTempPath(), "tests", 100000);
+            Db.log();
             string peer = Path.GetFullPath(name + "P");
             socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", name, peer)) { UseShellExecute = false });
             for (int i = 0; i < 50 && !(File.Exists(name) && File.Exists(peer)); i++)

@@ -27,8 +27,7 @@ namespace Tests.GaugeUI
         [Fact]
         public void foundGaugeGetsATabWithLiveChart()
         {
-            if (Logger.defaultLog == null)
-                Logger.defaultLog = new Logger(System.IO.Path.GetTempPath(), "tests", 100000);
+            Db.log();
             SerialCommPort port = new SerialCommPort { port = "DEMO1" };
             port.setCommString(GaugeTypes.getDefaultCommParams("DEMO"));
             DemoGaugeIO io = (DemoGaugeIO)GaugeTypes.getGaugeIO(GaugeStorageMode.SQLTable, "DEMO", port);
