@@ -498,13 +498,8 @@ namespace MELDARA.Gauge
             object[] all = new object[v.Length + 1];
             all[0] = gaugeRunID;
             v.CopyTo(all, 1);
-            p.rawDataDtlID = dbInsert(string.Format("Insert into GaugeCombinedPt (GaugeRunID,{0}) values (?{1})",
+            p.rawDataDtlID = BaseGauge.dbInsert(dbName, string.Format("Insert into GaugeCombinedPt (GaugeRunID,{0}) values (?{1})",
                 GaugePoint.dbColumns, new StringBuilder().Insert(0, ",?", v.Length)), all);
-        }
-
-        static int dbInsert(string sql, object[] v)
-        {
-            return BaseGauge.dbInsert(dbName, sql, v);
         }
 
         /// <summary>
