@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Text;
@@ -17,7 +16,7 @@ namespace Tests.Common
     /// </summary>
     public class LCRMeterTests : IDisposable
     {
-        private Process socat;
+        private PtyPair pty;
         private string name = "COMLCR" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
         private string peerPath;
         private volatile bool running = true;
@@ -25,17 +24,13 @@ namespace Tests.Common
         public LCRMeterTests()
         {
             peerPath = Path.GetFullPath(name + "p");
-            socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", name, peerPath)) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(name) && File.Exists(peerPath)); i++)
-                Thread.Sleep(100);
+            pty = new PtyPair(name, peerPath);
         }
 
         public void Dispose()
         {
             running = false;
-            try { socat.Kill(); } catch (Exception) { }
-            File.Delete(name);
-            File.Delete(peerPath);
+            pty.Dispose();
         }
 
         private void peer(SerialPort p)

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -13,20 +12,18 @@ namespace Tests.Common
     /// </summary>
     public class XModemTests : IDisposable
     {
-        private Process socat;
+        private PtyPair pty;
         private string dir = Path.Combine(Path.GetTempPath(), "xm" + Guid.NewGuid().ToString("N"));
 
         public XModemTests()
         {
             Directory.CreateDirectory(dir);
-            socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0}/a pty,raw,echo=0,link={0}/b", dir)) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(dir + "/a") && File.Exists(dir + "/b")); i++)
-                Thread.Sleep(100);
+            pty = new PtyPair(dir + "/a", dir + "/b");
         }
 
         public void Dispose()
         {
-            try { socat.Kill(); } catch (Exception) { }
+            pty.Dispose();
         }
 
         private byte[] transfer(byte[] data, bool useCRC, out int sent, out XModem sender)

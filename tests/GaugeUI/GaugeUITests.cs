@@ -22,27 +22,22 @@ namespace Tests.GaugeUI
     /// </summary>
     public class GaugeUITests : IDisposable
     {
-        private Process socat;
+        private PtyPair pty;
         private string name = "COMGU" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
         private volatile bool running = true;
 
         public void Dispose()
         {
             running = false;
-            if (socat == null)
-                return;
-            try { socat.Kill(); } catch (Exception) { }
-            File.Delete(name);
-            File.Delete(name + "P");
+            if (pty != null)
+                pty.Dispose();
         }
 
         private SerialPort peerPort()
         {
             Db.log();
             string peer = Path.GetFullPath(name + "P");
-            socat = Process.Start(new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", name, peer)) { UseShellExecute = false });
-            for (int i = 0; i < 50 && !(File.Exists(name) && File.Exists(peer)); i++)
-                Thread.Sleep(100);
+            pty = new PtyPair(name, peer);
             SerialPort p = new SerialPort(peer, 115200) { ReadTimeout = 300 };
             p.Open();
             return p;
