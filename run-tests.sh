@@ -5,13 +5,17 @@ cd "$(dirname "$0")"
 dotnet build DataWorks.slnx -nologo -v q || exit 1
 gcc -shared -fPIC -o tests/bin/ptyshim.so tests/pty/ptyshim.c -ldl || exit 1
 # The database tests use a private MariaDB server where one is installed.
-if command -v mariadbd >/dev/null; then eval "$(db/start-db.sh)" || exit 1; fi
+if command -v mariadbd >/dev/null; then dbenv=$(db/start-db.sh) || exit 1; eval "$dbenv"; fi
 export MONO_IOMAP=all LD_PRELOAD="$PWD/tests/bin/ptyshim.so"
-out=$(cd tests/bin/Debug/net48 && timeout 1200 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none 2>&1)
+log=$PWD/tests/bin/xunit.log
+# A run that hangs gets Mono's thread dump (SIGQUIT) and is ended; the test left unfinished is named below.
+(cd tests/bin/Debug/net48 && xvfb-run -a timeout -s QUIT -k 10 600 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none -verbose) </dev/null >"$log" 2>&1
 rc=$?
-echo "$out"
 unset LD_PRELOAD
-sum=$(echo "$out" | grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' | tail -1)
+grep -v '\[STARTING\]\|\[FINISHED\]' "$log"
+names() { sed -n "s/.*[ \"]\(Tests\.[^[]*\) \[$1\].*/\1/p" "$log" | sort; }
+comm -23 <(names STARTING) <(names FINISHED) | sed 's/^/Unfinished (hung): /'
+sum=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$log" | tail -1)
 [ -z "$sum" ] && { echo "0 passed, 1 failed"; exit 1; }
 read -r t e f s <<<"$(echo "$sum" | tr -dc '0-9 ' | tr -s ' ')"
 echo "$((t - e - f - s)) passed, $((e + f)) failed"
