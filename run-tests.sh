@@ -9,8 +9,13 @@ if command -v mariadbd >/dev/null; then dbenv=$(db/start-db.sh) || exit 1; eval 
 export MONO_IOMAP=all LD_PRELOAD="$PWD/tests/bin/ptyshim.so"
 log=$PWD/tests/bin/xunit.log
 # A run that hangs gets Mono's thread dump (SIGQUIT) and is ended; the test left unfinished is named below.
-(cd tests/bin/Debug/net48 && xvfb-run -a timeout -s QUIT -k 10 600 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe Tests.dll -parallel none -verbose) </dev/null >"$log" 2>&1
+xunit=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+# Mono keeps per-user state under HOME (the file dialog's last folder, which may no longer exist):
+# each run starts from an empty one.
+home=$(mktemp -d)
+(cd tests/bin/Debug/net48 && HOME=$home xvfb-run -a timeout -s QUIT -k 10 600 mono "$xunit" Tests.dll -parallel none -verbose) </dev/null >"$log" 2>&1
 rc=$?
+rm -rf "$home"
 unset LD_PRELOAD
 grep -v '\[STARTING\]\|\[FINISHED\]' "$log"
 names() { sed -n "s/.*[ \"]\(Tests\.[^[]*\) \[$1\].*/\1/p" "$log" | sort; }

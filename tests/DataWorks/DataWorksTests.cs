@@ -256,7 +256,7 @@ namespace Tests.DataWorks
                         tool.DroppedDown = true;
                         Application.DoEvents();
                         System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height + tool.ItemHeight * i + tool.ItemHeight / 2 + 2));
-                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit();
+                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit(10000);
                         for (int k = 0; k < 20 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
                             Application.DoEvents();
                     }
