@@ -50,10 +50,11 @@ namespace Tests.GaugeUI
             return t;
         }
 
-        private static bool pump(Func<bool> done)
+        // Runs the form's messages until done or the time (ms) is up.
+        internal static bool pump(Func<bool> done, int ms = 40000)
         {
             Stopwatch sw = Stopwatch.StartNew();
-            while (!done() && sw.ElapsedMilliseconds < 40000)
+            while (!done() && sw.ElapsedMilliseconds < ms)
             {
                 Application.DoEvents();
                 Thread.Sleep(10);

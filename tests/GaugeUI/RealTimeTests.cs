@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraCharts;
 using MELDARA.Common;
@@ -13,16 +12,6 @@ namespace Tests.GaugeUI
 {
     public class RealTimeTests
     {
-        private static bool pump(Func<bool> done)
-        {
-            for (int i = 0; i < 500 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
-
         // Job 6: a gauge found on a port gets its own tab, whose chart fills with the live readings.
         [Fact]
         public void foundGaugeGetsATabWithLiveChart()
@@ -42,10 +31,10 @@ namespace Tests.GaugeUI
                 io.listener += ps.portUpdate;
                 io.readToolInfo();
                 TabControl tabs = form.Controls.OfType<Control>().SelectMany(c => c.Controls.OfType<Control>().Prepend(c)).OfType<TabControl>().First();
-                Assert.True(pump(() => tabs.TabPages.Count == 1));
+                Assert.True(GaugeUITests.pump(() => tabs.TabPages.Count == 1, 5000));
                 Assert.Equal("12345", tabs.TabPages[0].Text);
                 ChartControl chart = ((SplitContainer)tabs.TabPages[0].Controls[0]).Panel1.Controls.OfType<ChartControl>().First();
-                Assert.True(pump(() => chart.Series.Count > 0 && chart.Series[0].Points.Count >= 2));
+                Assert.True(GaugeUITests.pump(() => chart.Series.Count > 0 && chart.Series[0].Points.Count >= 2, 5000));
                 io.close();
             }
         }
