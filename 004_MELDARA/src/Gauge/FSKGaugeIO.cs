@@ -2062,8 +2062,8 @@ namespace MELDARA.Gauge
                 results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 101, 1, data);
 
                 double targetSig = boards[0].sigTarget / 0.122;
-                data[0] = (byte)(((byte)targetSig & 0xFF00) >> 8);
-                data[1] = (byte)((byte)targetSig & 0x00FF);
+                data[0] = (byte)(((int)targetSig & 0xFF00) >> 8);
+                data[1] = (byte)((int)targetSig & 0x00FF);
                 results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 2, 1, data);
                 results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 102, 1, data);
             }

@@ -126,6 +126,6 @@ namespace MELDARA.Gauge
         Paused,
         Resetting,
         None, HighSpeed, LowPower, SensorAudit, SensorConfig, RawData,
-        CLOSING, CLOSED, PAUSED, STOPPED, IN_PROGRESS, SUSPENDED, IDLE
+        CLOSING, CLOSED, PAUSED = Paused, STOPPED = Stopping, IN_PROGRESS, SUSPENDED, IDLE
    }
 }

@@ -77,7 +77,11 @@ namespace MELDARA.Gauge
             ps.Enabled = true;
             ps.autoScan = autoscan;
             ps.autoTypeIndex = 0;
-            if (ps.model.Contains("ESP"))
+            if (ps.model.Contains("GIC"))
+            {
+                ps.autoTypeIndex = 5;
+            }
+            else if (ps.model.Contains("ESP"))
             {
                 ps.autoTypeIndex = 1;
             }
@@ -93,10 +97,6 @@ namespace MELDARA.Gauge
             {
                 ps.autoTypeIndex = 4;
             }
-            else if (ps.model.Contains("GIC"))
-            {
-                ps.autoTypeIndex = 5;
-            } 
 
             ps.model = "";
             ps.autoTypeIndex--;

@@ -526,7 +526,7 @@ namespace MELDARA.Gauge
                             modBus.getInfo();
                             if (!string.IsNullOrEmpty(modBus.reportID))
                             {
-                                if (modBus.reportID.StartsWith("\0"))
+                                if (modBus.reportID.StartsWith("\0", StringComparison.Ordinal))
                                     failed = true;
                                 else if (modBus.reportID.StartsWith("L"))
                                     failed = false;
