@@ -200,7 +200,7 @@ namespace MELDARA.Common
                             }
                         }
 
-                        if (bitsV.Count == numBits)
+                        if (bitsV.Count >= numBits)
                         {
                             int ans = 0;
                             int sk;

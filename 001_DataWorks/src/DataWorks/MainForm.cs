@@ -31,7 +31,7 @@ namespace DataWorks
             foreach (SupportedType type in app.AvailableTools)
                 cbTool.Items.Add(type.Name);
             cbTool.SelectedIndex = app.AvailableTools.FindIndex(t => t.Name.Equals(app.CurrentIntefaceType.Name));
-            cbTool.SelectionChangeCommitted += delegate
+            cbTool.SelectedIndexChanged += delegate
             {
                 app.UpdateCurrentTool(app.AvailableTools[cbTool.SelectedIndex]);
                 cbPort.Text = app.CurrentIntefaceType.ComPortName;

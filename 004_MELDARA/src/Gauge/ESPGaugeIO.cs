@@ -1563,8 +1563,8 @@ namespace MELDARA.Gauge
             // COmetID.model and COmetID.FirmwareRev 
             byte cmd = ESPUploadFirmwareCmd; //' ^U'
             // A non-multi gauge of type 22 uses Ctrl-N instead of Ctrl-U to start the firmware
-            // upload.
-            if( !tool.config.isMulti() &&  GaugeTypes.getGaugeTypeInt(tool.model) == 22 )
+            // upload. A gauge not found has no config, and the prompt check below reports it.
+            if( tool.config != null && !tool.config.isMulti() &&  GaugeTypes.getGaugeTypeInt(tool.model) == 22 )
             {
                 cmd = ESPNewFirmwareCmd;
             }
