@@ -200,7 +200,10 @@ namespace MELDARA.Common
                             }
                         }
 
-                        if (bitsV.Count >= numBits)
+                        // A byte ending in 1 bits runs on through its stop bit and the idle gap,
+                        // so it can pass numBits here. A byte already packed at the gap has
+                        // flagEndBit cleared and is not packed again.
+                        if (bitsV.Count >= numBits && flagEndBit)
                         {
                             int ans = 0;
                             int sk;

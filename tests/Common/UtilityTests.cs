@@ -38,7 +38,7 @@ namespace Tests.Common
             int x = 0;
             Action<int, int> level = (len, y) => { for (int i = 0; i < len; i += 20, x += 20) { xs.Add(x); ys.Add(y); } };
             level(800, 1818);
-            foreach (int v in new[] { 0x5A, 0x3C, 0x01, 0x12 })
+            foreach (int v in new[] { 0x5A, 0x3C, 0x01, 0x12, 0x80, 0xC3, 0x41 })
             {
                 for (int k = -1; k < 9; k++)
                     level(200, k < 0 || (k < 8 && ((v >> k) & 1) == 0) ? 3000 : 1818);
@@ -48,7 +48,7 @@ namespace Tests.Common
             s.xs = xs;
             s.ys = ys;
             s.scan();
-            Assert.Equal(new object[] { 0x5A, 0x3C, 0x01, 0x12 }, s.bytes.ToArray());
+            Assert.Equal(new object[] { 0x5A, 0x3C, 0x01, 0x12, 0x80, 0xC3, 0x41 }, s.bytes.ToArray());
             Assert.Equal(1818, s.minSig);
             Assert.Equal(3000, s.maxSig);
         }
