@@ -230,8 +230,8 @@ namespace Tests.DataWorks
             Directory.Delete(d, true);
         }
 
-        // Job 1: the program starts with default settings and a log; a tool picked from the list
-        // (only a click commits it) and its port are saved; the connect prompt is stored as
+        // Job 1: the program starts with default settings and a log; a tool chosen in the list with
+        // the keyboard and its port are saved; the connect prompt is stored as
         // hidden only when ticked and confirmed.
         [Fact]
         public void startSavesDefaultsThenToolPortAndConnectPrompt()
@@ -253,11 +253,11 @@ namespace Tests.DataWorks
                     int i = File.Exists("/usr/bin/xdotool") ? 2 : 0;
                     if (i > 0)
                     {
-                        tool.DroppedDown = true;
+                        tool.Focus();
                         Application.DoEvents();
-                        System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height + tool.ItemHeight * i + tool.ItemHeight / 2 + 2));
-                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit(10000);
-                        for (int k = 0; k < 20 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
+                        System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height / 2));
+                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} key Down Down", p.X, p.Y)).WaitForExit(10000);
+                        for (int k = 0; k < 50 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
                             Application.DoEvents();
                     }
                     port.Text = tools[i].ComPortName = "/dev/ttyUSB7";

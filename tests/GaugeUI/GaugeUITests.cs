@@ -68,12 +68,12 @@ namespace Tests.GaugeUI
         }
 
         // Begin on the update form, set up as frmScout3000FirmwareUpload sets it for the tool.
-        private GaugeUpdateForm beginUpload(byte[] fw)
+        private GaugeUpdateForm beginUpload(byte[] fw, string type = "SCOUT")
         {
             string fn = Path.GetTempFileName();
             File.WriteAllBytes(fn, fw);
             GaugeUpdateForm frm = new GaugeUpdateForm();
-            frm.gaugeType.EditValue = "SCOUT";
+            frm.gaugeType.EditValue = type;
             frm.UploadType = ScoutGaugeIO.uploadType.RCM;
             frm.SetPortSetting(name, "115200;N;8;1;None", 1);
             frm.Show();
@@ -115,19 +115,21 @@ namespace Tests.GaugeUI
             Assert.Equal(fw, got.Take(300));
         }
 
-        // A gauge that never answers: after about 10 s of wake bytes the form shows the failure
-        // with the settings used and arms Begin again.
-        [Fact]
-        public void updateFormReportsSilentGauge()
+        // A gauge that never answers: after its wake bytes (about 10 s of 0x55; about 30 s of
+        // Ctrl-X probes for an ESP) the form shows the failure and arms Begin again.
+        [Theory]
+        [InlineData("SCOUT", "Upload failed. Gauge not responding.COMM='{0}", 0x55)]
+        [InlineData("ESP", "Can't get Prompt with Ctrl-X", 0x18)]
+        public void updateFormReportsSilentGauge(string type, string error, int wake)
         {
             using (SerialPort b = peerPort())
-            using (GaugeUpdateForm frm = beginUpload(new byte[10]))
+            using (GaugeUpdateForm frm = beginUpload(new byte[10], type))
             {
                 RichTextBox log = frm.Controls.OfType<RichTextBox>().Single();
-                Assert.True(pump(() => log.Text.Contains("Error")), log.Text);
-                Assert.Contains("Upload failed. Gauge not responding.COMM='" + name.ToLower(), log.Text);
+                Assert.True(pump(() => log.Text.Contains("Error"), 60000), log.Text);
+                Assert.Contains(string.Format(error, name.ToLower()), log.Text);
                 Assert.Equal("&Begin", frm.startButton.Text);
-                Assert.Equal(0x55, b.ReadByte());
+                Assert.Equal(wake, b.ReadByte());
             }
         }
 
@@ -266,7 +268,8 @@ namespace Tests.GaugeUI
         }
 
         // Job 10: a device added under Com1 gets registers and is saved as a device map, which is
-        // then imported under Com2 as a new device. Duplicate registers block the save.
+        // then imported under Com2 as a new device. Duplicate registers block the save. The top
+        // node impersonating the SPS-1500 takes the shipped SPS.mbm's register list (none).
         [Fact]
         public void mapEditorSavesDeviceMapAndImportsItBack()
         {
@@ -289,7 +292,8 @@ namespace Tests.GaugeUI
                 tree.SelectedNode = tree.TopNode.Nodes[1];
                 call(dl, "addDeviceToolStripMenuItem_Click", "Import From File", EventArgs.Empty);
                 Assert.Equal("3-Device1", tree.SelectedNode.Text);
-                MBMap map = (MBMap)typeof(DataLogger).GetField("currentMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dl);
+                Func<MBMap> current = () => (MBMap)typeof(DataLogger).GetField("currentMap", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dl);
+                MBMap map = current();
                 Assert.Equal(Enumerable.Range(40000, 10), map.variables.Select(v => v.reg));
                 Assert.Equal("Parameter40009", map.variables[9].name);
                 Assert.Equal("Com2", map.dtHeader.Rows.Find("Owner")["Data"]);
@@ -299,6 +303,11 @@ namespace Tests.GaugeUI
                 call(dl, "saveDeviceMap_Click", null, EventArgs.Empty);
                 Assert.False(File.Exists(path));
                 Assert.Equal("Duplicated Parameter Name", tree.SelectedNode.Tag);
+
+                tree.SelectedNode = tree.TopNode;
+                call(dl, "addRegisters_Click", null, EventArgs.Empty);
+                call(dl, "impersonateDevice_Click", new ToolStripMenuItem("Impersonate SPS-1500"), EventArgs.Empty);
+                Assert.Empty(current().variables);
                 t.Stop();
             }
             File.Delete(fn);
