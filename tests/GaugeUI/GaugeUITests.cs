@@ -143,33 +143,47 @@ namespace Tests.GaugeUI
             return (ushort)c;
         }
 
-        // Modbus RTU slave 1: function 3 reads and function 6 writes regs; a frame with a bad
-        // CRC gets no answer.
-        private void modbusPeer(SerialPort p, ushort[] regs)
+        // Modbus RTU slave 1: function 3 reads and functions 6 and 16 write regs; 1 reads and 15
+        // writes coils, two bytes a coil as the FSK boards answer; 17 reports id. A frame with a
+        // bad CRC gets no answer.
+        internal static void modbusPeer(SerialPort p, ushort[] regs, Func<bool> running, ushort[] coils = null, string id = "")
         {
-            byte[] f = new byte[8];
-            while (running)
+            byte[] f = new byte[300];
+            while (running())
             {
-                int n = 0;
-                while (n < 8 && running)
-                    try { n += p.Read(f, n, 8 - n); } catch (TimeoutException) { }
-                if (n < 8 || f[0] != 1 || crc(f, 6) != (f[6] | f[7] << 8))
+                int n = 0, len = 8;
+                while (n < len && running())
+                {
+                    try { n += p.Read(f, n, len - n); } catch (TimeoutException) { }
+                    if (n >= 2 && f[1] == 17)
+                        len = 4;
+                    else if (n >= 7 && f[1] >= 15)
+                        len = 9 + f[6];
+                }
+                if (n < len || f[0] != 1 || crc(f, len - 2) != (f[len - 2] | f[len - 1] << 8))
                     continue;
+                ushort[] bank = f[1] == 1 || f[1] == 15 ? coils : regs;
                 int a = f[2] << 8 | f[3], v = f[4] << 8 | f[5];
-                byte[] r = new byte[f[1] == 3 ? 5 + v * 2 : 8];
+                byte[] r = new byte[f[1] == 17 ? 5 + id.Length : f[1] == 1 || f[1] == 3 ? 5 + v * 2 : 8];
                 Array.Copy(f, r, 2);
-                if (f[1] == 3)
+                if (f[1] == 17)
+                {
+                    r[2] = (byte)id.Length;
+                    System.Text.Encoding.ASCII.GetBytes(id).CopyTo(r, 3);
+                }
+                else if (f[1] == 1 || f[1] == 3)
                 {
                     r[2] = (byte)(v * 2);
                     for (int i = 0; i < v; i++)
                     {
-                        r[3 + 2 * i] = (byte)(regs[a + i] >> 8);
-                        r[4 + 2 * i] = (byte)regs[a + i];
+                        r[3 + 2 * i] = (byte)(bank[a + i] >> 8);
+                        r[4 + 2 * i] = (byte)bank[a + i];
                     }
                 }
                 else
                 {
-                    regs[a] = (ushort)v;
+                    for (int i = 0; i < (f[1] == 6 ? 1 : v); i++)
+                        bank[a + i] = (ushort)(f[1] == 6 ? v : f[7 + 2 * i] << 8 | f[8 + 2 * i]);
                     Array.Copy(f, r, 6);
                 }
                 ushort c = crc(r, r.Length - 2);
@@ -196,7 +210,7 @@ namespace Tests.GaugeUI
             }
             using (SerialPort b = peerPort())
             {
-                Thread peer = start(() => modbusPeer(b, regs));
+                Thread peer = start(() => modbusPeer(b, regs, () => running));
                 // As the main window makes the tool's port for ScoutConfigForm.
                 SerialCommPort port = new SerialCommPort();
                 port.setCommString(string.Format("{0},{1}", name.ToLower(), "115200;N;8;1;None"));
