@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using MELDARA.Common;
+using MELDARA.CommonUI;
 using MELDARA.Gauge;
 using MELDARA.GaugeUI;
 
@@ -118,8 +119,9 @@ namespace DataWorks
                 return;
             RealTimeGaugeForm frm = new RealTimeGaugeForm();
             frm.setPortSetting(app.portManager, Tool.ComPortName, Tool.ComSettings, Tool.Name, Tool.ModBusAdd);
-            frm.Show(this);
+            // The scan reports to a progress box started on the form; the form shows once it closes.
             frm.beginScan(false);
+            FormUtils.ShowWithMeterOnTop(this, frm);
         }
 
         /// <summary>
