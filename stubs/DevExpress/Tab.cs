@@ -14,6 +14,8 @@ namespace DevExpress.XtraTab
         internal XtraTabControl owner;
         public bool PageVisible { get => visible; set { visible = value; owner?.sync(); } }
         public bool PageEnabled { get; set; } = true;
+        // Mono's TabControl lays out its tabs again when a page's text changes: done on its UI thread.
+        public override string Text { get => base.Text; set { if (owner != null && owner.InvokeRequired) owner.BeginInvoke((Action)(() => base.Text = value)); else base.Text = value; } }
     }
 
     public class TabPageChangedEventArgs : EventArgs { }
@@ -55,8 +57,10 @@ namespace DevExpress.XtraTab
             set => SelectedTabPage = value >= 0 && value < TabPages.Count ? TabPages[value] : null;
         }
 
+        // Readers' threads change pages too; Mono's tabs are cleared and re-added only on the UI thread.
         internal void sync()
         {
+            if (InvokeRequired) { BeginInvoke((Action)sync); return; }
             XtraTabPage sel = SelectedTabPage ?? wanted;
             var shown = TabPages.Where(p => p.PageVisible).ToArray();
             syncing = true;
