@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -10,6 +11,7 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using MELDARA.Gauge;
+using Tests.GaugeUI;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
@@ -80,6 +82,17 @@ namespace Tests.DataWorks
                 t.Stop();
             }
             return seen;
+        }
+
+        // Picks item i of the drop-down list by a click, as the user does.
+        static void pick(ComboBox list, int i)
+        {
+            list.DroppedDown = true;
+            Application.DoEvents();
+            System.Drawing.Point p = list.PointToScreen(new System.Drawing.Point(20, list.Height + list.ItemHeight * i + list.ItemHeight / 2 + 2));
+            Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit(10000);
+            for (int k = 0; k < 20 && list.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
+                Application.DoEvents();
         }
 
         static readonly Action<Form> close = f => f.Close();
@@ -252,14 +265,7 @@ namespace Tests.DataWorks
                     Assert.Equal(tools.Select(k => k.Name), tool.Items.Cast<string>());
                     int i = File.Exists("/usr/bin/xdotool") ? 2 : 0;
                     if (i > 0)
-                    {
-                        tool.DroppedDown = true;
-                        Application.DoEvents();
-                        System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height + tool.ItemHeight * i + tool.ItemHeight / 2 + 2));
-                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} click 1", p.X, p.Y)).WaitForExit(10000);
-                        for (int k = 0; k < 20 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
-                            Application.DoEvents();
-                    }
+                        pick(tool, i);
                     port.Text = tools[i].ComPortName = "/dev/ttyUSB7";
                     Assert.True(m.ValidateChildren());
                     SettingsManager back = new SettingsManager();
@@ -277,6 +283,66 @@ namespace Tests.DataWorks
                     Assert.Equal(new[] { "frmScout3000FirmwareUpload" }, answer(upload.PerformClick, close));
                 }
             });
+        }
+            // What ../shared/players/sps-board.py answers as an SPS-1500 over RTU: report ID, config
+        // coils, registers at the hold base (100) and the OEM base (200), the header FIFO.
+        static readonly Dictionary<string, string> sps = new Dictionary<string, string> {
+            { "17", "01110f4c53342e3132205350532d31353030" },
+            { "1", "0101264c020104006400c8810082018300840245110000000046110000000000000000000000000000" },
+            { "3/100", "01035099130803003200640064009902800832641e14040f1900070c05000085a20000117300009952001400000e100000002a006401f4012c0200028001e0011801f4025801d601400208029401ea00000001" },
+            { "3/200", "0103140001e240000030640000002b0003d0b3035503cb" },
+            { "24", "011800f7000305852101e2400010a8a80088880000000000000001e24".PadRight(502, '0') } };
+
+        static void spsPeer(SerialPort p)
+        {
+            byte[] f = new byte[8];
+            while (p.IsOpen)
+                try
+                {
+                    int n = 0;
+                    while (n < 2 || n < (f[1] == 17 ? 4 : f[1] == 24 ? 6 : 8))
+                        f[n++] = (byte)p.ReadByte();
+                    string hex = sps[f[1] == 3 ? "3/" + f[3] : f[1].ToString()];
+                    byte[] r = new byte[hex.Length / 2 + 2];
+                    for (int i = 0; i < r.Length - 2; i++)
+                        r[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+                    ushort c = GaugeUITests.crc(r, r.Length - 2);
+                    r[r.Length - 2] = (byte)c;
+                    r[r.Length - 1] = (byte)(c >> 8);
+                    p.Write(r, 0, r.Length);
+                }
+                catch (Exception) { }
+        }
+
+        // Job 6: Real-Time Gauges scans the tool's port behind a progress box (the connect prompt
+        // is hidden by the test before), then shows the SPS-1500 found there with its readings.
+        [Fact]
+        public void toolOnItsPortShowsInRealTimeGauges()
+        {
+            start();
+            string dev = "/dev/ttyUSBRT" + Guid.NewGuid().ToString("N").Substring(0, 6), peer = Path.GetFullPath(dev.Substring(5) + "P");
+            using (new PtyPair(dev, peer))
+            using (SerialPort p = new SerialPort(peer, 9600) { ReadTimeout = 300 })
+                withAppData(appData, delegate
+                {
+                    p.Open();
+                    new System.Threading.Thread(() => spsPeer(p)) { IsBackground = true }.Start();
+                    using (MainForm m = new MainForm())
+                    {
+                        m.Show();
+                        pick(all(m).OfType<ComboBox>().First(), 1);
+                        all(m).OfType<ComboBox>().ElementAt(1).Text = dev;
+                        Assert.True(m.ValidateChildren());
+                        GridView grid = null;
+                        string tab = null;
+                        Func<TabControl, bool> shown = t => t.TabPages.Count > 0 && (grid = (GridView)all(t).OfType<GridControl>().Single().MainView).RowCount > 0;
+                        Assert.Equal(new[] { "ProgressBox", "RealTimeGaugeForm" }, answer(all(m).OfType<Button>().Single(b => b.Text == "Real-Time Gauges").PerformClick,
+                            f => { if (!GaugeUITests.pump(() => !f.Visible, 40000)) f.Close(); },
+                            f => { TabControl t = all(f).OfType<TabControl>().Single(); GaugeUITests.pump(() => shown(t), 20000); tab = t.TabPages[0].Text; f.Close(); }));
+                        Assert.Equal("123456", tab);
+                        Assert.InRange((double)grid.GetRowCellValue(0, "CalculatedPressure"), 2500, 2501);
+                    }
+                });
         }
     }
 }

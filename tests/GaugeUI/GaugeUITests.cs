@@ -131,7 +131,7 @@ namespace Tests.GaugeUI
             }
         }
 
-        private static ushort crc(byte[] f, int len)
+        internal static ushort crc(byte[] f, int len)
         {
             int c = 0xFFFF;
             for (int i = 0; i < len; i++)
