@@ -45,10 +45,11 @@ namespace MELDARA.Gauge
 
         /// <summary>
         /// Redraws one series per enabled channel (inlet pressure and temperature when none are
-        /// set) and rebinds the grid to the run's points.
+        /// set) and rebinds the grid to the run's points, on the UI thread when a reader's thread asks.
         /// </summary>
         public void RefreshData()
         {
+            if (InvokeRequired) { BeginInvoke((Action)RefreshData); return; }
             chart1.Series.Clear();
             gcRawData.DataSource = null;
             if (gaugeRunManager == null)
