@@ -303,10 +303,7 @@ namespace Tests.DataWorks
                     byte[] r = new byte[hex.Length / 2 + 2];
                     for (int i = 0; i < r.Length - 2; i++)
                         r[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
-                    ushort c = GaugeUITests.crc(r, r.Length - 2);
-                    r[r.Length - 2] = (byte)c;
-                    r[r.Length - 1] = (byte)(c >> 8);
-                    p.Write(r, 0, r.Length);
+                    GaugeUITests.reply(p, r);
                 }
                 catch (Exception) { }
         }

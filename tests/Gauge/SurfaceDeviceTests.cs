@@ -44,9 +44,9 @@ namespace Tests.Gauge
             // zero delta ending the block. Frequencies are in mHz.
             byte[] mem = Enumerable.Repeat((byte)0xFF, 0x1400).Concat(new byte[] { 0x31, 0, 0, 0, 0, 10, 5, 0x37, 0xE8, 0x06, 0x42, 0x2C, 0x40,
                 0x30, 0, 10, 0x01, 0xD9, 0x05, 0xC0, 0, 0, 0, 0 }).Concat(Enumerable.Repeat((byte)0xFF, 1000)).ToArray();
-            string dev = "/dev/ttyUSB" + (9000 + new Random().Next(999)), peer = Path.GetTempFileName();
-            using (new PtyPair(dev, peer + "p"))
-            using (SerialPort p = new SerialPort(peer + "p", 115200) { ReadTimeout = 300 })
+            string dev = "/dev/ttyUSB" + (9000 + new Random().Next(999)), peer = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using (new PtyPair(dev, peer))
+            using (SerialPort p = new SerialPort(peer, 115200) { ReadTimeout = 300 })
             {
                 p.Open();
                 bool running = true;

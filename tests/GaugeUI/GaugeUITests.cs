@@ -133,7 +133,7 @@ namespace Tests.GaugeUI
             }
         }
 
-        internal static ushort crc(byte[] f, int len)
+        private static ushort crc(byte[] f, int len)
         {
             int c = 0xFFFF;
             for (int i = 0; i < len; i++)
@@ -188,11 +188,17 @@ namespace Tests.GaugeUI
                         bank[a + i] = (ushort)(f[1] == 6 ? v : f[7 + 2 * i] << 8 | f[8 + 2 * i]);
                     Array.Copy(f, r, 6);
                 }
-                ushort c = crc(r, r.Length - 2);
-                r[r.Length - 2] = (byte)c;
-                r[r.Length - 1] = (byte)(c >> 8);
-                p.Write(r, 0, r.Length);
+                reply(p, r);
             }
+        }
+
+        // Writes a Modbus RTU reply whose last two bytes are left for its CRC.
+        internal static void reply(SerialPort p, byte[] r)
+        {
+            ushort c = crc(r, r.Length - 2);
+            r[r.Length - 2] = (byte)c;
+            r[r.Length - 1] = (byte)(c >> 8);
+            p.Write(r, 0, r.Length);
         }
 
         // Job 9: the RCM settings (revision, map type, slave id, baud) are read from 0x5555,
