@@ -4,8 +4,9 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build DataWorks.slnx -nologo -v q || exit 1
 gcc -shared -fPIC -o tests/bin/ptyshim.so tests/pty/ptyshim.c -ldl || exit 1
-# The database tests use a private MariaDB server where one is installed.
-if command -v mariadbd >/dev/null; then dbenv=$(db/start-db.sh) || exit 1; eval "$dbenv"; fi
+# The database tests need a private MariaDB server.
+command -v mariadbd >/dev/null || { echo "MariaDB is not installed (mariadb-server)"; exit 1; }
+dbenv=$(db/start-db.sh) || exit 1; eval "$dbenv"
 export MONO_IOMAP=all LD_PRELOAD="$PWD/tests/bin/ptyshim.so"
 log=$PWD/tests/bin/xunit.log
 # A run that hangs gets Mono's thread dump (SIGQUIT) and is ended; the test left unfinished is named below.

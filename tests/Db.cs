@@ -1,23 +1,22 @@
 using System;
 using System.IO;
 using MELDARA.Common;
+using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// CalData and GRCOFFICE from the DSNs db/start-db.sh gives; false when there is no database.
+    /// CalData and GRCOFFICE from the DSNs db/start-db.sh gives; a test without them fails.
     /// </summary>
     internal static class Db
     {
-        internal static bool open()
+        internal static void open()
         {
             string dsn = Environment.GetEnvironmentVariable("DATAWORKS_CALDATA_DSN");
             log();
-            if (String.IsNullOrEmpty(dsn))
-                return false;
+            Assert.False(String.IsNullOrEmpty(dsn), "DATAWORKS_CALDATA_DSN is not set; run-tests.sh starts the database");
             add("CalData", dsn);
             add("GRCOFFICE", Environment.GetEnvironmentVariable("DATAWORKS_GRCOFFICE_DSN"));
-            return true;
         }
 
         internal static void log()

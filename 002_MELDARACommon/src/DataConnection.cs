@@ -260,9 +260,9 @@ namespace MELDARA.Common
         }
 
 
-        public bool insertIdentity(String sql, string idname, out int idvalue)
+        public bool insertIdentity(String sql, string idname, ref int idvalue)
         {
-            int lastId = idvalue = -1;
+            int lastId = -1;
             try
             {
                 this.valid = true;

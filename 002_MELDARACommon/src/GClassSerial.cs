@@ -84,7 +84,7 @@ namespace MELDARA.Common {
             insertString.AppendFormat("{0},{1},{2},'{3}','{4}','{5}','{6}')",
                                           dt, locationID, userID, quote(reason), quote(comments), quote(name), quote(valKey));
             DataConnection dbCon = DataConnections.getConnection(dbName);
-            bool success = dbCon.insertIdentity(insertString.ToString(), "id", out this.id);
+            bool success = dbCon.insertIdentity(insertString.ToString(), "id", ref this.id);
             if (success) {
                 insertString.Clear();
                 insertString.AppendFormat("update GClassSerial set Blobvalue = ? where id = {0}", this.id);

@@ -78,8 +78,7 @@ namespace Tests.Cal
         [Fact]
         public void batchIsStoredAndLoadedBack()
         {
-            if (!Db.open())
-                return;
+            Db.open();
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper(), gt = "QTD-" + tag, sn = "SN" + tag;
             string row = "Insert into CalTimes (GaugeType,PressureLevel,TempLevel,PressController,Seq,ValueType,Value,Time,GroupType,StepType) values ('" + gt + "','5K','150C',";
             Db.exec("CalData", row + "'',1,'T',25,60,'','Calibration')");

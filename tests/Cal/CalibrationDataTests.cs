@@ -86,8 +86,7 @@ namespace Tests.Cal
         [InlineData(CalibrationData.CalibrationTypes.Original)]
         public void calibrationIsStoredAndLoadedBack(CalibrationData.CalibrationTypes type)
         {
-            if (!Db.open())
-                return;
+            Db.open();
             CalibrationData cal = grid(type, pfs.Length);
             Assert.True(cal.generateCoefficients());
             cal.setGaugeModel("QTD");

@@ -44,8 +44,7 @@ namespace Tests.Cal
         [Fact]
         public void controllersTableLoadsByLocation()
         {
-            if (!Db.open())
-                return;
+            Db.open();
             string loc = "L" + Guid.NewGuid().ToString("N").Substring(0, 8);
             string row = "Insert into Controllers (Location,Type,Model,SerialNumber,Comm,Config,Name,Enabled,IsModbus,ModbusAddress,Multiplier,MinSetPoint) values ('" + loc + "',";
             Db.exec("CalData", row + "'Pressure','PPCH','1234-B','COM5','','','Y','N',0,1,14.7)");

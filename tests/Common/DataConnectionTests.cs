@@ -5,21 +5,19 @@ using Xunit;
 namespace Tests.Common
 {
     /// <summary>
-    /// Runs against the MariaDB server that db/start-db.sh starts (DATAWORKS_CALDATA_DSN); without it
-    /// there is no database and the test has nothing to check.
+    /// Runs against the MariaDB server that db/start-db.sh starts (DATAWORKS_CALDATA_DSN).
     /// </summary>
     public class DataConnectionTests
     {
         [Fact]
         public void rowIsStoredAndReadBack()
         {
-            if (!Db.open())
-                return;
+            Db.open();
             DataConnection dc = DataConnections.getConnection("CalData");
             string sn = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            int id1, id2;
-            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", out id1);
-            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',80,100)", "batteryPackID", out id2);
+            int id1 = 0, id2 = 0;
+            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", ref id1);
+            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',80,100)", "batteryPackID", ref id2);
             Assert.Equal(id1 + 1, id2);
             Assert.Equal(2, dc.getCount("BatteryPack", "BatterySN='" + sn + "'"));
             DCDataSet ds = dc.openCursor("Select [BatteryPackID],[BatterySN] from BatteryPack where BatteryPackID=" + id2);

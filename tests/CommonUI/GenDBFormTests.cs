@@ -15,12 +15,11 @@ namespace Tests.CommonUI
         [Fact]
         public void changedColumnsAreWrittenBack()
         {
-            if (!Db.open())
-                return;
+            Db.open();
             DataConnection dc = DataConnections.getConnection("CalData");
             string sn = "G" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            int id;
-            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", out id);
+            int id = 0;
+            dc.insertIdentity("Insert into BatteryPack ([BatterySN],[RemainingLife],[maxBatteryLife]) values ('" + sn + "',90,100)", "batteryPackID", ref id);
             using (GenDBForm f = new GenDBForm())
             {
                 f.setDataConnection("CalData");

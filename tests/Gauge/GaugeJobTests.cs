@@ -50,8 +50,7 @@ namespace Tests.Gauge
         [Fact]
         public void runWithPointsIsStoredAndReadBack()
         {
-            if (!Db.open())
-                return;
+            Db.open();
             string sn = "R" + Guid.NewGuid().ToString("N").Substring(0, 8);
             DateTime t0 = new DateTime(2024, 5, 6, 7, 8, 9);
             GaugeRunMgr r = new GaugeRunMgr { gaugeSN = sn, gaugeType = "DEMO", dataType = "C", started = t0 };
@@ -126,8 +125,6 @@ namespace Tests.Gauge
             Assert.Equal(b, s.composeConfigCoils());
         }
 
-        static bool winPaths = Path.DirectorySeparatorChar == '\\' || !String.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_IOMAP"));
-
         static string tempDir()
         {
             string d = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -140,8 +137,6 @@ namespace Tests.Gauge
         [Fact]
         public void calibrationFileAndRawRunsAreLoaded()
         {
-            if (!winPaths)
-                return;
             Db.log();
             string d = tempDir();
             File.WriteAllLines(Path.Combine(d, "12345.egc"), new[] { "GaugeSN=12345", "SensorName=12345I", "Model=ESP-1500", "PFreqMult=2", "End" });
@@ -167,8 +162,6 @@ namespace Tests.Gauge
         [Fact]
         public void memConfigReadsHeaderFile()
         {
-            if (!winPaths)
-                return;
             string d = tempDir();
             byte[] b = new byte[60 * 31];
             put(b, 31, 4, (byte)'W', (byte)'e', (byte)'l', (byte)'l');

@@ -608,7 +608,7 @@ namespace MELDARA.Cal
                 sqlText(CalibSN), sqlText(CalibPathName), ToolType, NoPrAuditPts, NoTeAuditPts, TableRevision, 
                 CalibRevision, asciiFlag ? "Y" : "N" );
             return DataConnections.getConnection(dbName).insertIdentity(audit.ToString() ,
-                "AuditHdrID", out auditHdrID);
+                "AuditHdrID", ref auditHdrID);
         }
 
         /// <summary>

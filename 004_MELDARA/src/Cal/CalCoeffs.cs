@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MELDARA.Common;
+using MELDARA.Gauge;
 
 namespace MELDARA.Cal
 {
@@ -47,7 +48,7 @@ namespace MELDARA.Cal
 
         public void insert()
         {
-            CalDB.exec("Insert into CalCoeffs (CalHdrID,Type,Seq,Temperature,TempFreq,TempFreqAdj,TempFreqAvg,CalibTemp,TC0,TC1,C0,C1,C2,C3,C4,C5,C6,C7) " +
+            BaseGauge.dbExec("CalData", "Insert into CalCoeffs (CalHdrID,Type,Seq,Temperature,TempFreq,TempFreqAdj,TempFreqAvg,CalibTemp,TC0,TC1,C0,C1,C2,C3,C4,C5,C6,C7) " +
                 "values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)", calHdrID, type, seq, temperature, tempFreq, tempFreqAdj, tempFreqAvg, calibTemp,
                 tc[0], tc[1], coeffs[0], coeffs[1], coeffs[2], coeffs[3], coeffs[4], coeffs[5], coeffs[6], coeffs[7]);
         }

@@ -589,7 +589,7 @@ namespace MELDARA.Cal
                         sb.AppendFormat("{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10},'{11}')",
                                 calBatchID, g.gaugeID, sqlText(g.SerialNumber), sqlText(g.DefaultComm), g.processID, sqlText(g.position),g.autoConfig?'Y':'N',
                                 sqlText(g.tempSrc),sqlText(g.workOrder),sqlText(g.Comment),g.ambientPressOffset,sqlText(g.pressSrc));
-                        dc.insertIdentity(sb.ToString(), "CalBatchDtlID", out g.calBatchDtlID);
+                        dc.insertIdentity(sb.ToString(), "CalBatchDtlID", ref g.calBatchDtlID);
                     }
                     else
                     {
@@ -821,7 +821,7 @@ namespace MELDARA.Cal
             sb.Append(")");
             // insertIdentity fills calBatchID, which the detail, step and extra rows below need,
             // so those follow the header insert.
-            dc.insertIdentity(sb.ToString(), "CalBatchID", out calBatchID);
+            dc.insertIdentity(sb.ToString(), "CalBatchID", ref calBatchID);
 
             foreach (BaseGauge g in gauges)
             {
@@ -837,7 +837,7 @@ namespace MELDARA.Cal
                 sb.AppendFormat("{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10})",
                         calBatchID, g.gaugeID, sqlText(g.SerialNumber), sqlText(g.DefaultComm), g.processID, sqlText(g.position),g.autoConfig?'Y':'N',
                         sqlText(g.tempSrc),sqlText(g.workOrder),sqlText(g.Comment),g.ambientPressOffset);
-                dc.insertIdentity(sb.ToString(), "CalBatchDtlID", out g.calBatchDtlID);
+                dc.insertIdentity(sb.ToString(), "CalBatchDtlID", ref g.calBatchDtlID);
             }
             if (calTimes != null)
             {
@@ -977,7 +977,7 @@ namespace MELDARA.Cal
             sb.Append("Insert into CalBatchSteps ( CalBatchID, TempPoint, GroupType, Seq, ValueType,Value,Time, StepType, Enabled ) Values (");
             // Enabled is stored as the inverse of disabled, with Y for enabled.
             sb.AppendFormat("{0},'{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}' )", calBatchID, step.tempPoint, sqlText(step.groupType), step.seq, sqlText(step.valueType), step.value, step.time, sqlText(step.stepType), step.disabled ? "N" : "Y");
-            dc.insertIdentity(sb.ToString(), "CalBatchStepsID", out step.calBatchStepsID);
+            dc.insertIdentity(sb.ToString(), "CalBatchStepsID", ref step.calBatchStepsID);
         }
 
         /// <summary>

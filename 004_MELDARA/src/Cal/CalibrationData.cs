@@ -916,15 +916,16 @@ namespace MELDARA.Cal
             List<object> vals = hdrValues();
             if (calHdrID <= 0)
             {
-                calHdrID = CalDB.insert(string.Format("Insert into CalHdr ({0}) values ({1})", hdrCols,
+                calHdrID = BaseGauge.dbInsert("CalData", string.Format("Insert into CalHdr ({0}) values ({1})", hdrCols,
                     string.Join(",", Enumerable.Repeat("?", vals.Count))), vals.ToArray());
+                if (calHdrID <= 0) return false;
             }
             else
             {
                 vals.Add(calHdrID);
-                CalDB.exec(string.Format("Update CalHdr set {0}=? where CalHdrID=?", hdrCols.Replace(",", "=?,")), vals.ToArray());
+                BaseGauge.dbExec("CalData", string.Format("Update CalHdr set {0}=? where CalHdrID=?", hdrCols.Replace(",", "=?,")), vals.ToArray());
             }
-            CalDB.exec("Delete from CalCoeffs where CalHdrID=?", calHdrID);
+            BaseGauge.dbExec("CalData", "Delete from CalCoeffs where CalHdrID=?", calHdrID);
             CalCoeffs c = new CalCoeffs();
             c.calHdrID = calHdrID;
             c.type = "T";
@@ -964,7 +965,7 @@ namespace MELDARA.Cal
         /// </summary>
         public bool updateCalDataPoints(int hdrID, string type, CalibrationPoint[,] points, int noPr, int noTe)
         {
-            CalDB.exec("Delete from CalPoints where CalHdrID=? and Type=?", hdrID, type);
+            BaseGauge.dbExec("CalData", "Delete from CalPoints where CalHdrID=? and Type=?", hdrID, type);
             if (points == null) return true;
             int seq = 0;
             for (int i = 0; i < noPr && i < points.GetLength(0); i++)
@@ -988,12 +989,12 @@ namespace MELDARA.Cal
         {
             if (hdrID <= 0)
             {
-                DCDataSet last = CalDB.query("Select max(CalHdrID) from CalHdr where SensorID=?", sensorID);
+                DCDataSet last = BaseGauge.dbQuery("CalData", "Select max(CalHdrID) from CalHdr where SensorID=?", sensorID);
                 if (last.Read()) hdrID = last.GetInt32(0);
                 last.Close();
                 if (hdrID <= 0) return false;
             }
-            DCDataSet ds = CalDB.query(string.Format("Select {0} from CalHdr where CalHdrID=?", hdrCols), hdrID);
+            DCDataSet ds = BaseGauge.dbQuery("CalData", string.Format("Select {0} from CalHdr where CalHdrID=?", hdrCols), hdrID);
             bool found = ds.Read();
             if (found)
             {
@@ -1105,7 +1106,7 @@ namespace MELDARA.Cal
         public void getDateFromDB()
         {
             if (calHdrID <= 0) return;
-            DCDataSet ds = CalDB.query("Select CalDate from CalHdr where CalHdrID=?", calHdrID);
+            DCDataSet ds = BaseGauge.dbQuery("CalData", "Select CalDate from CalHdr where CalHdrID=?", calHdrID);
             if (ds.Read()) calDate = ds.GetDateTime(0);
             ds.Close();
         }

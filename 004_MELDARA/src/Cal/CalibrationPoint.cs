@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MELDARA.Common;
+using MELDARA.Gauge;
 
 namespace MELDARA.Cal
 {
@@ -51,7 +52,7 @@ namespace MELDARA.Cal
 
         public void insert(int calHdrID, string type, int seq)
         {
-            CalDB.exec("Insert into CalPoints (CalHdrID,Type,Seq,PrIdx,TeIdx,ExtPressure,PressFreq,PressCalc,PressError,ExtTemp,TempFreq,TempCalc,TempError,RawDataDtlID,RunIdx) " +
+            BaseGauge.dbExec("CalData", "Insert into CalPoints (CalHdrID,Type,Seq,PrIdx,TeIdx,ExtPressure,PressFreq,PressCalc,PressError,ExtTemp,TempFreq,TempCalc,TempError,RawDataDtlID,RunIdx) " +
                 "values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)", calHdrID, type, seq, prIdx, teIdx, extPressure, pressFreq, pressCalc,
                 pressError, extTemp, tempFreq, tempCalc, tempError, rawDataDtlID, runidx);
         }

@@ -1,5 +1,6 @@
 using System;
 using MELDARA.Common;
+using MELDARA.Gauge;
 
 namespace MELDARA.Cal
 {
@@ -128,10 +129,10 @@ namespace MELDARA.Cal
         {
             if (calBatchStepsID <= 0) return false;
             dtLastUpdate = DateTime.Now;
-            return CalDB.exec("Update CalBatchSteps set Enabled=?,Started=?,Ended=?,StartEstimate=?,EndEstimate=?,Paused=?,Restart=?," +
+            return BaseGauge.dbExec("CalData", "Update CalBatchSteps set Enabled=?,Started=?,Ended=?,StartEstimate=?,EndEstimate=?,Paused=?,Restart=?," +
                 "LastAdj=?,LastUpdate=?,PausedReason=?,Elapsed=? where CalBatchStepsID=?", disabled ? "N" : "Y", dtStarted, dtEnded,
                 dtStartEstimate, dtEndEstimate, dtPaused, dtRestart, dtLastAdj, dtLastUpdate, pausedReason.ToString(),
-                tsMinutes.TotalMinutes, calBatchStepsID);
+                tsMinutes.TotalMinutes, calBatchStepsID) >= 0;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MELDARA.Common;
+using MELDARA.Gauge;
 
 namespace MELDARA.Cal
 {
@@ -30,7 +31,7 @@ namespace MELDARA.Cal
             processPress = pp;
             processTemp = pt;
             schedule.Clear();
-            DCDataSet ds = CalDB.query("Select TempPoint,GroupType,Seq,ValueType,Value,Time,StepType,PressController from CalTimes " +
+            DCDataSet ds = BaseGauge.dbQuery("CalData", "Select TempPoint,GroupType,Seq,ValueType,Value,Time,StepType,PressController from CalTimes " +
                 "where GaugeType=? and PressureLevel=? and TempLevel=? order by Seq", gt, pp, pt);
             while (ds.Read())
             {
@@ -157,7 +158,7 @@ namespace MELDARA.Cal
         public void refreshSteps(int calBatchID)
         {
             allSteps = new List<CalibrationStep>();
-            DCDataSet ds = CalDB.query("Select CalBatchStepsID,TempPoint,GroupType,Seq,ValueType,Value,Time,StepType,Enabled,Started,Ended," +
+            DCDataSet ds = BaseGauge.dbQuery("CalData", "Select CalBatchStepsID,TempPoint,GroupType,Seq,ValueType,Value,Time,StepType,Enabled,Started,Ended," +
                 "Paused,Restart,LastAdj,LastUpdate,PausedReason,Elapsed from CalBatchSteps where CalBatchID=? order by Seq", calBatchID);
             while (ds.Read())
             {

@@ -1,5 +1,6 @@
 using System;
 using MELDARA.Common;
+using MELDARA.Gauge;
 
 namespace MELDARA.Cal
 {
@@ -18,7 +19,7 @@ namespace MELDARA.Cal
         public static ControllerNIST getByControllerById(int controllerID)
         {
             ControllerNIST ret = null;
-            DCDataSet ds = CalDB.query("Select ControllerNISTID,ControllerID,Certificate,CalibrationDate,DueDate from ControllerNIST " +
+            DCDataSet ds = BaseGauge.dbQuery("CalData", "Select ControllerNISTID,ControllerID,Certificate,CalibrationDate,DueDate from ControllerNIST " +
                 "where ControllerID=? order by CalibrationDate desc", controllerID);
             if (ds.Read())
             {

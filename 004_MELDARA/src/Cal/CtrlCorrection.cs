@@ -77,7 +77,7 @@ namespace MELDARA.Cal {
         isBaseGauge);
       // Detail rows are written only after the header insert returns its identity, because each
       // detail needs the new ctrlCorrectionID.
-      bool result = conn.insertIdentity(sql.ToString(), "ctrlCorrectionID",out this.ctrlCorrectionID);
+      bool result = conn.insertIdentity(sql.ToString(), "ctrlCorrectionID",ref this.ctrlCorrectionID);
       if (result) {
         foreach (CtrlCorrectionDtl dtl in details) {
           dtl.ctrlCorrectionID = this.ctrlCorrectionID;

@@ -55,7 +55,7 @@ namespace MELDARA.Cal
             sql.Append("([CtrlCorrectionID],[x],[y]) ");
             sql.Append("values ( ");
             sql.AppendFormat("{0},{1},{2})", ctrlCorrectionID, x, y);
-            return MELDARA.Common.DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "ctrlCorrectionDtlID", out ctrlCorrectionDtlID);
+            return MELDARA.Common.DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "ctrlCorrectionDtlID", ref ctrlCorrectionDtlID);
         }
         /// <summary>
         /// Rows are matched on ctrlCorrectionDtlID, so the point needs an ID from insert or

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using MELDARA.Common;
 
-namespace MELDARA.Comm { }
-
 namespace MELDARA.Cal
 {
     /// <summary>

@@ -325,7 +325,8 @@ namespace MELDARA.Gauge
         #region database
         /// <summary>
         /// Command on a new open connection of the named database. Values are passed as
-        /// parameters in place of the ? markers of sql (named @pN for SQL Server).
+        /// parameters in place of the ? markers of sql (named @pN for SQL Server); null and
+        /// DateTime.MinValue or MaxValue go in as NULL.
         /// </summary>
         internal static DbCommand dbCommand(string db, string sql, object[] values)
         {
@@ -345,7 +346,9 @@ namespace MELDARA.Gauge
                 }
                 DbParameter p = cmd.CreateParameter();
                 p.ParameterName = "@p" + n;
-                p.Value = values[n] ?? DBNull.Value;
+                object v = values[n];
+                if (v is DateTime && ((DateTime)v == DateTime.MinValue || (DateTime)v == DateTime.MaxValue)) v = null;
+                p.Value = v is char ? v.ToString() : v ?? DBNull.Value;
                 cmd.Parameters.Add(p);
                 sb.Append(named ? p.ParameterName : "?");
                 n++;

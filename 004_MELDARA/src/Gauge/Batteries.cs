@@ -157,7 +157,7 @@ namespace MELDARA.Gauge
             // the text.
             sql.AppendFormat("values ({0},'{1}',{2},{3},{4},{5})", batteryPackID, DataConnection.GetDateString(dt), maxTemp, power, duration, tool);
 
-            return DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "batteryUsageID", out batteryUsageID);
+            return DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "batteryUsageID", ref batteryUsageID);
         }
 
         public Boolean update()

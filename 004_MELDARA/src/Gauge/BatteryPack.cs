@@ -111,7 +111,7 @@ namespace MELDARA.Gauge
             (serialNumber ?? "").Replace("'", "''"), lastChange, remainingLife, maxBatteryLife);
 
          // insertIdentity writes the new identity into batteryPackID.
-         return DataConnections.getConnection(dbName).insertIdentity(query.ToString(), "batteryPackID", out batteryPackID);
+         return DataConnections.getConnection(dbName).insertIdentity(query.ToString(), "batteryPackID", ref batteryPackID);
       }
 
       public bool update()

@@ -36,7 +36,7 @@ namespace MELDARA.Gauge
             sqlStr.Append("values ( ");
             sqlStr.AppendFormat("{0},{1},'{2}','{3}')", 
                 linkType, linkKey, linkKeyDt, escapedContent());
-            return DataConnections.getConnection(GaugeAnotation.dbName).insertIdentity(sqlStr.ToString(),"GaugeAnotationsID", out gaugeAnotationsID);
+            return DataConnections.getConnection(GaugeAnotation.dbName).insertIdentity(sqlStr.ToString(),"GaugeAnotationsID", ref gaugeAnotationsID);
         }
         public Boolean update()
         {

@@ -28,17 +28,12 @@ namespace MELDARA.Gauge
             source = rs.GetStringTrimmed(11); tempSrc = rs.GetStringTrimmed(12); path = rs.GetStringTrimmed(13); pointCount = rs.GetInt32(14);
         }
 
-        static object date(DateTime d)
-        {
-            return d == DateTime.MinValue ? (object)DBNull.Value : d;
-        }
-
         /// <summary>
         /// Inserts the row (setting gaugeRunID) or updates it.
         /// </summary>
         public bool updateRun()
         {
-            List<object> v = new List<object> { gaugeID, gaugeSN, gaugeType, calBatchDtlID, calDataID, wellID, date(started), date(ended),
+            List<object> v = new List<object> { gaugeID, gaugeSN, gaugeType, calBatchDtlID, calDataID, wellID, started, ended,
                 dataType, pointType, source, tempSrc, path, pointCount };
             string cols = dbColumns.Substring(dbColumns.IndexOf(',') + 1);
             if (gaugeRunID <= 0)

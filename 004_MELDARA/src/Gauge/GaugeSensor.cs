@@ -117,7 +117,7 @@ namespace MELDARA.Gauge
             // writes it unquoted.
             sb.AppendFormat("{0},'{1}','{2}','{3}','{4}','{5}',{6},'{7}',{8},'{9}','{10}','{11}')",
                 gaugeID, sqlText(gaugeSN), sqlText(sensorName), sqlText(sensorSN), sqlText(firmware), sqlText(firmwareDate), inProcessID, sqlText(pCB_SN), calHdrID, sqlText(transducer), tempRange, sqlText(operatorName));
-            return DataConnections.getConnection(dbName).insertIdentity(sb.ToString(), "sensorID", out sensorID);
+            return DataConnections.getConnection(dbName).insertIdentity(sb.ToString(), "sensorID", ref sensorID);
         }
 
         public bool update()

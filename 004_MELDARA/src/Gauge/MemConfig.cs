@@ -2018,7 +2018,7 @@ using System.IO;
                         (headerDefinition[i] ?? "").Replace("'", "''"),
                         (headerText[i] ?? "").Replace("'", "''"));
 
-                    gdb.insertIdentity(sb.ToString(), "GaugeRunHdrID", out num);
+                    gdb.insertIdentity(sb.ToString(), "GaugeRunHdrID", ref num);
                 }
             }
             catch (Exception)

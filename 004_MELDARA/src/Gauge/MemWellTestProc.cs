@@ -831,7 +831,7 @@ namespace MELDARA.Gauge
                 builder.Append("([WellTestProcID],[seq],[itime],[sampleRate]) ");
                 builder.Append("values ( ");
                 builder.AppendFormat("{0},{1},{2},{3})", new object[] { this.wellTestProcID, i, this.time[i], this.sampleRate[i] });
-                if (!DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcDtlID", out identity))
+                if (!DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcDtlID", ref identity))
                 {
                     flag = false;
                 }
@@ -863,7 +863,7 @@ namespace MELDARA.Gauge
             builder.Append("([ProcName],[totalSamples],[totalTime],[GaugeRunID],[GaugeID],[loaded]) ");
             builder.Append("values ( ");
             builder.AppendFormat("'{0}',{1},{2},{3},{4},'{5}')", new object[] { this.procName.Replace("'", "''"), this.totalSamples, this.totalTime, this.gaugeRunID, this.gaugeID, DataConnection.GetDateString(this.loaded) });
-            return DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcID", out this.wellTestProcID);
+            return DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcID", ref this.wellTestProcID);
         }
 
         public bool update()

@@ -55,7 +55,7 @@ namespace MELDARA.Gauge
       sqlString.Append("values ( ");
       sqlString.AppendFormat("{0},{1},'{2}','{3}','{4}')", latitude, longitude, sqlEscape(owner), sqlEscape(description), sqlEscape(type));
 
-      return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", out wellID);
+      return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", ref wellID);
     }//end insert 
 
     /// <summary>

@@ -56,7 +56,7 @@ namespace MELDARA.Gauge
       sqlString.Append("values ( ");
       sqlString.AppendFormat("{0},{1},{2},{3},{4})",gaugeID,dT,depth,extTemp,extPressure);
 
-      return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", out wellID);
+      return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", ref wellID);
     }//end insert 
 
     /// <summary>
