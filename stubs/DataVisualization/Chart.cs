@@ -268,7 +268,14 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 if (doc == null)
                 {
                     doc = new PrintDocument();
-                    doc.PrintPage += (s, e) => chart.draw(e.Graphics, e.MarginBounds);
+                    // Mono's printer graphics place text in points whatever the page unit, so the
+                    // page is drawn in points (the margins are in hundredths of an inch).
+                    doc.PrintPage += (s, e) =>
+                    {
+                        e.Graphics.PageUnit = GraphicsUnit.Point;
+                        Rectangle m = e.MarginBounds;
+                        chart.draw(e.Graphics, Rectangle.Round(new RectangleF(m.X * 0.72f, m.Y * 0.72f, m.Width * 0.72f, m.Height * 0.72f)));
+                    };
                 }
                 return doc;
             }
