@@ -95,7 +95,9 @@ namespace DevExpress.XtraEditors
             }
         }
 
-        public override string Text { get => base.Text; set { base.Text = value; if (inText) return; inText = true; ValidateEditText(); inText = false; } }
+        // Mono marks its own sets as changing text and clears the mark on the text box's change event, which a
+        // set to the same text never raises: the mark is cleared here, or the user's next keystroke is not seen as an edit.
+        public override string Text { get => base.Text; set { base.Text = value; if (inText) return; inText = true; ValidateEditText(); inText = false; ChangingText = false; } }
         static int scale(decimal d) => (decimal.GetBits(d)[3] >> 16) & 0xFF;
 
         void apply()

@@ -57,18 +57,19 @@ namespace DevExpress.XtraTab
             set => SelectedTabPage = value >= 0 && value < TabPages.Count ? TabPages[value] : null;
         }
 
-        // Readers' threads change pages too; Mono's tabs are cleared and re-added only on the UI thread.
+        // Readers' threads change pages too; Mono's tabs change only on the UI thread. Pages that stay are
+        // left in place: removing the page that holds the focus makes Mono select inside an empty control.
         internal void sync()
         {
             if (InvokeRequired) { BeginInvoke((Action)sync); return; }
             XtraTabPage sel = SelectedTabPage ?? wanted;
             var shown = TabPages.Where(p => p.PageVisible).ToArray();
             syncing = true;
-            if (!shown.SequenceEqual(base.TabPages.Cast<TabPage>()))
-            {
-                base.TabPages.Clear();
-                base.TabPages.AddRange(shown);
-            }
+            foreach (TabPage p in base.TabPages.Cast<TabPage>().Except(shown).ToList())
+                base.TabPages.Remove(p);
+            for (int i = 0; i < shown.Length; i++)
+                if (i == base.TabPages.Count || base.TabPages[i] != shown[i])
+                    base.TabPages.Insert(i, shown[i]);
             if (sel != null && shown.Contains(sel)) SelectedTab = sel;
             syncing = false;
             changed();

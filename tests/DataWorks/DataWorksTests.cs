@@ -290,22 +290,87 @@ namespace Tests.DataWorks
             { "3/200", "0103140001e240000030640000002b0003d0b3035503cb" },
             { "24", "011800f7000305852101e2400010a8a80088880000000000000001e24".PadRight(502, '0') } };
 
-        static void spsPeer(SerialPort p)
+        // Writes of coils (15) and registers (16) are echoed and kept in the board's replies; a
+        // register read inside a block is answered from it, others read as zero.
+        static void spsPeer(SerialPort p, Dictionary<string, string> board = null)
         {
-            byte[] f = new byte[8];
+            board = board ?? new Dictionary<string, string>(sps);
+            byte[] f = new byte[300];
             while (p.IsOpen)
                 try
                 {
                     int n = 0;
-                    while (n < 2 || n < (f[1] == 17 ? 4 : f[1] == 24 ? 6 : 8))
+                    while (n < 2 || n < (f[1] == 17 ? 4 : f[1] == 24 ? 6 : f[1] < 15 || n < 7 ? 8 : 9 + f[6]))
                         f[n++] = (byte)p.ReadByte();
-                    string hex = sps[f[1] == 3 ? "3/" + f[3] : f[1].ToString()];
+                    string key = f[1] == 3 || f[1] == 16 ? "3/" + f[3] : f[1] == 15 ? "1" : f[1].ToString(), hex;
+                    if (!board.TryGetValue(key, out hex))
+                    {
+                        Func<string, int> at = k => int.Parse(k.Substring(2));
+                        string block = board.Keys.FirstOrDefault(k => k.StartsWith("3/") && f[3] > at(k) && f[3] < at(k) + (board[k].Length - 6) / 4);
+                        hex = "0103" + (2 * f[5]).ToString("x2") + (block == null ? new string('0', 4 * f[5]) : board[block].Substring(6 + 4 * (f[3] - at(block)), 4 * f[5]));
+                    }
+                    if (f[1] >= 15 && f[1] <= 16)
+                    {
+                        board[key] = hex.Substring(0, 6) + BitConverter.ToString(f, 7, f[6]).Replace("-", "") + hex.Substring(6 + 2 * f[6]);
+                        hex = BitConverter.ToString(f, 0, 6).Replace("-", "");
+                    }
                     byte[] r = new byte[hex.Length / 2 + 2];
                     for (int i = 0; i < r.Length - 2; i++)
                         r[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
                     GaugeUITests.reply(p, r);
                 }
                 catch (Exception) { }
+        }
+
+        // Job 7: SPS Configuration (Serial) from the main window: Max Baud raised in its Ctrl Reg
+        // cell and sent with the focus left there while the live pages are taken out and put back;
+        // the board gets it, the screen reads it back and the first new poll shows on the pages.
+        [Fact]
+        public void toolSettingsEditedInACellAreSentAndReadBack()
+        {
+            start();
+            string dev = "/dev/ttyUSBCF" + Guid.NewGuid().ToString("N").Substring(0, 6), peer = Path.GetFullPath(dev.Substring(5) + "P");
+            Dictionary<string, string> board = new Dictionary<string, string>(sps);
+            bool focused = false;
+            string baud = null, live = null;
+            using (new PtyPair(dev, peer))
+            using (SerialPort p = new SerialPort(peer, 9600) { ReadTimeout = 300 })
+                withAppData(appData, delegate
+                {
+                    p.Open();
+                    new System.Threading.Thread(() => spsPeer(p, board)) { IsBackground = true }.Start();
+                    using (MainForm m = new MainForm())
+                    {
+                        m.Show();
+                        all(m).OfType<ComboBox>().First().SelectedIndex = 1;
+                        all(m).OfType<ComboBox>().ElementAt(1).Text = dev;
+                        Assert.True(m.ValidateChildren());
+                        Action<Form> wait = f => { };
+                        // The form is answered while it loads and used once its live page shows: the next
+                        // ticks answer the dialogs it opens.
+                        Assert.Equal(new[] { "SPSConfigForm", "ProgressBox", "MessageBoxForm", "ProgressBox" }, answer(all(m).OfType<Button>().Single(b => b.Text == "SPS Configuration (Serial)").PerformClick, f => f.Shown += delegate
+                        {
+                            GridControl grid = (GridControl)all(f).Single(c => c.Name == "gridCtrlReg");
+                            GridView view = (GridView)grid.MainView;
+                            TabControl tabs = all(f).OfType<TabControl>().Single();
+                            Func<string, string> tab = text => tabs.TabPages.Cast<TabPage>().Select(t => t.Text).FirstOrDefault(t => t.Contains(text));
+                            GaugeUITests.pump(() => tab("-Real-Time") != null);
+                            int row = Enumerable.Range(0, view.RowCount).Single(r => (string)view.GetRowCellValue(r, "Description") == "Max Baud");
+                            grid.CurrentCell = grid[grid.Columns.Cast<DataGridViewColumn>().Single(c => c.DataPropertyName == "Data").Index, row];
+                            view.ShowEditor();
+                            grid.Controls.OfType<SpinEdit>().Single().UpButton();
+                            focused = grid.ContainsFocus;
+                            toolbar(f, "Send To Unit");
+                            GaugeUITests.pump(() => (live = tab("-Point")) != null);
+                            baud = (string)view.GetRowCellValue(row, "Data");
+                            f.Close();
+                        }, wait, f => all(f).OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick(), wait, close));
+                    }
+                });
+            Assert.True(focused);
+            Assert.Equal("0903", board["3/100"].Substring(10, 4)); // Max Baud, Min Baud
+            Assert.Equal("9", baud);
+            Assert.Equal("Real Time Waiting On Gauge Data-Point 1 of 2", live);
         }
 
         // Job 6: Real-Time Gauges scans the tool's port behind a progress box (the connect prompt
