@@ -84,6 +84,17 @@ namespace Tests.DataWorks
             return seen;
         }
 
+        // Keys typed by xdotool into the control, as a user would, until done.
+        static void keys(Control c, string keys, Func<bool> done)
+        {
+            c.Focus();
+            Application.DoEvents();
+            System.Drawing.Point p = c.PointToScreen(new System.Drawing.Point(20, c.Height / 2));
+            Process.Start("xdotool", string.Format("mousemove --sync {0} {1} key {2}", p.X, p.Y, keys)).WaitForExit(10000);
+            for (int k = 0; k < 50 && !done(); k++, System.Threading.Thread.Sleep(10))
+                Application.DoEvents();
+        }
+
         static readonly Action<Form> close = f => f.Close();
         static Action<Form> prompt(bool tick, bool ok) => f =>
         {
@@ -169,7 +180,7 @@ namespace Tests.DataWorks
         }
 
         // Job 4: a .gicc file loaded into the form (connect prompt refused: no device read), one
-        // field edited and saved: the same image with that field changed.
+        // field typed and saved: the same image with that field changed.
         [Fact]
         public void gicConfigFileLoadsIntoTheFormAndSavesBack()
         {
@@ -193,7 +204,10 @@ namespace Tests.DataWorks
                     Assert.Equal(new[] { "CheckedMessageBox" }, answer(frm.Show, prompt(false, false)));
                     Assert.Equal(new[] { "DialogForm" }, answer(() => toolbar(frm, "Load From File"), file(f1)));
                     Assert.Equal(60, all(frm).OfType<SpinEdit>().Single(k => k.Name == "seSampleRate").Value);
-                    all(frm).OfType<SpinEdit>().Single(k => k.Name == "seModbusAdd").Value = 7;
+                    // One digit typed over the selected address, then Tab.
+                    SpinEdit address = all(frm).OfType<SpinEdit>().Single(k => k.Name == "seModbusAdd");
+                    all(frm).OfType<TabControl>().Single().SelectedTab = (TabPage)address.Parent;
+                    keys(address, "ctrl+a 7 Tab", () => !address.ContainsFocus);
                     Assert.Equal(new[] { "DialogForm", "MessageBoxForm" }, answer(() => toolbar(frm, "Save To File"), file(f2), close));
                 }
             });
@@ -254,14 +268,7 @@ namespace Tests.DataWorks
                     Assert.Equal(tools.Select(k => k.Name), tool.Items.Cast<string>());
                     int i = File.Exists("/usr/bin/xdotool") ? 2 : 0;
                     if (i > 0)
-                    {
-                        tool.Focus();
-                        Application.DoEvents();
-                        System.Drawing.Point p = tool.PointToScreen(new System.Drawing.Point(20, tool.Height / 2));
-                        Process.Start("xdotool", string.Format("mousemove --sync {0} {1} key Down Down", p.X, p.Y)).WaitForExit(10000);
-                        for (int k = 0; k < 50 && tool.SelectedIndex != i; k++, System.Threading.Thread.Sleep(10))
-                            Application.DoEvents();
-                    }
+                        keys(tool, "Down Down", () => tool.SelectedIndex == i);
                     port.Text = tools[i].ComPortName = "/dev/ttyUSB7";
                     Assert.True(m.ValidateChildren());
                     SettingsManager back = new SettingsManager();
