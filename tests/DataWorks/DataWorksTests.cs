@@ -329,17 +329,11 @@ namespace Tests.DataWorks
                 catch (Exception) { }
         }
 
-        // Job 7: SPS Configuration (Serial) from the main window: Max Baud raised in its Ctrl Reg
-        // cell and sent with the focus left there while the live pages are taken out and put back;
-        // the board gets it, the screen reads it back and the first new poll shows on the pages.
-        [Fact]
-        public void toolSettingsEditedInACellAreSentAndReadBack()
+        // The main window with the SPS-1500 chosen on a pty whose other end the board peer answers.
+        static void withSps(Dictionary<string, string> board, Action<MainForm> body)
         {
             start();
-            string dev = "/dev/ttyUSBCF" + Guid.NewGuid().ToString("N").Substring(0, 6), peer = Path.GetFullPath(dev.Substring(5) + "P");
-            Dictionary<string, string> board = new Dictionary<string, string>(sps);
-            bool focused = false;
-            string baud = null, live = null;
+            string dev = "/dev/ttyUSBSP" + Guid.NewGuid().ToString("N").Substring(0, 6), peer = Path.GetFullPath(dev.Substring(5) + "P");
             using (new PtyPair(dev, peer))
             using (SerialPort p = new SerialPort(peer, 9600) { ReadTimeout = 300 })
                 withAppData(appData, delegate
@@ -352,28 +346,43 @@ namespace Tests.DataWorks
                         all(m).OfType<ComboBox>().First().SelectedIndex = 1;
                         all(m).OfType<ComboBox>().ElementAt(1).Text = dev;
                         Assert.True(m.ValidateChildren());
-                        Action<Form> wait = f => { };
-                        // The form is answered while it loads and used once its live page shows: the next
-                        // ticks answer the dialogs it opens.
-                        Assert.Equal(new[] { "SPSConfigForm", "ProgressBox", "MessageBoxForm", "ProgressBox" }, answer(all(m).OfType<Button>().Single(b => b.Text == "SPS Configuration (Serial)").PerformClick, f => f.Shown += delegate
-                        {
-                            GridControl grid = (GridControl)all(f).Single(c => c.Name == "gridCtrlReg");
-                            GridView view = (GridView)grid.MainView;
-                            TabControl tabs = all(f).OfType<TabControl>().Single();
-                            Func<string, string> tab = text => tabs.TabPages.Cast<TabPage>().Select(t => t.Text).FirstOrDefault(t => t.Contains(text));
-                            GaugeUITests.pump(() => tab("-Real-Time") != null);
-                            int row = Enumerable.Range(0, view.RowCount).Single(r => (string)view.GetRowCellValue(r, "Description") == "Max Baud");
-                            grid.CurrentCell = grid[grid.Columns.Cast<DataGridViewColumn>().Single(c => c.DataPropertyName == "Data").Index, row];
-                            view.ShowEditor();
-                            grid.Controls.OfType<SpinEdit>().Single().UpButton();
-                            focused = grid.ContainsFocus;
-                            toolbar(f, "Send To Unit");
-                            GaugeUITests.pump(() => (live = tab("-Point")) != null);
-                            baud = (string)view.GetRowCellValue(row, "Data");
-                            f.Close();
-                        }, wait, f => all(f).OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick(), wait, close));
+                        body(m);
                     }
                 });
+        }
+
+        // Job 7: SPS Configuration (Serial) from the main window: Max Baud raised in its Ctrl Reg
+        // cell and sent with the focus left there while the live pages are taken out and put back;
+        // the board gets it, the screen reads it back and the first new poll shows on the pages.
+        [Fact]
+        public void toolSettingsEditedInACellAreSentAndReadBack()
+        {
+            Dictionary<string, string> board = new Dictionary<string, string>(sps);
+            bool focused = false;
+            string baud = null, live = null;
+            withSps(board, m =>
+            {
+                Action<Form> wait = f => { };
+                // The form is answered while it loads and used once its live page shows: the next
+                // ticks answer the dialogs it opens.
+                Assert.Equal(new[] { "SPSConfigForm", "ProgressBox", "MessageBoxForm", "ProgressBox" }, answer(all(m).OfType<Button>().Single(b => b.Text == "SPS Configuration (Serial)").PerformClick, f => f.Shown += delegate
+                {
+                    GridControl grid = (GridControl)all(f).Single(c => c.Name == "gridCtrlReg");
+                    GridView view = (GridView)grid.MainView;
+                    TabControl tabs = all(f).OfType<TabControl>().Single();
+                    Func<string, string> tab = text => tabs.TabPages.Cast<TabPage>().Select(t => t.Text).FirstOrDefault(t => t.Contains(text));
+                    GaugeUITests.pump(() => tab("-Real-Time") != null);
+                    int row = Enumerable.Range(0, view.RowCount).Single(r => (string)view.GetRowCellValue(r, "Description") == "Max Baud");
+                    grid.CurrentCell = grid[grid.Columns.Cast<DataGridViewColumn>().Single(c => c.DataPropertyName == "Data").Index, row];
+                    view.ShowEditor();
+                    grid.Controls.OfType<SpinEdit>().Single().UpButton();
+                    focused = grid.ContainsFocus;
+                    toolbar(f, "Send To Unit");
+                    GaugeUITests.pump(() => (live = tab("-Point")) != null);
+                    baud = (string)view.GetRowCellValue(row, "Data");
+                    f.Close();
+                }, wait, f => all(f).OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick(), wait, close));
+            });
             Assert.True(focused);
             Assert.Equal("0903", board["3/100"].Substring(10, 4)); // Max Baud, Min Baud
             Assert.Equal("9", baud);
@@ -385,30 +394,17 @@ namespace Tests.DataWorks
         [Fact]
         public void toolOnItsPortShowsInRealTimeGauges()
         {
-            start();
-            string dev = "/dev/ttyUSBRT" + Guid.NewGuid().ToString("N").Substring(0, 6), peer = Path.GetFullPath(dev.Substring(5) + "P");
-            using (new PtyPair(dev, peer))
-            using (SerialPort p = new SerialPort(peer, 9600) { ReadTimeout = 300 })
-                withAppData(appData, delegate
-                {
-                    p.Open();
-                    new System.Threading.Thread(() => spsPeer(p)) { IsBackground = true }.Start();
-                    using (MainForm m = new MainForm())
-                    {
-                        m.Show();
-                        all(m).OfType<ComboBox>().First().SelectedIndex = 1;
-                        all(m).OfType<ComboBox>().ElementAt(1).Text = dev;
-                        Assert.True(m.ValidateChildren());
-                        GridView grid = null;
-                        string tab = null;
-                        Func<TabControl, bool> shown = t => t.TabPages.Count > 0 && (grid = (GridView)all(t).OfType<GridControl>().Single().MainView).RowCount > 0;
-                        Assert.Equal(new[] { "ProgressBox", "RealTimeGaugeForm" }, answer(all(m).OfType<Button>().Single(b => b.Text == "Real-Time Gauges").PerformClick,
-                            f => { if (!GaugeUITests.pump(() => !f.Visible, 40000)) f.Close(); },
-                            f => { TabControl t = all(f).OfType<TabControl>().Single(); GaugeUITests.pump(() => shown(t), 20000); tab = t.TabPages[0].Text; f.Close(); }));
-                        Assert.Equal("123456", tab);
-                        Assert.InRange((double)grid.GetRowCellValue(0, "CalculatedPressure"), 2500, 2501);
-                    }
-                });
+            withSps(null, m =>
+            {
+                GridView grid = null;
+                string tab = null;
+                Func<TabControl, bool> shown = t => t.TabPages.Count > 0 && (grid = (GridView)all(t).OfType<GridControl>().Single().MainView).RowCount > 0;
+                Assert.Equal(new[] { "ProgressBox", "RealTimeGaugeForm" }, answer(all(m).OfType<Button>().Single(b => b.Text == "Real-Time Gauges").PerformClick,
+                    f => { if (!GaugeUITests.pump(() => !f.Visible, 40000)) f.Close(); },
+                    f => { TabControl t = all(f).OfType<TabControl>().Single(); GaugeUITests.pump(() => shown(t), 20000); tab = t.TabPages[0].Text; f.Close(); }));
+                Assert.Equal("123456", tab);
+                Assert.InRange((double)grid.GetRowCellValue(0, "CalculatedPressure"), 2500, 2501);
+            });
         }
     }
 }
