@@ -86,9 +86,9 @@ namespace DataWorks
             {
                 while ((line = inputFile.ReadLine()) != null)
                 {
-                    // Assumes exactly two '=' per line. A value containing '=' is cut at the third
-                    // part, and a line with fewer parts throws IndexOutOfRangeException.
-                    string[] values = line.Split('=');
+                    // Assumes at least two '=' per line; everything after the second belongs to the
+                    // value, and a line with fewer parts throws IndexOutOfRangeException.
+                    string[] values = line.Split(new char[] { '=' }, 3);
                     SettingsKeyPair setting = new SettingsKeyPair();
                     setting.SettingType = values[0];
                     setting.Key = values[1];
