@@ -343,6 +343,11 @@ namespace DataWorks
             cbPressureUnits.SelectedIndex = -1;
             cbTemUnits.SelectedIndex = Convert.ToInt32(gicIO.config.temperatureUnit);
             cbPressureUnits.SelectedIndex = gicIO.config.pressureUnit;
+            // As in the clock box's handler, a REALTIME format with no clock selects index 0.
+            if (!cbRealTimeClock.Checked && gicIO.config.timeFormat == (int)MELDARA.Gauge.timeFormat.REALTIME)
+                cbTimeFormat.SelectedIndex = 0;
+            else
+                cbTimeFormat.SelectedIndex = gicIO.config.timeFormat;
             
             cbJustifyColumnData.Checked = gicIO.config.enabledJustifyColumns;
 
