@@ -401,12 +401,16 @@ namespace DataWorks
                     Series p1 = new Series();
                     p1.Name = string.Format("{0} Pressure", eli.ToString());
                     p1.ChartType = SeriesChartType.FastLine;
-                    // y1Axis and y2Axis are fields and are never reset. Once a checked gauge with
-                    // a nonzero maxPressure is reached, every later gauge and later refresh binds
-                    // to the calculated fields.
+                    // y1Axis and y2Axis are set for each checked gauge. A gauge with a nonzero
+                    // maxPressure binds to the calculated fields, otherwise to the frequency
+                    // fields.
                     if (grm[i].maxPressure != 0)
                     {
                         y1Axis = "Calculated Pressure";
+                    }
+                    else
+                    {
+                        y1Axis = "Pressure Frequency";
                     }
                     Series p2 = new Series();
                     p2.Name = string.Format("{0} Temperature", eli.ToString());
@@ -417,6 +421,10 @@ namespace DataWorks
                     if (grm[i].maxPressure != 0)
                     {
                         y2Axis = "CalculatedTemperature";
+                    }
+                    else
+                    {
+                        y2Axis = "Temp Frequency";
                     }
                     // The binding field is the axis title with its spaces removed. "Elapsed Time"
                     // becomes ElapsedTime, "Pressure Frequency" becomes PressureFrequency, and
