@@ -147,7 +147,7 @@ namespace MELDARA.Common
                     basicType = DataColumn.DC_BOOL;
                     break;
                 case 106:
-                    // Bracketed sqlType values are not wrapped again with the column name.
+                    // Bracketed sqlType values get the column name in front without further brackets.
                     sqlType = string.Format("[decimal]({0},{1})", precision, scale);
                     javaType = csharpType = "double";
                     csharpVarInit = javaVarInit = "0.0";
@@ -161,21 +161,26 @@ namespace MELDARA.Common
                     break;
                 case 127:
                     sqlType = "bigint";
+                    basicType = DataColumn.DC_LONG;
                     break;
                 case 165:
                     sqlType = "varbin";
                     javaType = csharpType = "byte[]";
                     break;
                 case 167:
-                    sqlType = string.Format("[varchar]({0})", max_length);
+                    if (max_length <= 0)
+                        sqlType = "[varchar](max)";
+                    else
+                        sqlType = string.Format("[varchar]({0})", max_length);
                     basicType = DataColumn.DC_STRING;
                     break;
                 case 173:
-                    sqlType = "173";
-                    basicType = DataColumn.DC_STRING;
+                    sqlType = string.Format("[binary]({0})", max_length);
+                    javaType = csharpType = "byte[]";
+                    basicType = DataColumn.DC_COMPLEX;
                     break;
                 case 175:
-                    sqlType = "char";
+                    sqlType = string.Format("[char]({0})", max_length);
                     basicType = DataColumn.DC_CHAR;
                     break;
                 case 231:
@@ -225,10 +230,14 @@ namespace MELDARA.Common
             javaType = string.Format("{0} {1};", javaType, codename);
 
             // Unbracketed types become "[name] [type]". Bracketed ones, such as decimal and
-            // nvarchar, stay without the column name.
+            // nvarchar, become "[name] type".
             if (!sqlType.Contains("["))
             {
                 sqlType = string.Format("[{0}] [{1}]", name, sqlType);
+            }
+            else
+            {
+                sqlType = string.Format("[{0}] {1}", name, sqlType);
             }
             if (is_identity)
             {
@@ -335,7 +344,8 @@ namespace MELDARA.Common
                     }
                     break;
                 case DataColumn.DC_BOOL:
-                    javaType = csharpType = "bool";
+                    csharpType = "bool";
+                    javaType = "boolean";
                     csharpVarInit = javaVarInit = "false";
                     break;
                 case DataColumn.DC_STRING:
@@ -441,9 +451,11 @@ namespace MELDARA.Common
 
             csharpType = string.Format("{0} {1}", csharpType, codename);
             javaType = string.Format("{0} {1}", javaType, codename);
-            // Unlike the SQL Server path, this always wraps the type with the column name, even
-            // when it has brackets.
-            sqlType = string.Format("[{0}] [{1}]", name, sqlType);
+            // The column name is always put in front. Types with a length are not bracketed.
+            if (sqlType.Contains("("))
+                sqlType = string.Format("[{0}] {1}", name, sqlType);
+            else
+                sqlType = string.Format("[{0}] [{1}]", name, sqlType);
             if (is_identity)
             {
                 sqlType = string.Format("{0} IDENTITY(1,1) ", sqlType);//We will use the numbers supplied by sqlserver
