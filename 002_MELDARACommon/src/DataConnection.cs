@@ -163,7 +163,7 @@ namespace MELDARA.Common
                 str.AppendFormat("Data Source={0}", this.dataSourceName);
                 if (password != null && password.Length > 0)
                 {
-                    str.AppendFormat("Jet OLEDB:Database Password={0}", password);
+                    str.AppendFormat(";Jet OLEDB:Database Password={0}", password);
                 }
                 else
                 {
@@ -240,8 +240,11 @@ namespace MELDARA.Common
         {
             if (isConnected == true)
             {
-                conn.Close();
-                conn.Dispose();
+                if (conn != null)
+                {
+                    conn.Close();
+                    conn.Dispose();
+                }
                 isConnected = false;
             }
         }
@@ -355,9 +358,11 @@ namespace MELDARA.Common
             {
                 this.errorMsg = string.Format(" Msg={0}\r\n{1}", e.Message, sql);
                 Logger.defaultLog.write_item("SQL Get Count():", errorMsg);
+                cmdRecords.Connection.Close();
                 throw e;
             }
             lastRows.Close();
+            cmdRecords.Connection.Close();
             return count;
         }
 
@@ -424,6 +429,7 @@ namespace MELDARA.Common
                 id = -1;
             }
             if (lastRows != null) lastRows.Close();
+            cmdRecords.Connection.Close();
             return id;
         }
         // Convert a datetime to a string suitable for SQL query
@@ -456,12 +462,13 @@ namespace MELDARA.Common
         {
             int[] ids = null;
             System.Data.Common.DbDataReader lastRows = null;
+            DbCommand cmdRecords = null;
             this.valid = true;
             try
             {
                 StringBuilder strb = new StringBuilder();
                 strb.AppendFormat("Select {0} from {1} where {2}", fieldname, tablename, where);
-                DbCommand cmdRecords = getNewConnector(strb.ToString());
+                cmdRecords = getNewConnector(strb.ToString());
 
                 ids = new int[getCount(tablename, string.Format("{0} and {1} is not null", where, fieldname))];
                 lastRows = cmdRecords.ExecuteReader();
@@ -480,6 +487,7 @@ namespace MELDARA.Common
                 valid = false;
             }
             if (lastRows != null) lastRows.Close();
+            if (cmdRecords != null) cmdRecords.Connection.Close();
             return ids;
         }
 
@@ -523,6 +531,7 @@ namespace MELDARA.Common
                 valid = false;
             }
             if (lastRows != null) lastRows.Close();
+            cmdRecords.Connection.Close();
             return index;
         }
         /// <summary>
@@ -602,7 +611,6 @@ namespace MELDARA.Common
                 this.exportData(sbr.ToString(), null, imagePrefix, imageMap, ref cols, ref i);
                 this.disConnect();
                 p.readLine();
-                i++;
             }
             p.close();
             Logger.writeItem("exportImages", string.Format("Last Row Query = '{0}'", sbr.ToString()));
@@ -942,7 +950,10 @@ namespace MELDARA.Common
                 }
                 DbCommand command = conn.CreateCommand();
                 command.CommandText = string.Format("Select * from {0} where 1=2", name);
-                schema = command.ExecuteReader(CommandBehavior.SchemaOnly).GetSchemaTable();
+                using (DbDataReader schemaReader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+                {
+                    schema = schemaReader.GetSchemaTable();
+                }
                 if (schema != null)
                 {
                     foreach (DataRow row in schema.Rows)
@@ -991,6 +1002,7 @@ namespace MELDARA.Common
                             data = output;
                         }
                     }
+                    this.disConnect();
                 }
             }
             catch (Exception e)
