@@ -30,6 +30,19 @@ namespace MELDARA.Common
         [DllImport("odbc32.dll")]
         public static extern int SQLAllocEnv(ref int EnvHandle);
 
+        [DllImport("odbc32.dll")]
+        private static extern int SQLAllocEnv(ref IntPtr EnvHandle);
+
+        [DllImport("odbc32.dll")]
+        private static extern int SQLDataSources(
+            IntPtr EnvHandle,
+            int Direction,
+            System.Text.StringBuilder ServerName,
+            int ServerNameBufferLenIn,
+            ref int ServerNameBufferLenOut,
+            System.Text.StringBuilder Driver,
+            int DriverBufferLenIn, ref int DriverBufferLenOut);
+
         #endregion
 
         //The following elements are used for the database table fetches
@@ -381,7 +394,7 @@ namespace MELDARA.Common
 
             List<string> odbcServers = new List<string>();
             int retcode;
-            int henv = 0;
+            IntPtr henv = IntPtr.Zero;
 
             /*      * Allocate an environment handle       */
             if (SQLAllocEnv(ref henv) != SQL_ERROR)
