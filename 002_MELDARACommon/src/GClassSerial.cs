@@ -112,7 +112,7 @@ namespace MELDARA.Common {
             DataConnection dbCon = DataConnections.getConnection(dbName);
             bool success = DataConnections.getConnection(dbName).execSQL(updateString.ToString(), 30);
             // now do the blob part
-            if (success) {
+            if (success && this.blobValue != null) {
                 updateString.Clear();
                 updateString.AppendFormat("update GClassSerial set Blobvalue = ? where id = {0}", id);
                 dbCon.execSQLblob(updateString.ToString(), this.blobValue);
