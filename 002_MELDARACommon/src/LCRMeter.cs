@@ -673,9 +673,9 @@ namespace MELDARA.Common
             if (s.Length == 0)
                 s = "0.0";
 
-            // Parsing uses the current culture, so a locale whose decimal mark is not '.' reads
-            // "12.5" differently.
-            return double.Parse(s);
+            // Parsing uses the invariant culture, so '.' is always the decimal mark whatever the
+            // locale.
+            return double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public event EventHandler listener;
