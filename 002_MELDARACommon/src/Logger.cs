@@ -48,11 +48,11 @@ namespace MELDARA.Common
         System.IO.StreamWriter logwriter = null;
         System.IO.FileInfo currFile = null;
         /// <summary>
-        /// This string is the lock object and is reassigned to status text while held, so later
-        /// lock statements can be on a different object from the one still held; it is also shown
+        /// This string holds status text naming the current holder of the lock; it is also shown
         /// when cycling fails.
         /// </summary>
         string logLock = "Unlocked";
+        private readonly object logSync = new object();
 
         public int maxLogSize = 500000;
 
@@ -125,8 +125,10 @@ namespace MELDARA.Common
 
             if (logging && logwriter != null)
             {
-                lock (logLock)
+                lock (logSync)
                 {
+                    logwriter.Write(dbuf.ToString());
+
                     // Rows of 16 bytes: hex on the left, printable ASCII on the right with
                     // anything outside 32..126 shown as '.'. A short last row is padded with zero
                     // bytes, which appear as "00" and '.'.
@@ -238,7 +240,7 @@ namespace MELDARA.Common
         {
             if (logging && logwriter != null)
             {
-                lock (logLock)
+                lock (logSync)
                 {
                     logLock = "Locked by " + lockmsg;
 
@@ -288,7 +290,7 @@ namespace MELDARA.Common
             try
             {
                 
-                lock (logLock)
+                lock (logSync)
                 {
                     logLock = "Locked for cycling";
                     if (System.IO.File.Exists(previousLog))
