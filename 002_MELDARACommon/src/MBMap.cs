@@ -350,6 +350,7 @@ namespace MELDARA.Common
                         }
                     }
                 }
+                result = true;
             }
             catch
             {
@@ -363,7 +364,7 @@ namespace MELDARA.Common
             // Resets the primary key on Description after the rows were rebuilt by headerSort.
             dtHeader.PrimaryKey = new System.Data.DataColumn[1] { dtHeader.Columns["Description"] };
 
-            // result is never set to true, so callers always receive false.
+            // result is true only when the whole file was read without an exception.
             return result;
         }
 
@@ -691,7 +692,7 @@ namespace MELDARA.Common
         */
        public void headerSort()
        {
-           String[] headerOrder = { "IsFull", "Owner", "Version", "Unit Id", "Type", "Modbus Address", "IP", "Port", "Baud", "Name", "Model", "Description", "Word Order", "Refresh Rate", "Coil Reg Start", "Input Reg Start", "Holding Reg Start" , "Coil Reg From", "Coil Reg To", "Input Reg From", "Input Reg To", "Holding Reg From", "Holding Reg To" };
+           String[] headerOrder = { "IsFull", "Owner", "Version", "Unit Id", "Type", "Modbus Address", "IP", "Port", "Baud", "Name", "Model", "Description", "Word Order", "Sample Rate", "Coil Reg Start", "Input Reg Start", "Holding Reg Start" , "Coil Reg From", "Coil Reg To", "Input Reg From", "Input Reg To", "Holding Reg From", "Holding Reg To" };
            var result = dtHeader.Clone();
            result.Clear();
            foreach (var r in headerOrder)
