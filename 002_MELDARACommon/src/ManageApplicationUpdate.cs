@@ -101,6 +101,12 @@ namespace MELDARA.Common
                         {
                             RunFinish();
                         }
+                        else
+                        {
+                            ThereWasAnError = true;
+                            ErrorMessage = "Program update failed copying " + sourceDir + " to " + destDir + ": " + sCopyDirError;
+                            WriteToDebugFile(ErrorMessage);
+                        }
                     }
                     WriteToDebugFile("dirCurrentAppDirectory: " + dirCurrentAppDirectory + ", installDirectory: " + installDirectory);
                 }
