@@ -303,6 +303,7 @@ namespace  MELDARA.Common
                     solution[0] = solution[0] - (prevrms / noPts);
                 }
             }
+            Array.Copy(origy, 0, y, 0, y.Length);   //restores the caller's y values
             return invert;
         }
         #endregion
