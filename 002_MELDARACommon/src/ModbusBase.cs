@@ -290,7 +290,7 @@ namespace MELDARA.Common
                             {
                                 success = decodeResponse(data, dataRead);
 
-                                if (ms != null)
+                                if (success && ms != null)
                                 {
                                     writer.Write(record.data, 0, (int)record.datalen);
                                 }
@@ -424,14 +424,18 @@ namespace MELDARA.Common
                         {
                             writer.Write(modRegValues[i]);
                         }
-                        // Single-register and multiple-write replies echo a fixed 8-byte frame,
-                        // whatever the register count.
-                        expectedBytes = 8;
+                        // Single-register and multiple-write replies echo a fixed 6-byte frame,
+                        // whatever the register count, plus CRC or transport header.
+                        expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
                         break;
                     }
                 case cmd_MBReadDiscreteInputs:
+                    writeHighLowInt(writer, noRegs);
+                    expectedBytes = (noRegs + 7) / 8 + 3 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
                     break;
                 case cmd_MBForceCoil:
+                    writer.Write(modRegValues);
+                    expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
                     break;
                 case cmd_MBPresetCoils:
                 case cmd_MBPresetRegs:
@@ -443,7 +447,7 @@ namespace MELDARA.Common
 
                         // write out reg modifier data - expect high lo bytes
                         writer.Write(modRegValues);
-                        expectedBytes = 8;
+                        expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
                         break;
                     }
                 default:
@@ -512,6 +516,8 @@ namespace MELDARA.Common
                 {
                     case cmd_MBReadCoil:
                     case cmd_MBReadRegs:
+                    case cmd_MBReadInputRegs:
+                    case cmd_MBReadDiscreteInputs:
                     case cmd_MBReportID:
                         {
                             int byteCount = reader.ReadByte();
@@ -573,10 +579,16 @@ namespace MELDARA.Common
             }
             if (usesCRC)
             {
-                // The trailing CRC is stored only; nothing here checks it.
+                // The trailing CRC is stored and checked against one computed over the bytes before it.
+                int pos = (int)reader.BaseStream.Position;
+                int crc = 0xffff;
+                for (int i = 0; i < pos; i++)
+                    calcCRC(data[i], ref crc);
                 byte h = reader.ReadByte();
                 byte l = reader.ReadByte();
                 record.crc = (ushort)((h << 8) + l);
+                if (h != (byte)(crc & 0xff) || l != (byte)((crc >> 8) & 0xff))
+                    result = false;
             }
 
             return result;

@@ -119,11 +119,12 @@ namespace Tests.Common
             mb.address = 1;
             mb.record = new ModbusBase.ModBusRecord();
             mb.record.data = new byte[255];
-            Assert.True(mb.decodeResponse(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0, 0 }, 7));
+            Assert.True(mb.decodeResponse(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0xB5, 0x33 }, 7));
             Assert.Equal(2, mb.record.datalen);
             Assert.Equal(0x34, mb.record.data[1]);
             Assert.False(mb.decodeResponse(new byte[] { 0x02, 0x03, 0x02, 0x12, 0x34, 0, 0 }, 7));
             Assert.False(mb.decodeResponse(new byte[] { 0x01, 0x83, 0x02, 0, 0 }, 5));
+            Assert.False(mb.decodeResponse(new byte[] { 0x01, 0x03, 0x02, 0x12, 0x34, 0, 0 }, 7));
         }
     }
 }
