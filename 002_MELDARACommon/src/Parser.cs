@@ -112,10 +112,11 @@ namespace MELDARA.Common
 					line += ( (char)ch ).ToString();
 					ch = memoryInput.ReadByte();
 				}
+				if ( ch == '\r' && memoryPeek() == '\n' )
+					memoryInput.ReadByte();
 				// An empty line in memory input is indistinguishable from the end of input, so
-				// both return false. The '\r' or '\n' that ended the line is consumed, but a
-				// following '\n' of a CRLF pair is not. As a result, the next call sees an empty
-				// line and also returns false.
+				// both return false. The '\r' or '\n' that ended the line is consumed, and so is
+				// a following '\n' of a CRLF pair.
 				if ( line.Length == 0 )
 					result = false;
 			}
@@ -905,9 +906,9 @@ namespace MELDARA.Common
 					{
 						word += ( line[ idx++ ] ).ToString();
 						// A quoted field may span lines. The next line is read and joined to the
-						// field with "\n". At the end of input, line becomes null and len becomes
-						// 0, which ends the field.
-						if ( idx >= len )
+						// field with "\n", and empty lines are joined the same way. At the end of
+						// input, line becomes null and len becomes 0, which ends the field.
+						while ( idx >= len && line != null && ( inp != null || !eof() ) )
 						{
 							readLine();
 							idx = 0;
@@ -1402,9 +1403,9 @@ namespace MELDARA.Common
 				// getRealTime uses the same rule, so the two stay consistent with each other.
 				yr = RefYr;
 				days = DaysPerYear + ( yr % 4 == 0 ? 1 : 0 );
-				// The comparison is strict, so a value equal to a full year's day count stays in
-				// the current year.
-				while ( noDays > days )
+				// The comparison is inclusive, so a value equal to a full year's day count moves
+				// to the start of the next year.
+				while ( noDays >= days )
 				{
 					noDays -= days;
 					yr++;
@@ -1475,10 +1476,9 @@ namespace MELDARA.Common
 				// they fell within RefYr.
 				if ( year > RefYr )
 				{
-					// The loop stops at year - 1, so for year = RefYr + 1 no whole year is added.
-					// This is the same result as for RefYr itself. getDTFromRealTime does not
-					// mirror this, so the two do not round trip for later years.
-					for ( int yr = RefYr; yr < year - 1; ++yr )
+					// Every whole year from RefYr up to the year before the given one is added,
+					// mirroring getDTFromRealTime.
+					for ( int yr = RefYr; yr < year; ++yr )
 					{
 						retval += ( DaysPerYear + ( yr % 4 == 0 ? 1 : 0 ) );
 					}
