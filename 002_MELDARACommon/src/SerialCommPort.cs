@@ -179,7 +179,7 @@ namespace MELDARA.Common
         }
         /// <summary>
         /// Receives a file with XModem in Xmodem mode, so the DataReceived handler leaves the bytes
-        /// for the XModem object, and then restores the mode it had before. The mode is not
+        /// for the XModem object, and then restores the mode it had before. The mode is also
         /// restored if XModemReceive throws.
         /// </summary>
         public byte[] xmodemDownload(bool useCRC)
@@ -190,8 +190,15 @@ namespace MELDARA.Common
             xmodem.singleLine = isSingleLine;
             if (listener != null)
                 xmodem.PacketReceived += listener;
-            byte[] rc = xmodem.XModemReceive(useCRC);
-            currentDataMode = sm;
+            byte[] rc;
+            try
+            {
+                rc = xmodem.XModemReceive(useCRC);
+            }
+            finally
+            {
+                currentDataMode = sm;
+            }
             return rc;
         }
         public bool xmodemUpload( byte[] bytes, int offset, int len )
@@ -283,11 +290,11 @@ namespace MELDARA.Common
             bool rc = true;
             DataMode sm = currentDataMode;
             currentDataMode = DataMode.Xmodem;
-            System.IO.FileInfo finfo = new System.IO.FileInfo(filename);
-            byte[] data = new byte[finfo.Length];
 
             try
             {
+                System.IO.FileInfo finfo = new System.IO.FileInfo(filename);
+                byte[] data = new byte[finfo.Length];
                 using (System.IO.FileStream fp = new FileStream(filename, System.IO.FileMode.Open))
                 {
                     BinaryReader br = new BinaryReader(fp);
@@ -414,15 +421,15 @@ namespace MELDARA.Common
             bool rc = false;
             lock (bufferLock)
             {
-                if (binaryReadOffset < binaryDataSize)
+                if (binaryDataSize > 0)
                 {
                     b = this.binaryData[binaryReadOffset++];
-                    // binaryDataSize is decremented here while binaryReadOffset is also advanced,
-                    // which differs from read() and readAll.
+                    // binaryDataSize counts the unread bytes, so it is decremented as
+                    // binaryReadOffset advances, as in read() and readAll.
                     binaryDataSize--;
-                    // Resets the buffer to empty once the read position has passed the write
+                    // Resets the buffer to empty once the read position has reached the write
                     // position.
-                    if (binaryReadOffset > binaryWriteOffset)
+                    if (binaryReadOffset >= binaryWriteOffset)
                     {
                         binaryWriteOffset = 0;
                         binaryReadOffset = 0;
@@ -475,7 +482,7 @@ namespace MELDARA.Common
         {
             if (currentDataMode == DataMode.Text)
                 return (received.Count > readIndex);
-            if (binaryReadOffset < binaryDataSize)
+            if (binaryDataSize > 0)
                 return true;
             try
             {
@@ -485,7 +492,7 @@ namespace MELDARA.Common
             catch
             {
             }
-            if (binaryReadOffset < binaryDataSize)
+            if (binaryDataSize > 0)
                 return true;
             return false;
         }
@@ -672,6 +679,7 @@ namespace MELDARA.Common
                 readBinary();
                 if (binaryDataSize > 0)
                 {
+                    need = nCount - read;
                     if (need > binaryDataSize)
                         need = binaryDataSize;
                     // Keeps the copy inside the buffer when the read offset is near the end.
@@ -695,11 +703,11 @@ namespace MELDARA.Common
                         }
                     }
                 }
-                // destOff starts at offset, so this compares against nCount as if offset were 0. A
-                // non-zero offset can therefore end the loop early.
-                if (destOff < nCount)
+                // read counts only the bytes copied by this call, so offset does not affect the
+                // test.
+                if (read < nCount)
                     Thread.Sleep(2);
-                if (destOff >= nCount)
+                if (read >= nCount)
                     break;
             } while (--cnt > 0);
             return read;
@@ -855,11 +863,10 @@ namespace MELDARA.Common
                 {
                     cnt = avail;
                     lock (bufferLock)
-                        avail = (binaryDataSize - binaryReadOffset) + comport.BytesToRead;
+                        avail = binaryDataSize + comport.BytesToRead;
 
-                    // BytesToRead is already included in avail, so driver bytes are counted twice
-                    // here. The loop can therefore end with fewer bytes than expected.
-                    if ((avail + comport.BytesToRead) >= expected)
+                    // BytesToRead is already included in avail.
+                    if (avail >= expected)
                         break;
                     readDataEvent.WaitOne(rwait, false);
                     // Shortens the last slice so the total wait stays near timeout. For example,
@@ -887,7 +894,7 @@ namespace MELDARA.Common
                 log(LogMsgType.Error, string.Format("Port '{0}' Error waiting for binary input: {1}", port, e.Message));
                 return 0;
             }
-            avail = (binaryDataSize - binaryReadOffset) + comport.BytesToRead;
+            avail = binaryDataSize + comport.BytesToRead;
             return avail;
         }
 
@@ -1189,10 +1196,9 @@ namespace MELDARA.Common
                             ;
                         }
                         binaryWriteOffset += cnt;
-                        // The size is set to the write offset, so any read offset is not
-                        // subtracted here; consumers compare binaryReadOffset against
-                        // binaryDataSize.
-                        binaryDataSize = binaryWriteOffset;
+                        // The size grows by the bytes just read, so it stays the count of
+                        // unread bytes from binaryReadOffset.
+                        binaryDataSize += cnt;
                         readDataEvent.Set();
                     }
                 }
@@ -1585,9 +1591,9 @@ namespace MELDARA.Common
                     stopBits = StopBits.OnePointFive;
                 else
                     stopBits = StopBits.One;
-                // pos++ is compared before incrementing, so the address field is read only when it
+                // pos is incremented before the compare, so the address field is read only when it
                 // is present.
-                if (pos++ < p.dataCount())
+                if (++pos < p.dataCount())
                     address = p[pos];
             }
             catch (Exception)
@@ -1661,8 +1667,8 @@ namespace MELDARA.Common
                 string serialClass = "{4D36E978-E325-11CE-BFC1-08002BE10318}";
                 foreach (ManagementObject devices in collection)
                 {
-                    pname = devices["Name"].ToString();
-                    if (devices["ClassGUID"].ToString().Equals(serialClass) || pname.Contains("RealPort"))
+                    pname = Convert.ToString(devices["Name"]);
+                    if (Convert.ToString(devices["ClassGUID"]).Equals(serialClass) || pname.Contains("RealPort"))
                     {
                         if (pname.Contains("RealPort") || pname.Contains("Etherlite"))
                         {
