@@ -64,14 +64,12 @@ namespace MELDARA.CommonUI {
             int pos = bindingSrc.Position;
             int colnum = 0;
             string val;
-            if (pos < dt.Rows.Count) {
+            if (pos >= 0 && pos < dt.Rows.Count) {
                 foreach (DataColumn c in dt.Columns) {
                     val = dt.Rows[pos][colnum].ToString().Trim();
                     origValues.Add(val);
                     ++colnum;
                 }
-            } else {
-                dt.Rows.Add();
             }
         }
         public void recordMoved() {
@@ -93,6 +91,9 @@ namespace MELDARA.CommonUI {
             int pos = bindingSrc.Position;
             int colnum = 0;
             string val;
+            if (pos < 0 || pos >= dt.Rows.Count || origValues.Count != dt.Columns.Count) {
+                return;
+            }
             foreach (DataColumn c in dt.Columns) {
                 val = dt.Rows[pos][colnum].ToString().Trim();
                 newValues.Add(val);
