@@ -77,7 +77,7 @@ namespace MELDARA.CommonUI
                 width += view.RowHeadersWidth;
             }
             // Only widens; a grid already wider than the client area keeps its sizing and scrolls.
-            if (width < view.ClientSize.Width)
+            if (view.Columns.Count > 0 && width < view.ClientSize.Width)
             {
                 view.Columns[view.Columns.Count - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             }
@@ -235,13 +235,13 @@ namespace MELDARA.CommonUI
                 int iColCount = grid.ColumnCount - 1;
                 if (iColCount >= 0)
                 {
-                    HeaderText = grid.Columns[0].HeaderText;
+                    HeaderText = CsvField(grid.Columns[0].HeaderText);
                 }
                 // Hidden columns are exported too, since every column is iterated regardless of
                 // Visible.
                 for (int i = 1; i <= iColCount; i++)
                 {
-                    HeaderText = HeaderText + "," + grid.Columns[i].HeaderText;
+                    HeaderText = HeaderText + "," + CsvField(grid.Columns[i].HeaderText);
                 }
                 csv.WriteLine(HeaderText);
                 foreach (DataGridViewRow dr in grid.Rows)
@@ -251,10 +251,10 @@ namespace MELDARA.CommonUI
                     {
                         string cells = "";
                         // Convert.ToString turns null cell values into empty fields.
-                        cells = Convert.ToString(dr.Cells[0].Value);
+                        cells = CsvField(Convert.ToString(dr.Cells[0].Value));
                         for (int i = 1; i <= iColCount; i++)
                         {
-                            cells = cells + "," + Convert.ToString(dr.Cells[i].Value);
+                            cells = cells + "," + CsvField(Convert.ToString(dr.Cells[i].Value));
                         }
                         csv.WriteLine(cells);
                     }
@@ -266,6 +266,19 @@ namespace MELDARA.CommonUI
             }
         }
 
+
+        private static string CsvField(string value)
+        {
+            if (value == null)
+            {
+                return "";
+            }
+            if (value.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            }
+            return value;
+        }
 
         //
         // Column Alignment
