@@ -156,7 +156,7 @@ namespace MELDARA.CommonUI
                     System.Windows.Forms.MessageBox.Show("Test failed\n\r\n\rCheck leads");
                     break;
                 case 3: // Timed out
-                    this.btnChangeParms.PerformClick();
+                    this.btnChangeParms_Click(this.btnChangeParms, EventArgs.Empty);
                     break;
             }
             // Re-enabling here lets the operator retry after a failure or timeout. A pass has
