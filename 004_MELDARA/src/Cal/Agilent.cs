@@ -158,7 +158,8 @@ namespace MELDARA.Cal
                 readingStr = readTemp();
                 handleReading(readingStr);
 
-                clearError();
+                if (readingStr.Length > 0)
+                    clearError();
             }
             catch (Exception e)
             {
