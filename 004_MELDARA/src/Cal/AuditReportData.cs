@@ -629,7 +629,7 @@ namespace MELDARA.Cal
                     double temp = pt.temperature;
                     sb.Remove(0,sb.Length);
                     sb.Append("Insert into CalCoeffs (CalHdrID,Type,Seq,Temperature) Values ( ");
-                    sb.AppendFormat("{0},'{1}',{2},{3} )", calHdrID, type, ++seqNo, temp);
+                    sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},'{1}',{2},{3} )", calHdrID, type, ++seqNo, temp);
                     ret = DataConnections.getConnection(dbName).execSQL(sb.ToString(),
                         30);
                 }

@@ -586,14 +586,14 @@ namespace MELDARA.Cal
                     if (g.calBatchDtlID <= 0)
                     {
                         sb.Append("Insert into CalBatchDtl (CalBatchID,GaugeID,GaugeSN,Comport,InProcessID,Position,AutoConfig,TempSrc,WorkOrder,Comment,AmbientPressOffset,PressSrc) Values (");
-                        sb.AppendFormat("{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10},'{11}')",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10},'{11}')",
                                 calBatchID, g.gaugeID, sqlText(g.SerialNumber), sqlText(g.DefaultComm), g.processID, sqlText(g.position),g.autoConfig?'Y':'N',
                                 sqlText(g.tempSrc),sqlText(g.workOrder),sqlText(g.Comment),g.ambientPressOffset,sqlText(g.pressSrc));
                         dc.insertIdentity(sb.ToString(), "CalBatchDtlID", ref g.calBatchDtlID);
                     }
                     else
                     {
-                        sb.AppendFormat("Update CalBatchDtl set Comport = '{0}',TempSrc='{1}',Position='{2}',Comment='{3}',WorkOrder='{4}',GaugeSN='{5}',AmbientPressOffset={6},PressSrc='{7}' where CalBatchDtlID = {8}",
+                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Update CalBatchDtl set Comport = '{0}',TempSrc='{1}',Position='{2}',Comment='{3}',WorkOrder='{4}',GaugeSN='{5}',AmbientPressOffset={6},PressSrc='{7}' where CalBatchDtlID = {8}",
                             sqlText(g.DefaultComm),sqlText(g.tempSrc), sqlText(g.position),sqlText(g.Comment),sqlText(g.workOrder), sqlText(g.serialNumber),g.ambientPressOffset,sqlText(g.pressSrc),g.calBatchDtlID);
                         dc.execSQL(sb.ToString());
                     }
@@ -676,7 +676,7 @@ namespace MELDARA.Cal
             }
             // elapsed is saved in minutes; getListWhere reads it back with TimeSpan.FromMinutes
             // into tsElapsed.
-            sb.AppendFormat(",elapsed='{0}', currentStep={1}", calTimes.tsRunStepsActual.TotalMinutes, calTimes.currStepIdx);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ",elapsed='{0}', currentStep={1}", calTimes.tsRunStepsActual.TotalMinutes, calTimes.currStepIdx);
             sb.AppendFormat(",storageRate={0}, storageRetention={1},storageSelection='{2}'", storageRate, storageRetention, sqlText(storageSelection));
 
             // totalSteps is written only when a step list exists, so a missing list leaves the
@@ -730,7 +730,7 @@ namespace MELDARA.Cal
             }
             // Unlike updateStatus, the storage numbers are quoted here.
             sb.AppendFormat(",StorageRate='{0}',StorageRetention='{1}',StorageSelection='{2}'", storageRate, storageRetention, sqlText(storageSelection));
-            sb.AppendFormat(",FinishedTempSetPoint={0},FinishedPressSetPoint={1}", this.finishingTempSetPoint, this.finishingPressSetPoint);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ",FinishedTempSetPoint={0},FinishedPressSetPoint={1}", this.finishingTempSetPoint, this.finishingPressSetPoint);
             sb.AppendFormat(" WHERE CalBatchID={0}", calBatchID);
             dc.execSQL(sb.ToString());
         }
@@ -817,7 +817,7 @@ namespace MELDARA.Cal
                     calTimes.allSteps.Count, sqlText(calTimes.gaugeType), sqlText(calTimes.processPress), sqlText(calTimes.processTemp));
             }
             sb.AppendFormat(",{0},{1},'{2}'", storageRate, storageRetention, sqlText(storageSelection));
-            sb.AppendFormat(",{0},{1}", finishingTempSetPoint, finishingPressSetPoint);
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, ",{0},{1}", finishingTempSetPoint, finishingPressSetPoint);
             sb.Append(")");
             // insertIdentity fills calBatchID, which the detail, step and extra rows below need,
             // so those follow the header insert.
@@ -834,7 +834,7 @@ namespace MELDARA.Cal
 
                 // Unlike updateDetails, this insert writes no PressSrc column.
                 sb.Append("Insert into CalBatchDtl (CalBatchID,GaugeID,GaugeSN,Comport,InProcessID,Position,AutoConfig,TempSrc,WorkOrder,Comment,AmbientPressOffset) Values (");
-                sb.AppendFormat("{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10})",
+                sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},'{2}','{3}',{4},'{5}','{6}','{7}','{8}','{9}',{10})",
                         calBatchID, g.gaugeID, sqlText(g.SerialNumber), sqlText(g.DefaultComm), g.processID, sqlText(g.position),g.autoConfig?'Y':'N',
                         sqlText(g.tempSrc),sqlText(g.workOrder),sqlText(g.Comment),g.ambientPressOffset);
                 dc.insertIdentity(sb.ToString(), "CalBatchDtlID", ref g.calBatchDtlID);
@@ -976,7 +976,7 @@ namespace MELDARA.Cal
 
             sb.Append("Insert into CalBatchSteps ( CalBatchID, TempPoint, GroupType, Seq, ValueType,Value,Time, StepType, Enabled ) Values (");
             // Enabled is stored as the inverse of disabled, with Y for enabled.
-            sb.AppendFormat("{0},'{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}' )", calBatchID, step.tempPoint, sqlText(step.groupType), step.seq, sqlText(step.valueType), step.value, step.time, sqlText(step.stepType), step.disabled ? "N" : "Y");
+            sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},'{1}','{2}',{3},'{4}',{5},{6},'{7}','{8}' )", calBatchID, step.tempPoint, sqlText(step.groupType), step.seq, sqlText(step.valueType), step.value, step.time, sqlText(step.stepType), step.disabled ? "N" : "Y");
             dc.insertIdentity(sb.ToString(), "CalBatchStepsID", ref step.calBatchStepsID);
         }
 
@@ -1833,13 +1833,13 @@ namespace MELDARA.Cal
                                     //update the points in the range using the header range stored in the database
                                     if (bolUseDWTTemps)
                                     {
-                                        sb.AppendFormat("Update GaugeCombinedPt set ExtPress = {0}, ExtTemp={1} ", dt.ambPress, dt.temperature);
+                                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Update GaugeCombinedPt set ExtPress = {0}, ExtTemp={1} ", dt.ambPress, dt.temperature);
                                         sb.AppendFormat("where gaugeRunID = {0}", run.gaugeRunID);
                                         sb.AppendFormat(" and dt > '{0}' and dt <= '{1}'", dtLess, dt.started);
                                     }
                                     else
                                     {
-                                        sb.AppendFormat("Update GaugeCombinedPt set ExtPress = {0} ", dt.ambPress);
+                                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Update GaugeCombinedPt set ExtPress = {0} ", dt.ambPress);
                                         sb.AppendFormat("where gaugeRunID = {0}", run.gaugeRunID);
                                         sb.AppendFormat(" and dt > '{0}' and dt <= '{1}'",dtLess,dt.started);
                                     }
@@ -1858,13 +1858,13 @@ namespace MELDARA.Cal
                                 {
                                     if (bolUseDWTTemps)
                                     {
-                                        sb.AppendFormat("Update GaugeCombinedPt set ExtPress = {0}, ExtTemp={1} ", dt.pressure, dt.temperature);
+                                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Update GaugeCombinedPt set ExtPress = {0}, ExtTemp={1} ", dt.pressure, dt.temperature);
                                         sb.AppendFormat("where gaugeRunID = {0}", run.gaugeRunID);
                                         sb.AppendFormat(" and dt >= '{0}' and dt <= '{1}'", dt.started, dt.finished);
                                     }
                                     else
                                     {
-                                        sb.AppendFormat("Update GaugeCombinedPt set ExtPress = {0} ", dt.pressure);
+                                        sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "Update GaugeCombinedPt set ExtPress = {0} ", dt.pressure);
                                         sb.AppendFormat("where gaugeRunID = {0}", run.gaugeRunID);
                                         sb.AppendFormat(" and dt >= '{0}' and dt <= '{1}'", dt.started, dt.finished);
                                     }
