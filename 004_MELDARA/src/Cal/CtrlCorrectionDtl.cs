@@ -54,7 +54,7 @@ namespace MELDARA.Cal
             sql.Append("Insert into CtrlCorrectionDtl ");
             sql.Append("([CtrlCorrectionID],[x],[y]) ");
             sql.Append("values ( ");
-            sql.AppendFormat("{0},{1},{2})", ctrlCorrectionID, x, y);
+            sql.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2})", ctrlCorrectionID, x, y);
             return MELDARA.Common.DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "ctrlCorrectionDtlID", ref ctrlCorrectionDtlID);
         }
         /// <summary>
@@ -65,7 +65,7 @@ namespace MELDARA.Cal
         {
             System.Text.StringBuilder sql = new System.Text.StringBuilder();
             sql.Append("Update CtrlCorrectionDtl set ");
-            sql.AppendFormat("[CtrlCorrectionID]={0},[x]={1},[y]={2}", ctrlCorrectionID, x, y);
+            sql.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "[CtrlCorrectionID]={0},[x]={1},[y]={2}", ctrlCorrectionID, x, y);
             sql.AppendFormat(" Where CtrlCorrectionDtlID = {0}", ctrlCorrectionDtlID);
             return MELDARA.Common.DataConnections.getConnection(dbName).execSQL(sql.ToString(), 30);
         }
