@@ -414,7 +414,8 @@ namespace MELDARA.Cal
                         // factor from hectopascals to psi (1013.25 gives about 14.70).
                         if (this.setPoint == PressController.ventPressureConst || this.setPoint == 0)
                         {
-                            if (Convert.ToDouble(readingStr) < 100)
+                            double outputVal;
+                            if (Double.TryParse(readingStr, out outputVal) && outputVal < 100)
                             {
                                 sendString("SENSE:PRESSure:Function BAROMETER");
                                 Thread.Sleep(1000);
@@ -459,7 +460,8 @@ namespace MELDARA.Cal
                     {
                         if (readingStr.Length > 0)
                         {
-                            if (Convert.ToDouble(readingStr) > 0)
+                            double dwtVal;
+                            if (Double.TryParse(readingStr, out dwtVal) && dwtVal > 0)
                                 parsed = true;
                         }
                     }
@@ -790,7 +792,7 @@ namespace MELDARA.Cal
                 {
                     return false;
                 }
-                if (this.dtVentSent < this.dtVented)
+                if (this.dtVentSent > this.dtVented)
                 {
                     TimeSpan ts = DateTime.Now.Subtract(this.dtVentSent);
                     if (ts.TotalMinutes > 15)
