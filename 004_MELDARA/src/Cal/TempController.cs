@@ -399,6 +399,8 @@ namespace MELDARA.Cal
                 System.Threading.Thread.Sleep(100);
             }
             NeslabLock = true;
+            try
+            {
             do
             {
                 clearBuffer();
@@ -434,7 +436,11 @@ namespace MELDARA.Cal
                 }
 
             } while (--tries > 0 && deviceData.Length == 0);
-            NeslabLock = false;
+            }
+            finally
+            {
+                NeslabLock = false;
+            }
 
             return deviceData;
 
@@ -452,6 +458,8 @@ namespace MELDARA.Cal
                 System.Threading.Thread.Sleep(100);
             }
             OtherTempLock = true;
+            try
+            {
             do
             {
                 clearBuffer();
@@ -461,7 +469,7 @@ namespace MELDARA.Cal
 
                     waitForQuiet(100);
                     deviceData = readLine().Trim();
-                    if (!model.ToUpper().Contains("ESPEC"))
+                    if (model == null || !model.ToUpper().Contains("ESPEC"))
                     {
                         if (!deviceData.Contains("C"))
                         {
@@ -547,7 +555,11 @@ namespace MELDARA.Cal
                     deviceData = ((modbus.record.data[0] * 256 + modbus.record.data[1]) * multiplier).ToString();
                 }
             } while (--tries > 0 && (deviceData.Length == 0 || string.IsNullOrEmpty(deviceData)));
-            OtherTempLock = false;
+            }
+            finally
+            {
+                OtherTempLock = false;
+            }
 
             return deviceData;
         }
@@ -952,7 +964,7 @@ namespace MELDARA.Cal
                 }
                
             }
-            if (model.ToUpper().Contains("ESPEC"))
+            if (model != null && model.ToUpper().Contains("ESPEC"))
             {   // this was part of the old startup.. and works, although they may have been preserving RTS for another purpose that I'm not doing
                 commPort.setRTS();
             }
