@@ -254,8 +254,8 @@ namespace MELDARA.Cal
 
              if (ioType.StartsWith("ASRL"))
              {
-                 // Serial replies are parsed from text. ToInt16 limits the value to -32768..32767.
-                 retVal = Convert.ToInt16(GetData());
+                 // Serial replies are parsed from text.
+                 retVal = Convert.ToInt32(GetData());
              }
              else
              {
@@ -384,6 +384,7 @@ namespace MELDARA.Cal
             if (d != null && d.Length > 0)
             {
                 dataQueue.Add(d);
+                expectedCount++;
                 return true;
             }
             return false;
