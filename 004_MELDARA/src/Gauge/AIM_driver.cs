@@ -374,6 +374,8 @@ namespace MELDARA.Gauge
 			for (int i=0;i<100;i++)     
 			{
                 thisPoint = ReadPoint(freq);
+                if (thisPoint.nError == 0)
+                {
                 if (thisPoint.rhoReal > xmax)
                     xmax = thisPoint.rhoReal;
                 if (thisPoint.rhoReal < xmin)
@@ -382,6 +384,7 @@ namespace MELDARA.Gauge
                     ymax = thisPoint.rhoImag;
                 if (thisPoint.rhoImag < ymin)
                     ymin = thisPoint.rhoImag;
+                }
 				freq+=((2*Math.PI)/(dDerotation*100));
 			}
 			dCenterX=0.5*(xmax+xmin);
