@@ -615,7 +615,7 @@ namespace MELDARA.Gauge
             }
             readingMode = GaugeReadingMode.StartInfo;
             reader = new Thread(new ThreadStart(this.startReadTool));
-            reader.Name = string.Format("{0}-InfoMode: {1} {2}",modelType,port.comString,port.port);
+            reader.Name = string.Format("{0}-InfoMode: {1} {2}",modelType,port!=null?port.comString:"",port!=null?port.port:"");
             reader.Start();
         }
 
@@ -633,7 +633,7 @@ namespace MELDARA.Gauge
                 {
                     if (!reader.Join(5000))
                     {
-                        Logger.defaultLog.write_item(string.Format("{0} GaugeIO Transition",modelType), string.Format("{0} Stopping previous reader Thread", port.port));
+                        Logger.defaultLog.write_item(string.Format("{0} GaugeIO Transition",modelType), string.Format("{0} Stopping previous reader Thread", port != null ? port.port : ""));
                         reader.Abort();
                     }
                 }
