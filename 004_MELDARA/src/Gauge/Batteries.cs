@@ -1,6 +1,7 @@
 using MELDARA.Common;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -153,9 +154,8 @@ namespace MELDARA.Gauge
 
             sql.Append("Insert into BatteryUsage ");
             sql.Append("([BatteryPackID],[DT],[MaxTemp],[power],[duration],[tool]) ");
-            // The date goes through GetDateString, while update passes the DateTime straight into
-            // the text.
-            sql.AppendFormat("values ({0},'{1}',{2},{3},{4},{5})", batteryPackID, DataConnection.GetDateString(dt), maxTemp, power, duration, tool);
+            // The date goes through GetDateString, as it does in update.
+            sql.AppendFormat(CultureInfo.InvariantCulture, "values ({0},'{1}',{2},{3},{4},{5})", batteryPackID, DataConnection.GetDateString(dt), maxTemp, power, duration, tool);
 
             return DataConnections.getConnection(dbName).insertIdentity(sql.ToString(), "batteryUsageID", ref batteryUsageID);
         }
@@ -165,7 +165,7 @@ namespace MELDARA.Gauge
             StringBuilder sql = new StringBuilder();
 
             sql.Append("Update BatteryUsage set ");
-            sql.AppendFormat("[BatteryPackID]={0},[DT]='{1}',[MaxTemp]={2},[power]={3},[duration]={4},[tool]={5}", batteryPackID, dt, maxTemp, power, duration, tool);
+            sql.AppendFormat(CultureInfo.InvariantCulture, "[BatteryPackID]={0},[DT]='{1}',[MaxTemp]={2},[power]={3},[duration]={4},[tool]={5}", batteryPackID, DataConnection.GetDateString(dt), maxTemp, power, duration, tool);
             sql.AppendFormat(" Where BatteryUsageID = {0}", batteryUsageID);
 
             return DataConnections.getConnection(dbName).execSQL(sql.ToString(), 30);
