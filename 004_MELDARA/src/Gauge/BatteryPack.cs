@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using MELDARA.Common;
 
 namespace MELDARA.Gauge
@@ -89,6 +90,10 @@ namespace MELDARA.Gauge
       public void updateUsage()
       {
          // delete old records then add all
+         if (usageLog == null)
+         {
+            return;
+         }
          StringBuilder query = new StringBuilder();
          // Deletes and re-inserts the whole log, so batteryPackID must already be set by insert or
          // update. Otherwise the records are stored under ID 0.
@@ -107,7 +112,7 @@ namespace MELDARA.Gauge
          StringBuilder query = new StringBuilder();
          query.Append("Insert into BatteryPack ");
          query.Append("([BatterySN],[lastChange],[RemainingLife],[maxBatteryLife]) ");
-         query.AppendFormat("values ('{0}','{1}',{2},{3})",
+         query.AppendFormat(CultureInfo.InvariantCulture, "values ('{0}','{1:yyyy-MM-dd HH:mm:ss}',{2},{3})",
             (serialNumber ?? "").Replace("'", "''"), lastChange, remainingLife, maxBatteryLife);
 
          // insertIdentity writes the new identity into batteryPackID.
@@ -124,7 +129,7 @@ namespace MELDARA.Gauge
          }
          StringBuilder query = new StringBuilder();
          query.Append("Update BatteryPack set ");
-         query.AppendFormat("[BatterySN]='{0}',[lastChange]='{1}',[RemainingLife]={2},[maxBatteryLife]={3}",
+         query.AppendFormat(CultureInfo.InvariantCulture, "[BatterySN]='{0}',[lastChange]='{1:yyyy-MM-dd HH:mm:ss}',[RemainingLife]={2},[maxBatteryLife]={3}",
             (serialNumber ?? "").Replace("'", "''"), lastChange, remainingLife, maxBatteryLife);
          query.AppendFormat(" Where BatteryPackID = {0}", batteryPackID);
          return DataConnections.getConnection(dbName).execSQL(query.ToString(), 30);
