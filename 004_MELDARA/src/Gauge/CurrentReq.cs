@@ -30,33 +30,33 @@ namespace MELDARA.Gauge
         {
             // 3 seconds expressed in hours, because rates are worked in hours.
             awakeTime = 3.0 / 3600.0;  // 3 sec , Then sleep until next sample/ packet header. 
-            // Only indices 1 to 3 are filled, so with noPts 3 the table in use is index 0
-            // (temperature 0, currents 0) plus the first two measured points.
+            // Indices 0 to 2 hold the measured points, so with noPts 3 the table in use is
+            // all three measured points.
             noPts = 3;
             capFit = 2;
             quartzFit = 2;
             
-            temp[1] = 76;
-            temp[2] = 300;
-            temp[3] = 350;
+            temp[0] = 76;
+            temp[1] = 300;
+            temp[2] = 350;
 
-            capawakeCurrent[1]  = 0.02073;
+            capawakeCurrent[0]  = 0.02073;
+            capSleepCurrent[0] = 0.0053;
+
+            capawakeCurrent[1]  = 0.02319;
             capSleepCurrent[1] = 0.0053;
 
-            capawakeCurrent[2]  = 0.02319;
-            capSleepCurrent[2] = 0.0053;
+            capawakeCurrent[2]  = 0.02568;
+            capSleepCurrent[2] = 0.0061;
 
-            capawakeCurrent[3]  = 0.02568;
-            capSleepCurrent[3] = 0.0061;
+            quartzawakeCurrent[0]  = 0.02073;
+            quartzSleepCurrent[0] = 0.0053;
 
-            quartzawakeCurrent[1]  = 0.02073;
-            quartzSleepCurrent[1] = 0.0053;
+            quartzawakeCurrent[1]  = 0.02319;
+            quartzSleepCurrent[1] = 0.00526;
 
-            quartzawakeCurrent[2]  = 0.02319;
-            quartzSleepCurrent[2] = 0.00526;
-
-            quartzawakeCurrent[3]  = 0.02568;
-            quartzSleepCurrent[3] = 0.0061;
+            quartzawakeCurrent[2]  = 0.02568;
+            quartzSleepCurrent[2] = 0.0061;
 
 
         }
@@ -127,13 +127,13 @@ namespace MELDARA.Gauge
             {
                 awakeI = 3500 * .000001;  // Mote uses 3.5mA for 1sec.
                 sleepI = 2500 * .000001;  // Mote uses 2.5mA per sec after 1 second.
-                if (rateHrs <= 1.0)
+                if (sampleRateInSeconds <= 1.0)
                 {
                     ret = awakeI;
                 }
                 else
                 {
-                    ret = (rateHrs - 1.0) * sleepI + awakeI;
+                    ret = (sampleRateInSeconds - 1.0) * sleepI + awakeI;
                 }
 
                 ret = ret / 3600.0;  // return Energy
@@ -153,13 +153,13 @@ namespace MELDARA.Gauge
             {
                 tempp = temp[noPts - 1];
             }
-            // Example with the table above: t = 150 gives j = 2, and deltaT = (150 - 76) / (300 -
+            // Example with the table above: t = 150 gives j = 1, and deltaT = (150 - 76) / (300 -
             // 76), about 0.33.
             do 
             {
-                if (tempp >= temp[i]) 
+                if (i < noPts - 1 && tempp >= temp[i]) 
                 {
-                    j = i++;
+                    j = ++i;
                 }
                 else 
                 {
