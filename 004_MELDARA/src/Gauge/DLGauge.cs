@@ -134,7 +134,7 @@ namespace MELDARA.Gauge
                         if (coilRegs[pos] > 0)
                         {
                             channels++;
-                            boardChannels[i,j] = coilRegs[pos];
+                            boardChannels[totalBoards,j] = coilRegs[pos];
                         }
                         pos++;
                     }
@@ -254,13 +254,13 @@ namespace MELDARA.Gauge
 
         /// <summary>
         /// Only stores the bytes; decoding happens in parseHoldingReg() once every block is in. The
-        /// image is 10000 bytes, or 5000 registers.
+        /// image is 12000 bytes, or 6000 registers.
         /// </summary>
         public void parseHoldingReg(int reg, byte[] data)
         {
             if (holdingRegs == null)
             {
-                holdingRegs = new byte[10000];
+                holdingRegs = new byte[12000];
             }
             Array.Copy(data, 0, holdingRegs, reg * 2, data.Length);
         }
