@@ -160,11 +160,12 @@ namespace MELDARA.Gauge
                     }
 
                     readHoldingRegs(a);
+                    count++;
                 }
                 close();
                 hasShowData = true;
-                // count is never incremented in this method, so the message always reports 0 and
-                // status 4.
+                // count reflects whether a logger replied, so the message reports it with status 3,
+                // or 0 with status 4.
                 portUpdate(count>0 ? 3 : 4, string.Format("Found {0} Data Logger on Port {1},{2}\n", count, port.getPortName(), port.comString));
             } catch(Exception e) { //error reading port
                 setError(string.Format("Error reading port {0} Address {1}", e.Message, modBus.address));
