@@ -2431,7 +2431,12 @@ namespace MELDARA.Gauge
                         // PrCoef and TcCoef are [temperature, power].
                         if (ch.calibType == (int)eCalibrationType.TwoPoint)
                         {
-                            int noTemps = getVarInt(variables, "Chan" + chan + ".CalTemps");
+                            string countKey = "Chan" + chan + ".CalTemps";
+                            if (!variables.ContainsKey(countKey))
+                            {
+                                countKey = "Chan" + chan + ".NoOfTemps";
+                            }
+                            int noTemps = getVarInt(variables, countKey);
                             ch.noOfTemps = noTemps;
                             ch.calTemps = new double[noTemps];
                             ch.prCoeff = new double[noTemps, ch.polyFit + 1];
@@ -2448,11 +2453,19 @@ namespace MELDARA.Gauge
                                 for (int n = 0; n <= ch.polyFit; n++)
                                 {
                                     key = "Chan" + chan + ".PrCoef[" + temp + "," + n + "]";
+                                    if (!variables.ContainsKey(key))
+                                    {
+                                        key = "Chan" + chan + ".PrCoeff[" + temp + "," + n + "]";
+                                    }
                                     ch.prCoeff[temp, n] = getVarDouble(variables, key);
                                 }
                                 for (int n = 0; n < 2; n++)
                                 {
                                     key = "Chan" + chan + ".TcCoef[" + temp + "," + n + "]";
+                                    if (!variables.ContainsKey(key))
+                                    {
+                                        key = "Chan" + chan + ".TcCoeff[" + temp + "," + n + "]";
+                                    }
                                     ch.tcCoeff[temp, n] = getVarDouble(variables, key);
                                 }
                             }
@@ -2468,6 +2481,10 @@ namespace MELDARA.Gauge
                             for (int n = 0; n <= ch.polyFit; n++)
                             {
                                 string key = "Chan" + chan + ".A[" + n + "]";
+                                if (!variables.ContainsKey(key))
+                                {
+                                    key = "Chan" + chan + ".coeff[" + n + "]";
+                                }
                                 ch.coeff[n] = getVarDouble(variables, key);
                             }
                         }
@@ -2636,7 +2653,7 @@ namespace MELDARA.Gauge
 		/// <returns>match</returns>
         public bool coefficientMatch(StringBuilder msg, ESPConfig cfg)
         {
-            bool ok = false;
+            bool ok = true;
             for (int n = 1; n <= 12; ++n )
             {
                 if (!this.coefficientChannelMatch(msg, n, cfg))
@@ -2747,6 +2764,7 @@ namespace MELDARA.Gauge
                                         if (test1 != test2)
                                         {
                                             msg.AppendFormat("TCCoeff[{0},{1}] is {2:E17} should be {3:E17}\r\n", t, n, ch.tcCoeff[t, n], ch2.tcCoeff[t, n]);
+                                            match = false;
                                         }
                                     }
                                 }
@@ -2765,7 +2783,9 @@ namespace MELDARA.Gauge
 		/// <returns>match</returns>
         public bool channelMatch(StringBuilder msg, int channo, ESPConfig cfg)
         {
-            bool ok = false;
+            bool ok = this.channels[channo].enabled == cfg.channels[channo].enabled &&
+                this.channels[channo].streamEnabled == cfg.channels[channo].streamEnabled &&
+                this.channels[channo].streamDataLen == cfg.channels[channo].streamDataLen;
             string ch = channels[channo].name;
             if (this.channels[channo].enabled != cfg.channels[channo].enabled &&
                 msg != null)
@@ -2808,7 +2828,7 @@ namespace MELDARA.Gauge
             int n = 0;
             foreach (ESPChannel ch in this.channels)
             {
-                if (this.channelMatch(msg, n++, cfg))
+                if (!this.channelMatch(msg, n++, cfg))
                 {
                     ok = false;
                 }
@@ -3134,7 +3154,10 @@ namespace MELDARA.Gauge
                     ret = false;
                     continue;
                 }
-                this.loadSensorCalibration(this.gauge.sensors[n]);
+                if (!this.loadSensorCalibration(this.gauge.sensors[n]))
+                {
+                    ret = false;
+                }
             }
 
             return ret;
