@@ -953,9 +953,9 @@ namespace MELDARA.Gauge
                 intRTDMult = intRTDRef / motorResistor;
                 motorRTDMult = motorRTDRef / motorResistor;
 
-                // When intRTDRef is zero the multiplier is zero, so the resistor falls back to its
+                // When intRTDRef or motorRTDRef is zero its multiplier is zero, so the resistor falls back to its
                 // reference value and the error flag is raised.
-                if (intRTDMult != 0) {
+                if (intRTDMult != 0 && motorRTDMult != 0) {
                     // intRTDRef / (motorRTDRef / motorResistor) equals motorResistor * intRTDRef /
                     // motorRTDRef, scaling the resistor by the temperature-to-ohms ratio at the
                     // reference point.
