@@ -1030,6 +1030,8 @@ namespace MELDARA.Gauge
                                 // strings.
                                 if (cols < 9)
                                     cols = 9;
+                                if (isPiezo && cols < 10)
+                                    cols = 10;
                                 // check if this supports 6 RTDs
                                 if (tool.variables.Contains("ToolData.RTDSampCount"))
                                     colCount = 6;
@@ -1254,8 +1256,8 @@ namespace MELDARA.Gauge
 
         /// <summary>
         /// This reads the next batch of lines. It returns false when a prompt id arrives on its
-        /// own, or when the wait passes the limit. The elapsed time is compared in seconds against
-        /// waitForHeaders, which is used elsewhere in milliseconds.
+        /// own, or when the wait passes the limit. The elapsed time is compared in milliseconds
+        /// against waitForHeaders.
         /// </summary>
         private bool getMoreData(DateTime start)
         {
@@ -1280,7 +1282,7 @@ namespace MELDARA.Gauge
                 if (beGood)
                 {
                     TimeSpan timeSpan = DateTime.Now.Subtract(start);
-                    if (timeSpan.TotalSeconds > waitForHeaders)
+                    if (timeSpan.TotalMilliseconds > waitForHeaders)
                     {
                         string err = string.Format("Can't read show data from comm {0} {1} {2}", port.comString, tool.model, tool.serialNumber);
                         beGood = false;
