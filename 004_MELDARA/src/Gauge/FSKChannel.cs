@@ -317,9 +317,9 @@ namespace MELDARA.Gauge
             control |= (byte)((Sec) ? 0x40 : 0x00);
             control |= (temp << 7);
 
-            // Gates are written in tenths, one byte each; a value over 25.5 s loses its high bits
-            // in createHigh16.
-            Writers.writeHigh16(bw, control); Writers.writeHigh16(bw, createHigh16((int)(tempGate * 10), (int)(pressGate * 10)));
+            // Gates are written in tenths, one byte each, except on vibration where vibCount is
+            // written; a value over 25.5 s loses its high bits in createHigh16.
+            Writers.writeHigh16(bw, control); Writers.writeHigh16(bw, isVibration() ? createHigh16(vibCount >> 8, vibCount) : createHigh16((int)(tempGate * 10), (int)(pressGate * 10)));
 
             long sampRate = 0;
             switch (currentMode)
@@ -508,11 +508,12 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// Sec is derived from the rate, with under 1 s counted in tenths, and the gates are
+        /// Sec is derived from the rate, with under 1 s or fractional rates counted in tenths, and the gates are
         /// recomputed, so sampleRate must already be set before this is called.
         /// </summary>
         public void ChnageSelectedMode(SelectedModes m)
         {
+            currentMode = m;
             switch (m)
             {
                 case SelectedModes.NormalTP:
@@ -552,7 +553,7 @@ namespace MELDARA.Gauge
 
                     break; // Press Only
             }
-            if (this.sampleRate < 1.0) { this.Sec = false; }
+            if (this.sampleRate < 1.0 || !SampRateInSeconds((float)this.sampleRate)) { this.Sec = false; }
             else { this.Sec = true; }
             this.CalcGateTimes();
         }
