@@ -213,7 +213,7 @@ namespace MELDARA.Gauge
             // Vibration tools keep a 16-bit count where the two gate bytes would go. This is
             // written little-endian, as is the sample rate, while parseConfigInfo reads both back
             // the same way.
-            if (toolType != 3)
+            if (!isVibration())
             {
                 writer.Write((byte)tempGate);
                 writer.Write((byte)pressGate);
@@ -350,7 +350,7 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// The header size and block IDs are read little-endian, while the skipped control word is
+        /// The header size and block IDs are read little-endian, while the control word is
         /// read high-first.
         /// </summary>
         private void parseConfigInfo(System.IO.BinaryReader reader)
@@ -364,7 +364,7 @@ namespace MELDARA.Gauge
             toolRevision = reader.ReadByte();
             serial = Parser.readCString(reader, 10);
             toolDate = Parser.readCString(reader, 10);
-            Parser.readHighInt16(reader);
+            controlWord = Parser.readHighInt16(reader);
 
             int cptrs = 4;
             // Whether this is vibration depends on the toolType and serial just read, and that
