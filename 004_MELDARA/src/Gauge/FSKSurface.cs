@@ -620,11 +620,11 @@ namespace MELDARA.Gauge
 				}
 				// The units and decimal places are re-packed from the current fields, so any edits
 				// are written back.
-				staticPressureControl = pressDecPl;
+				staticPressureControl = (staticPressureControl & 0x04) | pressDecPl;
 				staticPressureControl |= (int)pressUnits << 4;
-				staticTempControl = tempDecPl;
+				staticTempControl = (staticTempControl & 0x04) | tempDecPl;
 				staticTempControl |= (int)tempUnits << 4;
-				staticVibControl = vibDecPl;
+				staticVibControl = (staticVibControl & 0x04) | vibDecPl;
 				staticVibControl |= (int)vibUnits << 4;
 				Writers.writeHigh16(bw, (int)voltageLoud.getControlWord());
 				Writers.writeHigh16(bw, (int)currentLoud.getControlWord());
