@@ -34,8 +34,8 @@ namespace MELDARA.Gauge
 					
 					for (int index = 0; index < ftdiDeviceList.Length; index ++)
 					{
-						// This assumes portNames lines up one-to-one with ftdiDeviceList. It
-						// throws if the earlier port lookup failed and left portNames null.
+						// portNames lines up one-to-one with ftdiDeviceList; initFTDI keeps
+						// the list only when the names were read.
 						if (portNames[index].Equals(name))
 						{
 							foundNode = ftdiDeviceList[index];
@@ -98,20 +98,22 @@ namespace MELDARA.Gauge
 		
 		/// <summary>
 		/// Rebuilds the device list and the parallel COM port names. Any exception is swallowed, so
-		/// the results may be stale from an earlier call.
+		/// the results may be incomplete.
 		/// </summary>
 		public void initFTDI()
 		{
 			try 
 			{
 				ftdiDeviceCount = 0;
+				ftdiDeviceList = null;
+				portNames = null;
 				FTDI myFtdiDevice = new FTDI();
 
 				FTDI.FT_STATUS ftStatus = myFtdiDevice.GetNumberOfDevices(ref ftdiDeviceCount);
 				
 				if ((ftStatus == FTDI.FT_STATUS.FT_OK) && (ftdiDeviceCount > 0))
 				{
-					// When no devices are found, the previous list and names are kept.
+					// When no devices are found, the list and names stay empty.
 					ftdiDeviceList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
 					ftStatus = myFtdiDevice.GetDeviceList(ftdiDeviceList);
 					string comPort = "";
@@ -130,10 +132,15 @@ namespace MELDARA.Gauge
 							myFtdiDevice.Close();
 						}
 					}
+					else
+					{
+						ftdiDeviceList = null;
+					}
 				}
 			}
 			catch (Exception)
 			{
+				ftdiDeviceList = null;
 			}
 		}
 	}
