@@ -175,11 +175,16 @@ namespace MELDARA.Gauge
         {
             // 58 is 0x3A, which sets the Filter, PLL, Run and Revision bits.
             controlWord = 58;
+            enabledFilter = true;
+            enabledPLL = true;
+            enabledRun = true;
+            enabledRevision = true;
             // 0=Signture, 1= Filter, 2=Port, 3=PLL, 4=Run, 5=Revision, 6=Ack, 7=Cascade,
             // 8=Mode, 9=Mux, 10=Vib, 11=FTD2XX, 12..15 = ch1..ch4
             switchVolts = 100;
             lineVolts = 180;
             units = 12288;
+            timeFormat = 3;
             pressureRatio = 10;
             modbusWatchDogCount = 0;
             modbusWatchDogCounter = 0;
