@@ -202,6 +202,8 @@ namespace MELDARA.Gauge
                 {
                     portUpdate((int)ProgressMeterEventType.Progress, "Uploading Configuration");
                     uploadConfig(GIC_UploadConfig, "transfer", "NOW", bytes);
+                    if (hasErrors())
+                        return;
                     bool valid = false;
 
                     //Upload each channel's config
@@ -255,7 +257,7 @@ namespace MELDARA.Gauge
         /// <summary>
         /// Handshake: command byte, wait for prompt1, then Ctrl-S, wait for prompt2, then the
         /// XMODEM transfer. If the transfer succeeds, the clock is reset after a 4 s settle time.
-        /// readingMode always ends as Done, even when an exception occurs.
+        /// A failed prompt or an exception is reported through setError.
         /// </summary>
         private void uploadConfig(byte command, string prompt1, string prompt2, byte[] bytes)
         {
@@ -263,11 +265,17 @@ namespace MELDARA.Gauge
             {
                 readingMode = GaugeReadingMode.StartUpload;
                 if (!waitForPrompt(command, prompt1))
+                {
+                    setError("Error uploading configuration");
                     return;
+                }
                 if (SerialCommPort.shutdown)
                     return;
                 if (!waitForPrompt(CtrlS, prompt2)) //CtrlS
+                {
+                    setError("Error uploading configuration");
                     return;
+                }
                 if (SerialCommPort.shutdown)
                     return;
                 if (port.xmodemUpload(bytes, 0, bytes.Length))
@@ -280,13 +288,14 @@ namespace MELDARA.Gauge
             catch
             {
                 readingMode = GaugeReadingMode.Done;
+                setError("Error uploading configuration");
             }
         }
 
         /// <summary>
         /// Sends the PC's local time after the Ctrl-N "&gt;" prompt, and only when the real-time
-        /// clock is enabled. The "hh" format is 12-hour with no AM/PM marker, so 14:05 is sent as
-        /// "02:05".
+        /// clock is enabled. The "HH" format is 24-hour, so 14:05 is sent as
+        /// "14:05".
         /// </summary>
         public void ResetRTC()
         {
@@ -294,7 +303,7 @@ namespace MELDARA.Gauge
             if (config.enabledRealTimeClock)
             {
                 waitForPrompt(CtrlN, ">");
-                commandGauge(DateTime.Now.ToString("dd-MMM-yy hh:mm:ss") + '\r');
+                commandGauge(DateTime.Now.ToString("dd-MMM-yy HH:mm:ss") + '\r');
                 Thread.Sleep(3000);
             }
         }
@@ -396,6 +405,7 @@ namespace MELDARA.Gauge
             // The buffer starts with whatever waitForPrompt already captured, in case "NOW"
             // arrived together with the prompt.
             string receivedData = data;
+            readingMode = GaugeReadingMode.StartDownload;
             do
             {
                 receivedData += port.getAllReceived();
@@ -417,9 +427,9 @@ namespace MELDARA.Gauge
                     Thread.Sleep(50);
                 span = DateTime.Now.Subtract(start);
             }
-            while (span.TotalSeconds < timeOut && !valid && readingMode != GaugeReadingMode.Error && readingMode != GaugeReadingMode.Done && !SerialCommPort.shutdown);
+            while (span.TotalSeconds < timeOut && bytes == null && readingMode != GaugeReadingMode.Error && readingMode != GaugeReadingMode.Done && !SerialCommPort.shutdown);
             port.setToText();
-            if (!valid)
+            if (bytes == null)
                 readingMode = GaugeReadingMode.Error;
             return bytes;
         }
@@ -710,9 +720,9 @@ namespace MELDARA.Gauge
                     int j = 1;
                     int chanNumber = -1;
                     // The first field is a 1-based channel number, so "00002" selects channels[1].
-                    // Zero or negative values are clamped to channel 0. A value above 4 would
-                    // index past the array.
-                    if (Int32.TryParse(parser[0], out chanNumber))
+                    // Zero or negative values are clamped to channel 0. A value beyond the
+                    // channel array is skipped.
+                    if (Int32.TryParse(parser[0], out chanNumber) && chanNumber <= config.channels.Length)
                     {
                         chanNumber--;
                         if (chanNumber < 0)
