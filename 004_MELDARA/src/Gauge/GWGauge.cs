@@ -103,8 +103,10 @@ namespace MELDARA.Gauge
                     int idx = 0;
 
                     // Window bounds are exclusive here, but inclusive in the branch without a
-                    // file. An empty window makes values[0] throw.
+                    // file. An empty window adds no run.
                     List<GaugePoint> values = gps.Where(i => i.dt > run.started && i.dt < run.ended).OrderBy(i => i.dt).ToList();
+                    if (values.Count == 0)
+                        continue;
                     DateTime dt = values[0].dt;  //Start MTS or gauge time;                
                     // seq numbers points from zero, and et is hours elapsed since the first point
                     // in the window, e.g. 90 minutes gives 1.5.
@@ -133,6 +135,8 @@ namespace MELDARA.Gauge
                     int idx = 0;
 
                     List<GaugePoint> values = gps.FindAll(x => x.dt >= run.started && x.dt <= run.ended);
+                    if (values.Count == 0)
+                        continue;
                     values.ForEach(x => { x.seq = (idx++); x.et = x.dt.Subtract(values[0].dt).TotalHours; items.Add(x); run.minPoint.copyMin(x); run.maxPoint.copyMax(x);  });                    
                     run.cdata = items;
                     run.lastCombinedPoint = items[items.Count - 1];
