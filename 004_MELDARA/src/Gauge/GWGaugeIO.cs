@@ -311,9 +311,9 @@ namespace MELDARA.Gauge
             {
                 tool.CurrentRunMgr = tool.dataManager.gaugeRuns[0];
             }
-            // If no runs were loaded, CurrentRunMgr keeps its earlier value, and it must be
-            // non-null here.
-            handleData(string.Format("{0} Done Reading [{1}] points.\n", comp, tool.CurrentRunMgr.cdata.Count));
+            // If no runs were loaded, CurrentRunMgr keeps its earlier value, which may be
+            // null.
+            handleData(string.Format("{0} Done Reading [{1}] points.\n", comp, tool.CurrentRunMgr != null ? tool.CurrentRunMgr.cdata.Count : 0));
         }
 
         public void readGauge(string file)
@@ -442,7 +442,8 @@ namespace MELDARA.Gauge
             if (grcwin == null)
             {
                 grcwin_type = Type.GetTypeFromProgID("Metrowin.Application");
-                grcwin = Activator.CreateInstance(grcwin_type);
+                if (grcwin_type != null)
+                    grcwin = Activator.CreateInstance(grcwin_type);
             }
         }
 
@@ -471,8 +472,8 @@ namespace MELDARA.Gauge
             const int argcount = 2;
 
             // Creates the server lazily on first use. If creation leaves grcwin null, the command
-            // fails without a status update. An unregistered ProgID or a failed CreateInstance
-            // throws out of this method instead, because the catch below is not reached.
+            // fails without a status update. A failed CreateInstance throws out of this method
+            // instead, because the catch below is not reached.
             if (grcwin == null)
             {
                 meldaraWinCreate();
