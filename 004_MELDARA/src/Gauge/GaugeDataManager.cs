@@ -169,6 +169,9 @@ namespace MELDARA.Gauge {
                 gm.getPoints(GaugeRunMgr.DataFilterTypes.None);
                 combinedRun.addRun(gm);
             }
+            if (gaugeRuns.Count == 0) {
+                return;
+            }
             combinedRun.pointType=gaugeRuns[0].pointType;
             combinedRun.dataPointType = gaugeRuns[0].dataPointType;
             // Min and max are checked across all added runs before the data is sorted.
@@ -298,7 +301,7 @@ namespace MELDARA.Gauge {
 		#region Loading Methods
         public void loadARDFile(CalibrationData calData, string filename) {
             audit = null;
-            // Any read error is swallowed. The calibration gets the audit report only after a full
+            // A read error is logged and leaves no audit report. The calibration gets the audit report only after a full
             // read.
             try {
                 if (File.Exists(filename)) {
@@ -310,7 +313,9 @@ namespace MELDARA.Gauge {
                         f.Close();
                     }
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                audit = null;
+                Logger.writeItem("GaugeDataManager.loadARDFile", ex.Message);
             }
         }
         public void loadEGPFile(CalibrationData caldata, string filename) {
@@ -459,7 +464,7 @@ namespace MELDARA.Gauge {
                                     if (auditTemps==null) {
                                         auditTemps = new double[15];
                                     }
-                                    for (int i = 0; i < caldata.NoPrPts; i++) {
+                                    for (int i = 0; i < caldata.auditReport.NoPrAuditPts; i++) {
                                         auditTemps[i] = p.getDouble(i);
                                     }
                                     continue;
@@ -503,7 +508,7 @@ namespace MELDARA.Gauge {
                                     // counts read so far. The pressure and temperature lines must
                                     // therefore come before any point lines in the file.
                                     if (isAudit && caldata.auditReport.auditPoints == null) {
-                                        caldata.auditReport.auditPoints = new CalibrationPoint[caldata.NoPrPts, caldata.auditReport.NoTeAuditPts];
+                                        caldata.auditReport.auditPoints = new CalibrationPoint[caldata.auditReport.NoPrAuditPts, caldata.auditReport.NoTeAuditPts];
                                     }
                                     if (caldata.calPoints == null) {
                                         caldata.calPoints = new CalibrationPoint[caldata.NoPrPts, caldata.NoTePts];
@@ -512,12 +517,12 @@ namespace MELDARA.Gauge {
                                     p.splitLine(val, ",");
                                     double d = 0;
                                     int ptr=0;
-                                    double.TryParse(p[ptr++], out d);
                                     // The point's field order follows calPointFormat: an optional
                                     // leading temperature, then an optional temperature frequency,
                                     // then pressure and pressure frequency. Fields that fail to
                                     // parse leave d at 0.
                                     if (calPointFormat.StartsWith("Temperature,")) {
+                                        double.TryParse(p[ptr++], out d);
                                         if (tempUnits.Equals("C")) {
                                             d = PhysicalUnits.DegCToF(d);
                                             newPoint.extTemp = d;
@@ -1667,7 +1672,7 @@ namespace MELDARA.Gauge {
                     stb = gp.dt;
                     tempp = gp.extTemp;
                     press = gp.extPress;
-                    for (int i = sensorCount + 1; i < sensorCount + stableTime; i++) {
+                    for (int i = sensorCount + 1; i <= sensorCount + stableTime; i++) {
                         if (i < r.cdata.Count) {
                             gp = r.cdata[i];
                             edb = gp.dt;
@@ -1933,7 +1938,7 @@ namespace MELDARA.Gauge {
 					gp = foundRun.getCorrectedPressurePoint(foundRun.getNextCombinedPoint(sd));
 					// Points missing external temperature or pressure are searched again within
 					// the step for the expected values.
-					if ((gp != null && gp.extTemp==0 && st.tempPoint!=0) || gp.extPress==0) {
+					if (gp != null && ((gp.extTemp==0 && st.tempPoint!=0) || gp.extPress==0)) {
 						lastAutoAction="fixbadpoint";
 						gp = foundRun.getNextCombinedPoint(dstart, dend, gp, st.tempPoint, match);
 						if ((gp.extTemp==0 && st.tempPoint!=0) || gp.extPress==0) {
@@ -1998,9 +2003,10 @@ namespace MELDARA.Gauge {
                             s.calibration.PrFit = 3;
                             s.calibration.PrFitTe = 3;
                         }
-                        // The result reflects the last sensor processed.
-                        ret = s.calibration.generateCoefficients();
-                        if (ret == false) {
+                        // The result is false if any sensor fails.
+                        bool generated = s.calibration.generateCoefficients();
+                        if (generated == false) {
+                            ret = false;
                             sb.Append("Coefficient Generation Error '" + s.calibration.coeffGenError + "' Sensor " + s.sensorName);
                         }else {	// new recalc if in files loaded
 							s.calibration.calcAfterCoefficientsChange();
@@ -2121,7 +2127,7 @@ namespace MELDARA.Gauge {
                 vals[curCol++, curRow] = sensitivity.ToString();
                 curRow++;
             }
-            curRow = cal.NoPrPts - 1;
+            curRow = cal.NoTePts + 1;
             curCol = 1;
             for (int j = 0; j < cal.NoPrPts; j++) {
                 // Temperature sensitivity for each pressure column is (frequency at the hottest
@@ -2231,12 +2237,12 @@ namespace MELDARA.Gauge {
 					writer.Write("{0},{1},",wp.RunDateTime.ToString("yyyy-MM-dd HH:mm:ss"),wp.et);
 					writer.Write("{0},{1},",wp.extTemp,wp.extPress);
 					double cc=PhysicalUnits.DegFToC(wp.CalculatedTemperature);
-					writer.Write("{0},{1},{2},{3},",wp.PressureFrequency,wp.CalculatedPressure,wp.tempFreq,cc);
+					writer.Write("{0},{1},{2},{3}",wp.PressureFrequency,wp.CalculatedPressure,wp.tempFreq,cc);
 					if(usesDisch) {
-						writer.Write("{0},{1},",wp.DischargePressureFrequency,wp.DischargeCalculatedPressure);
+						writer.Write(",{0},{1}",wp.DischargePressureFrequency,wp.DischargeCalculatedPressure);
 					}
 					if(usesVib) {
-						writer.Write("{0},{1}",wp.vibeX,wp.vibeY);
+						writer.Write(",{0},{1}",wp.vibeX,wp.vibeY);
 					}
 					if(usesMotorTemp) {
 						writer.Write(",{0},{1}",wp.motorRTDOhms,wp.MotorRTDCalculated);					
