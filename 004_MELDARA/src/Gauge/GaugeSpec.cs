@@ -54,9 +54,9 @@ namespace MELDARA.Gauge
             auditPressPoints = new double[2] { apress1, apress2 };
             maxAuditPressError = auditPressError;
             maxAuditTempError = auditTempError;
-            // customerCertificate and officialSpec start true and id at 0 whatever arguments are
+            // officialSpec starts true and id at 0 whatever arguments are
             // passed.
-            customerCertificate = true;
+            customerCertificate = cc;
             this.sendCalData = sendCalData;
             id = 0;
             effectiveDate = DateTime.MinValue;
