@@ -71,7 +71,7 @@ namespace MELDARA.Gauge
             new GaugeTypeRec(45, "ESP-3000HT", 0),
             new GaugeTypeRec(45, "ESP-3000HT", 0),
             new GaugeTypeRec(59, "PESP", 0),
-            new GaugeTypeRec(40, "ESP-3500HT", 0),
+            new GaugeTypeRec(57, "ESP-3500HT", 0),
             new GaugeTypeRec(25, "QESP-3000", 1),
             new GaugeTypeRec(43, "QESP-2500", 1),
             new GaugeTypeRec(46, "QESP-3000HT", 1),
@@ -91,7 +91,7 @@ namespace MELDARA.Gauge
             new GaugeTypeRec(30, "PCP-3000", 4),
             new GaugeTypeRec(31, "PCP-3500", 4),
             new GaugeTypeRec(55, "PCP-4500", 4),
-            new GaugeTypeRec(55, "PCP-5000", 4),
+            new GaugeTypeRec(56, "PCP-5000", 4),
             new GaugeTypeRec(54, "C-4000", 4),
             new GaugeTypeRec(54, "C-4500", 4),
             new GaugeTypeRec(48, "C-5500", 4),
@@ -629,8 +629,8 @@ namespace MELDARA.Gauge
             StringBuilder q = new StringBuilder();
             q.Append("Select Distinct GaugeFamily from BaseGaugeTypes order by GaugeFamily");
             DataConnection conn = DataConnections.getConnection("CalData");
-            // Sized by the count of all rows, not distinct families, so the array usually ends
-            // with null entries. A null connection throws here.
+            // Sized by the count of all rows, not distinct families, so unused null slots are
+            // dropped before returning. A null connection throws here.
             string[] types = new string[conn.getCount("BaseGaugeTypes", "", "")];
             DCDataSet rs = conn.openCursor(q.ToString());
             int i = 0;
@@ -638,7 +638,7 @@ namespace MELDARA.Gauge
             {
                 types[i++] = rs.GetString(0);
             }
-            return types;
+            return types.Where(t => t != null).ToArray();
         }
 
         /// <summary>
