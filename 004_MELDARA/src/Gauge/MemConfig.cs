@@ -522,6 +522,8 @@ using System.IO;
             progDate = Parser.readDATiR(reader);
             wtProc = new MemWellTestProc();
             wtProc.readFromFile(reader, false, false, 8);
+            tempGates = new byte[4];
+            pressGates = new byte[4];
 
             if (wtProc.procName.Length == 0)
             {
