@@ -108,13 +108,13 @@ namespace MELDARA.Gauge
 
 		/// <summary>
 		/// Splits a non-negative value into base-256 digits, most significant first. mult starts at
-		/// 256^noBytes, so the first digit stored is the part above noBytes bytes. Writes nothing
+		/// 256^(noBytes-1), so the first digit stored is the most significant of noBytes bytes. Writes nothing
 		/// if the range would run past the buffer.
 		/// </summary>
 		public static void bufPutDouble(double number, int adr, int noBytes, bool direction, byte[] buffer)
 		{
 			double mult = 1;
-			for (int i = 0; i < noBytes; i++)
+			for (int i = 1; i < noBytes; i++)
 				mult *= 256;
 
 			if (adr + noBytes <= buffer.Length)
@@ -136,7 +136,7 @@ namespace MELDARA.Gauge
 		{
 			long mult = 1;
 			byte temp;
-			for (int i = 0; i < noBytes; i++)
+			for (int i = 1; i < noBytes; i++)
 				mult *= 256;
 
 			if (adr + noBytes <= buffer.Length)
@@ -420,11 +420,11 @@ namespace MELDARA.Gauge
 					b = (int)calibDataAddress;
 				if (revision > 0)
 					b = (int)calibDataAddress + 2;
-				if (revision == IntegraQMREnhanced || revision == IntegraQMRMultiTest)    //  data revision 2 is qmriii hires  data revision 3 is qmriii hires multi test rev 
-					SUDelay = IntegraQMR_Rev0_StartupDelay_3;
-				if (revision == IntegraQMRII_PhaseII || revision == IntegraQMRII_PhaseIIMultiTest)     // data revision 4 is qmriii hires a data revision 5 is mulit test 
-					SUDelay = IntegraQMR_Rev0_StartupDelay_3;
 			}
+			if (revision == IntegraQMREnhanced || revision == IntegraQMRMultiTest)    //  data revision 2 is qmriii hires  data revision 3 is qmriii hires multi test rev 
+				SUDelay = IntegraQMR_Rev0_StartupDelay_3;
+			if (revision == IntegraQMRII_PhaseII || revision == IntegraQMRII_PhaseIIMultiTest)     // data revision 4 is qmriii hires a data revision 5 is mulit test 
+				SUDelay = IntegraQMR_Rev0_StartupDelay_3;
 
 			// Data version 1 and greater can change the alignment. This is due to changes
 			// in the calibration block addresses. These addresses now point only at the
@@ -447,6 +447,7 @@ namespace MELDARA.Gauge
 				// Same length-prefixed walk as revisions 1 and 2: skip the test block, then the
 				// calibration block.
 				calibDataAddress = testLength + 2 + (bufGetLong((int)(initialPos + delphiIndex + testLength), 2, rawimage));
+				b = (int)calibDataAddress + 2;
 
 				// the following section creates different pointers for different data
 				// revisions.
@@ -603,7 +604,7 @@ namespace MELDARA.Gauge
 			dataPtr = testDataAddress;
 
 			// set restart pointer to first address it isn't zero
-			while (restarts[restartPtr] == restarts[0] && restartPtr < restarts.Length)
+			while (restartPtr < restarts.Length && restarts[restartPtr] == restarts[0])
 				restartPtr++;
 
 			int q = totalSamples;
@@ -649,7 +650,7 @@ namespace MELDARA.Gauge
 					}
 
 					//Scroll Pointers if needed-----
-					if (dataPtr + 5 > testDataAddress + restarts[restartPtr] - restarts[0])
+					if (restartPtr < restarts.Length && dataPtr + 5 > testDataAddress + restarts[restartPtr] - restarts[0])
 					{
 						incrToNextRestart(restarts, testDataAddress, rawimage.Length, r, ref dataPtr, ref restartPtr);
 					}
