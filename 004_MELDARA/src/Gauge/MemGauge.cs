@@ -82,7 +82,7 @@ namespace MELDARA.Gauge
 		{
 			emsToolsType = memToolsType = gaugeID = -1;
 			batterySN = configDate = model = type = sensor = sensor2 = sensor3 = workOrder = "";
-			comm = serialNumber = firmwareRev = firmwareDate = "";
+			comm = serialNumber = firmwareRev = firmwareDate = toolInternalModel = "";
 		}
 
 		public override bool hasFeature(GaugeFeature feature)

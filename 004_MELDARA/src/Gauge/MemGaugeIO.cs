@@ -88,7 +88,8 @@ namespace MELDARA.Gauge {
 			config = new MemConfig();
 			readingMode = GaugeReadingMode.Download;
 			if (tool == null) {
-				tool = new MemGauge();
+				memTool = new MemGauge();
+				tool = memTool;
 				tool.toolIO = this;
 			}
 
@@ -110,8 +111,9 @@ namespace MELDARA.Gauge {
 				// parse well test procedure
 				config.parseWellTestProc();
 
-			} catch (Exception) {
+			} catch (Exception ex) {
 				// stop data communication with tool
+				setError(string.Format("Error reading port {0} {1}", port.port, ex.Message));
 			}
 
 			close();
@@ -332,8 +334,8 @@ namespace MELDARA.Gauge {
 			}
 
 
-			// For DST, goodRead reflects only the calibration query, because the second assignment
-			// overwrites the result of the configuration query.
+			// For DST, goodRead is true only when both the configuration and calibration queries
+			// succeed.
 			if (modelStr.Contains("DST")) {
 				if (!blockQueryConfiguration())
 					goodRead = false;
@@ -341,8 +343,6 @@ namespace MELDARA.Gauge {
 					goodRead = true;
 				if (!blockQueryCalibration())
 					goodRead = false;
-				else
-					goodRead = true;
 
 			}
 			else if (modelStr.Contains("85A")) {
@@ -605,8 +605,8 @@ namespace MELDARA.Gauge {
 
 		/// <summary>
 		/// Advances to the first 0x37 byte, then reads the next four bytes. A header counts as
-		/// recognised when byte 0 is 0xA1 and byte 2 is 0x01. Otherwise the stream is seeked with
-		/// origin Begin and offset -4.
+		/// recognised when byte 0 is 0xA1 and byte 2 is 0x01. Otherwise the stream is stepped
+		/// back four bytes.
 		/// </summary>
 		public void blockFindStart(BinaryReader reader) {
 			byte b;
@@ -627,7 +627,7 @@ namespace MELDARA.Gauge {
 			} while (idx < 4);
 
 			if (blnum < 2)
-				reader.BaseStream.Seek(-4, System.IO.SeekOrigin.Begin);
+				reader.BaseStream.Seek(-4, System.IO.SeekOrigin.Current);
 		}
 
 
@@ -890,7 +890,8 @@ namespace MELDARA.Gauge {
 		public void setMode(char mode) {
 			resetFlag = false;
 			if (tool == null) {
-				tool = new MemGauge();
+				memTool = new MemGauge();
+				tool = memTool;
 			}
 			tool.toolIO = this;
 			string rateName;
@@ -1177,6 +1178,7 @@ namespace MELDARA.Gauge {
 
 		public bool uploadConfig() {
 			bool writeFlag = false;
+			escapeFlag = false;
 
 			// get the byte stream to write
 			byte[] eout = config.createConfig();
@@ -1202,7 +1204,7 @@ namespace MELDARA.Gauge {
 				// were when we found them
 				port.close();
 
-				writeFlag = true;
+				writeFlag = !escapeFlag;
 			} catch (Exception) {
 				writeFlag = false;
 			}
@@ -1224,6 +1226,7 @@ namespace MELDARA.Gauge {
 		public void writeWellTestProc(byte[] image) {
 
 			portUpdate(9, "Programming Gauge..");
+			escapeFlag = false;
 
 			port.open();
 			//put into programming mode
