@@ -184,7 +184,7 @@ namespace MELDARA.Gauge
             int num2 = index;
             this.time[num2] = duration;
             this.sampleRate[num2] = rate;
-            this.sampleCounts[num2] = Convert.ToInt32(this.time[num2] / this.sampleRate[num2] + 0.5);
+            this.sampleCounts[num2] = this.sampleRate[num2] != 0.0 ? Convert.ToInt32(this.time[num2] / this.sampleRate[num2] + 0.5) : 0;
             this.totalTime += this.time[num2];
             this.totalSamples += this.sampleCounts[num2];
         }
@@ -368,7 +368,7 @@ namespace MELDARA.Gauge
             writer.Write((byte)num4);
             if (tenths)
             {
-                num5 = (int)((num - (num2 * 3600) - (num3 * 60) - num4) * 10 + 0.01);
+                num5 = (int)((wellTime - (num2 * 3600) - (num3 * 60) - num4) * 10 + 0.01);
                 if (num5 < 0)
                 {
                     num5 = 0;
@@ -475,7 +475,7 @@ namespace MELDARA.Gauge
                 }
             }
 
-            return stream.GetBuffer();
+            return stream.ToArray();
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace MELDARA.Gauge
                 num5 = num3;
                 if (sampleRate[i] != 0.0)
                 {
-                    sampleCounts[i] = (int)(Math.Floor((time[i] * 10.0) + 0.005) / Math.Floor((sampleRate[i] * 10.0) + 0.005));
+                    sampleCounts[i] = (int)(Math.Floor((time[i] * SecPerHour * 10.0) + 0.005) / Math.Floor((sampleRate[i] * SecPerHour * 10.0) + 0.005));
                 }
                 else
                 {
@@ -830,7 +830,7 @@ namespace MELDARA.Gauge
                 builder.Append("Insert into WellTestProcDtl ");
                 builder.Append("([WellTestProcID],[seq],[itime],[sampleRate]) ");
                 builder.Append("values ( ");
-                builder.AppendFormat("{0},{1},{2},{3})", new object[] { this.wellTestProcID, i, this.time[i], this.sampleRate[i] });
+                builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3})", new object[] { this.wellTestProcID, i, this.time[i], this.sampleRate[i] });
                 if (!DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcDtlID", ref identity))
                 {
                     flag = false;
@@ -862,7 +862,7 @@ namespace MELDARA.Gauge
             builder.Append("Insert into WellTestProc ");
             builder.Append("([ProcName],[totalSamples],[totalTime],[GaugeRunID],[GaugeID],[loaded]) ");
             builder.Append("values ( ");
-            builder.AppendFormat("'{0}',{1},{2},{3},{4},'{5}')", new object[] { this.procName.Replace("'", "''"), this.totalSamples, this.totalTime, this.gaugeRunID, this.gaugeID, DataConnection.GetDateString(this.loaded) });
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "'{0}',{1},{2},{3},{4},'{5}')", new object[] { this.procName.Replace("'", "''"), this.totalSamples, this.totalTime, this.gaugeRunID, this.gaugeID, DataConnection.GetDateString(this.loaded) });
             return DataConnections.getConnection(dbName).insertIdentity(builder.ToString(), "wellTestProcID", ref this.wellTestProcID);
         }
 
@@ -870,9 +870,9 @@ namespace MELDARA.Gauge
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.Append("Update WellTestProc set ");
-            builder.AppendFormat("[ProcName]='{0}',[totalSamples]={1},[totalTime]={2},[GaugeRunID]={3},[GaugeID]={4},[loaded]='{5}'", new object[]
+            builder.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "[ProcName]='{0}',[totalSamples]={1},[totalTime]={2},[GaugeRunID]={3},[GaugeID]={4},[loaded]='{5}'", new object[]
             {
-                (this.procName ?? "").Replace("'", "''"), this.totalSamples, this.totalTime, this.gaugeRunID, this.gaugeID, this.loaded
+                (this.procName ?? "").Replace("'", "''"), this.totalSamples, this.totalTime, this.gaugeRunID, this.gaugeID, DataConnection.GetDateString(this.loaded)
             });
             builder.AppendFormat(" Where WellTestProcID = {0}", this.wellTestProcID);
             return DataConnections.getConnection(dbName).execSQL(builder.ToString(), 30);
