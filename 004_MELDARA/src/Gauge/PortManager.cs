@@ -174,12 +174,12 @@ namespace MELDARA.Gauge
                             // Type 5 also removes the port from the connected list via portUpdate.
                             this.listenerUpdate(5, $"Port {ps.Port} Removed", ps);
                             list2.Add(index);
-                            break;
                         }
                     }
 
                     if (list2.Count > 0)
                     {
+                        list2.Reverse();
                         foreach (int num3 in list2)
                         {
                             ports.RemoveAt(num3);
