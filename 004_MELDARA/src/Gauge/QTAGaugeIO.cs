@@ -100,7 +100,7 @@ namespace MELDARA.Gauge
             int.TryParse(chan, out ch);
 
             /// need to switch both thermocouple and refrigerator channels
-            if (ch > 1000 && ch <= 1020)
+            if (ch > 1020 && ch <= 1040)
             {
                 agilentSwitch.sendCommand("ROUT:OPEN(@1911,1921)");
             }
