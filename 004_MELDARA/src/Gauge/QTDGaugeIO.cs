@@ -74,7 +74,7 @@ namespace MELDARA.Gauge
         public override BaseGauge getTool(int idx) {
             if(idx == 0) {
                 if(QTDGauge == null) {
-                    QTDGauge = new QTDGauge();
+                    QTDGauge = (tool as QTDGauge) ?? new QTDGauge();
                 }
                 return QTDGauge;
             }
