@@ -72,12 +72,12 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// The mode condition is always true, because a value cannot equal all three modes at once.
-        /// Only the IsAlive check stops a second polling thread from starting.
+        /// No polling thread starts in Calibrate, Audit or Paused mode.
+        /// The IsAlive check stops a second polling thread from starting.
         /// </summary>
         public void StartGetReading(UpdateReading update)
         {
-            if (readingMode != GaugeReadingMode.Calibrate || readingMode != GaugeReadingMode.Audit || readingMode != GaugeReadingMode.Paused)
+            if (readingMode != GaugeReadingMode.Calibrate && readingMode != GaugeReadingMode.Audit && readingMode != GaugeReadingMode.Paused)
             {
                 if (GetReadings == null || !GetReadings.IsAlive)
                 {
@@ -156,10 +156,12 @@ namespace MELDARA.Gauge
             while (!SerialCommPort.shutdown || (readingMode != GaugeReadingMode.Done || readingMode != GaugeReadingMode.Paused || readingMode != GaugeReadingMode.Error))
             {
 
+                DateTime interval;
+                try
+                {
                 if (!modBus.isOpen())
                     modBus.open();
 
-                DateTime interval;
                 ScoutSurface brd = new ScoutSurface();
                 modBus.sendCommand(3, (short)0x4B0, 44); //read holding registers
 
@@ -182,6 +184,12 @@ namespace MELDARA.Gauge
                 interval = DateTime.Now;
 
                 updateReading(brd);
+                }
+                catch
+                {
+                    portUpdate((int)ProgressMeterEventType.Button, "Error reading gauge");
+                    return;
+                }
                
                 // Checks shutdown and mode every 100 ms while waiting 5 s between polls, so a stop
                 // takes effect within about 0.1 s.
