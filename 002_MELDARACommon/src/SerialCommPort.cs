@@ -295,7 +295,7 @@ namespace MELDARA.Common
             {
                 System.IO.FileInfo finfo = new System.IO.FileInfo(filename);
                 byte[] data = new byte[finfo.Length];
-                using (System.IO.FileStream fp = new FileStream(filename, System.IO.FileMode.Open))
+                using (System.IO.FileStream fp = new FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     BinaryReader br = new BinaryReader(fp);
                     br.Read(data, 0, (int)finfo.Length);

@@ -57,7 +57,7 @@ namespace MELDARA.Gauge
         {
 			try
 			{
-				FileStream fs = new FileStream(filename, FileMode.Open);
+				FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
 				BinaryReader br = new BinaryReader(fs);
 

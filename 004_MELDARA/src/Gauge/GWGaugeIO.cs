@@ -335,7 +335,7 @@ namespace MELDARA.Gauge
                 // Layout read here: a 160-byte header followed by a 60-byte C string holding the
                 // tool info line. The file must already exist, because FileMode.Open does not
                 // create it.
-                using (FileStream f = new FileStream(file, System.IO.FileMode.Open))
+                using (FileStream f = new FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     BinaryReader r = new BinaryReader(f);
                     r.ReadBytes(160); // Skip Header

@@ -307,7 +307,7 @@ namespace MELDARA.Gauge {
                 if (File.Exists(filename)) {
                     calData.path = filename;
                     audit = new AuditReportData();
-                    using (BinaryReader f = new BinaryReader(new FileStream(filename, FileMode.Open))) {
+                    using (BinaryReader f = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read))) {
                         audit.read(f);
                         calData.auditReport = audit;
                         f.Close();

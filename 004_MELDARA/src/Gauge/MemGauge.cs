@@ -355,7 +355,7 @@ namespace MELDARA.Gauge
 		{
 			try
 			{
-				using (FileStream fs = new FileStream(filename, FileMode.Open))
+				using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
 				{
 					BinaryReader reader = new BinaryReader(fs);
 
@@ -732,7 +732,7 @@ namespace MELDARA.Gauge
 				if ((fi.Length - 3) < IntegraQMR_Rev0_WellTestProcLength)
 					return false;
 
-				BinaryReader reader = new BinaryReader(new FileStream(filename, FileMode.Open));
+				BinaryReader reader = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read));
 				// A false return from read(BinaryReader) is ignored here. Only an exception makes
 				// this method return false.
 				read(reader); 

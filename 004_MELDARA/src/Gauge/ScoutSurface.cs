@@ -74,7 +74,7 @@ namespace MELDARA.Gauge
             errors = "";
             try
             {
-                using (FileStream fs = new FileStream(filename, FileMode.Open))
+                using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     BinaryReader br = new BinaryReader(fs);
                     readFromBinaryReader(ref version, ref valid, br);
