@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using System.Data.SqlClient;
 
 //.NET driver for the multi-chip USB-to_serial converter
@@ -53,7 +54,7 @@ namespace MELDARA.Gauge
       sqlString.Append("Insert into Wells ");
       sqlString.Append("([Latitude],[Longitude],[Owner],[Description],[Type]) ");
       sqlString.Append("values ( ");
-      sqlString.AppendFormat("{0},{1},'{2}','{3}','{4}')", latitude, longitude, sqlEscape(owner), sqlEscape(description), sqlEscape(type));
+      sqlString.AppendFormat(CultureInfo.InvariantCulture, "{0},{1},'{2}','{3}','{4}')", latitude, longitude, sqlEscape(owner), sqlEscape(description), sqlEscape(type));
 
       return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", ref wellID);
     }//end insert 
@@ -66,7 +67,7 @@ namespace MELDARA.Gauge
       StringBuilder sqlString=new StringBuilder();
 
       sqlString.Append("Update Wells set ");
-            sqlString.AppendFormat("Latitude={0},Longitude={1},Owner='{2}',Description='{3}',Type='{4}'",latitude,longitude,sqlEscape(owner),sqlEscape(description),sqlEscape(type));
+            sqlString.AppendFormat(CultureInfo.InvariantCulture, "Latitude={0},Longitude={1},Owner='{2}',Description='{3}',Type='{4}'",latitude,longitude,sqlEscape(owner),sqlEscape(description),sqlEscape(type));
       sqlString.AppendFormat(" Where WellID = {0}",wellID);
 
       return DataConnections.getConnection(dbName).execSQL(sqlString.ToString(), 30);
