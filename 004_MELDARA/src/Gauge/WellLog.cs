@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using System.Data.SqlClient;
 
 //.NET driver for the multi-chip USB-to_serial converter
@@ -54,7 +55,7 @@ namespace MELDARA.Gauge
       sqlString.Append("Insert into WellLog ");
       sqlString.Append("([GaugeID],[DT],[Depth],[ExtTemp],[ExtPressure]) ");
       sqlString.Append("values ( ");
-      sqlString.AppendFormat("{0},{1},{2},{3},{4})",gaugeID,dT,depth,extTemp,extPressure);
+      sqlString.AppendFormat(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4})",gaugeID,dT,depth,extTemp,extPressure);
 
       return DataConnections.getConnection(dbName).insertIdentity(sqlString.ToString(), "WellID", ref wellID);
     }//end insert 
@@ -67,7 +68,7 @@ namespace MELDARA.Gauge
       StringBuilder sqlString = new StringBuilder();
 
       sqlString.Append("Update WellLog set ");
-      sqlString.AppendFormat("GaugeID={0},DT={1},Depth={2},ExtTemp={3},ExtPressure={4}",gaugeID,dT,depth,extTemp,extPressure);
+      sqlString.AppendFormat(CultureInfo.InvariantCulture, "GaugeID={0},DT={1},Depth={2},ExtTemp={3},ExtPressure={4}",gaugeID,dT,depth,extTemp,extPressure);
       sqlString.AppendFormat(" Where WellID = {0}", wellID);
 
       return DataConnections.getConnection(dbName).execSQL(sqlString.ToString(), 30);
