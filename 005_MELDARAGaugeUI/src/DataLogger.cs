@@ -442,7 +442,7 @@ namespace MELDARA.GaugeUI
 				{
 					// On the top node, parameter names are limited to the fixed logger list. Other
 					// devices take free text.
-					if (treeView1.SelectedNode == treeView1.TopNode && e.Column == this.gvMap.Columns["Name"])
+					if (treeView1.SelectedNode == treeView1.Nodes[0] && e.Column == this.gvMap.Columns["Name"])
 					{
 						this.combBoxControl = new DevExpress.XtraEditors.Repository.RepositoryItemComboBox();
 
@@ -672,7 +672,7 @@ namespace MELDARA.GaugeUI
 					// grid and loads this one, so the menu handlers can act on SelectedNode.
 					treeView1.SelectedNode = node;
 
-					if (node != treeView1.TopNode)
+					if (node != treeView1.Nodes[0])
 					{
 						treeView1.SelectedNode = node;
 						
@@ -1121,7 +1121,7 @@ namespace MELDARA.GaugeUI
                 treeView1.Nodes.Remove(treeView1.SelectedNode);
 
                 // Selecting the top node makes the logger map current.
-                treeView1.SelectedNode = this.treeView1.TopNode;
+                treeView1.SelectedNode = this.treeView1.Nodes[0];
             }
 		}
 		
@@ -1306,7 +1306,7 @@ namespace MELDARA.GaugeUI
                         // AfterSelect.
                         if (currentMap == null)
                         {
-                            treeView1.SelectedNode = treeView1.TopNode;
+                            treeView1.SelectedNode = treeView1.Nodes[0];
                         }
 
                         foreach (KeyValuePair<string, MBMap> kvp in maps)
@@ -1316,7 +1316,7 @@ namespace MELDARA.GaugeUI
 
                             // The top node's text is the logger map's key, set when the
                             // constructor added it, so only that map is marked full.
-                            if (kvp.Key.ToUpper().Equals(treeView1.TopNode.Text.ToUpper()))
+                            if (kvp.Key.ToUpper().Equals(treeView1.Nodes[0].Text.ToUpper()))
                             {
                                 isFull = true;
                             }
@@ -1512,7 +1512,8 @@ namespace MELDARA.GaugeUI
 
             if (!retVal)
             {
-                this.fouls.Add(treeView1.SelectedNode.Text);
+                if (!this.fouls.Contains(treeView1.SelectedNode.Text))
+                    this.fouls.Add(treeView1.SelectedNode.Text);
             }
             else
             {
@@ -1627,7 +1628,8 @@ namespace MELDARA.GaugeUI
             
             if (!retVal)
             {
-                this.fouls.Add(treeView1.SelectedNode.Text);
+                if (!this.fouls.Contains(treeView1.SelectedNode.Text))
+                    this.fouls.Add(treeView1.SelectedNode.Text);
             }
             else
             {
