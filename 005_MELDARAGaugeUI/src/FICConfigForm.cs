@@ -128,7 +128,7 @@ namespace MELDARA.GaugeUI
 
             dr1 = dt.NewRow();
             dr1[0] = "Com Setting";
-            dr1[1] = Math.Round(io.boards[0].comVolt);
+            dr1[1] = Math.Round(io.boards[0].comVolt, 2);
             dr1[2] = "V";
             dt.Rows.Add(dr1);
 
@@ -613,9 +613,9 @@ namespace MELDARA.GaugeUI
             DataRowView oemRow = dwGridView.GetDataRow(gvFICConfig, 0, "OEM Registers");
             // Rebuilds the three inclusive ranges from the edited bases. For example, an OEM base
             // of 300 covers 300 to 383.
-            reg = new IntRange((int)Convert.ToInt16(holdRow["Setting"]), (Convert.ToInt16(holdRow["Setting"]) + 266));
-            oem = new IntRange((int)Convert.ToInt16(oemRow["Setting"]), (Convert.ToInt16(oemRow["Setting"]) + 83));
-            stat = new IntRange((int)Convert.ToInt16(statRow["Setting"]), (Convert.ToInt16(statRow["Setting"]) + 451));
+            reg = new IntRange(Convert.ToInt32(holdRow["Setting"]), (Convert.ToInt32(holdRow["Setting"]) + 266));
+            oem = new IntRange(Convert.ToInt32(oemRow["Setting"]), (Convert.ToInt32(oemRow["Setting"]) + 83));
+            stat = new IntRange(Convert.ToInt32(statRow["Setting"]), (Convert.ToInt32(statRow["Setting"]) + 451));
             // Each overlap check below overwrites msg, so only the last overlapping pair is named.
             msg = "";
             if (oem.IsOverlapping(reg))
@@ -2120,6 +2120,13 @@ namespace MELDARA.GaugeUI
                 }
                 if (ee.type == GaugeIOEventType.NewData)
                 {
+                    if (this.InvokeRequired)
+                    {
+                        // The tab pages are updated on the UI thread, because new data arrives
+                        // from IO events.
+                        this.BeginInvoke(new Action(() => { portUpdate(sender, e); }));
+                        return;
+                    }
                     DevExpress.XtraTab.XtraTabPage tpToRemove = null;
                     foreach (DevExpress.XtraTab.XtraTabPage temp in xtraTabControl1.TabPages)
                     {
