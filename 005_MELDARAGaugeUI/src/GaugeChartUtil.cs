@@ -740,9 +740,8 @@ namespace MELDARA.GaugeUI
             }
             else
             {
-                // In vibration mode, the first series plots trangeArgument. That is VibrationX
-                // only for SpyPro gauges; otherwise it is the temperature column already chosen.
-                pSeries = createGaugeSeries(rd, "Vib X", trangeArgument, "V", Color.Green);
+                // In vibration mode, the first series plots prangeArgument, which is VibrationX.
+                pSeries = createGaugeSeries(rd, "Vib X", prangeArgument, "V", Color.Green);
                 tSeries = createGaugeSeries(rd, "Vib Y", "VibrationY", "V", Color.Red);
                 if (bg != null && GaugeTypes.isSpyPro(bg.model))
                 {
