@@ -155,7 +155,7 @@ namespace MELDARA.GaugeUI
             string text2 = this.commStr.Text;
             // A port already configured through SetPortSetting takes precedence. In that case the
             // port combo and the COMM text box are ignored.
-            if (this.serialport == null)
+            if (this.serialport == null || this.mb == null)
             {
                 this.serialport = new SerialCommPort(this.ports.Text);
                 if (string.IsNullOrEmpty(text2))
