@@ -119,8 +119,8 @@ namespace MELDARA.GaugeUI {
 				var gc = pio.getGaugeCount();
 				for (int i = 0; i < gc; i++) {
 					var gauge = pio.getTool(i);
-					gauge.toolIO = pio;
 					if (gauge != null) {
+						gauge.toolIO = pio;
 						if (!gauges.Contains(gauge)) {
 							if (add) {
 								gauges.Add(gauge);
@@ -655,7 +655,8 @@ namespace MELDARA.GaugeUI {
 		private void threadRefreshChart() {
 			// Off the UI thread, a refresh is queued with BeginInvoke unless one is already
 			// running, so the port thread does not wait for the chart.
-			if (this.InvokeRequired && !inRefresh) {
+			if (this.InvokeRequired) {
+                if (inRefresh) return;
                 this.BeginInvoke((MethodInvoker)delegate {
                     try {
                         refreshChart();
@@ -988,10 +989,9 @@ namespace MELDARA.GaugeUI {
 		#endregion
 
         private void repositoryItemSpinEdit1_EditValueChanged(object sender, EventArgs e) {
-            // The spin value is in seconds. Convert.ToInt32 rounds to the nearest whole number,
-            // ties to even, before scaling to milliseconds, so 2.7 becomes 3000.
-            int seconds = Convert.ToInt32((sender as SpinEdit).EditValue);
-            portStatus.gaugeIO.SetPollingRate(seconds * 1000);
+            // The spin value is in seconds and is scaled to milliseconds, so 2.7 becomes 2700.
+            decimal seconds = Convert.ToDecimal((sender as SpinEdit).EditValue);
+            portStatus.gaugeIO.SetPollingRate(Convert.ToInt32(seconds * 1000));
         }
 
 		/// <summary>
