@@ -1713,6 +1713,7 @@ namespace MELDARA.GaugeUI
             }
 
             currentMode = Modes.None;
+            startTimer();
 
             if(io.noGaugeMode)
                 Logger.writeItem("SPSConfigForm.bbtnSendToUnit_ItemClick", "In No Gauge mode after programming\r\n");
@@ -1773,7 +1774,9 @@ namespace MELDARA.GaugeUI
                     if (newBoard == null)
                     {
                         this.progressMeterUpdate(this, ProgressMeterEvent.close());
-                        io.port.listener -= new EventHandler(progressMeterUpdate);
+                        if (io.port != null)
+                            io.port.listener -= new EventHandler(progressMeterUpdate);
+                        return;
                     }
                     io.board = newBoard;
                     // Column errors set by gridViewCtrlReg_ValidateRow block programming.
@@ -1793,12 +1796,14 @@ namespace MELDARA.GaugeUI
                     {
                         this.progressMeterUpdate(this, ProgressMeterEvent.close());
                         MessageBox.Show("OEM and SPS Control maps are over lapping.");
-                        io.port.listener -= new EventHandler(progressMeterUpdate);
+                        if (io.port != null)
+                            io.port.listener -= new EventHandler(progressMeterUpdate);
                     }
                 }
                 catch (Exception e)
                 {
-                    io.port.listener -= new EventHandler(progressMeterUpdate);
+                    if (io.port != null)
+                        io.port.listener -= new EventHandler(progressMeterUpdate);
                     this.progressMeterUpdate(this, ProgressMeterEvent.close());
                     MessageBox.Show(string.Format("Error programming stream configuration: {0}", e.Message));
                 }
@@ -1967,7 +1972,18 @@ namespace MELDARA.GaugeUI
 
             currentMode = Modes.Download;
             /// re-read configuration 
-            io = new SPSGaugeIO(GaugeStorageMode.STATISTIC, io.port, false);
+            if (io.port == null)
+            {
+                if (io.modBus != null)
+                {
+                    io.modBus.close();
+                }
+                io.close();
+                io = new SPSGaugeIO(GaugeStorageMode.STATISTIC, ipAddress, (UInt16)ipport, slaveId, isTCPASCII);
+                io.modBus.maxRegisterReadGroup = maxRegisterReadGroup;
+            }
+            else
+                io = new SPSGaugeIO(GaugeStorageMode.STATISTIC, io.port, false);
             pb = new ProgressBox();
             pb.iProgressMeter = this;
             pb.ShowInTaskbar = false;
@@ -1976,6 +1992,8 @@ namespace MELDARA.GaugeUI
             pb.ShowDialog(this);
             FillForm();
             currentMode = Modes.None;
+            stopping = false;
+            startTimer();
 
             if (io.noGaugeMode)
                 Logger.writeItem("SPSConfigForm.bbtnSendToUnit_ItemClick", "In No Gauge mode after programming\r\n");
