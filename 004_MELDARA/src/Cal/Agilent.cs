@@ -187,7 +187,7 @@ namespace MELDARA.Cal
             // failing in Double.Parse.
             if (readingStr.Length > 0)
             {
-                reading = Double.Parse(readingStr);
+                reading = Double.Parse(readingStr, System.Globalization.CultureInfo.InvariantCulture);
                 rawValue = reading;
                 if (usingCorrections)
                 {

@@ -155,7 +155,7 @@ namespace MELDARA.Cal {
         try {
           // A value that fails to parse leaves reading at its previous value, so the delta becomes
           // 0.
-          reading = Double.Parse(readingStr);
+          reading = Double.Parse(readingStr, System.Globalization.CultureInfo.InvariantCulture);
         } catch { }
       }
       deltaReading = reading - prevReading;

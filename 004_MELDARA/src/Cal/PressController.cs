@@ -415,14 +415,14 @@ namespace MELDARA.Cal
                         if (this.setPoint == PressController.ventPressureConst || this.setPoint == 0)
                         {
                             double outputVal;
-                            if (Double.TryParse(readingStr, out outputVal) && outputVal < 100)
+                            if (Double.TryParse(readingStr, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out outputVal) && outputVal < 100)
                             {
                                 sendString("SENSE:PRESSure:Function BAROMETER");
                                 Thread.Sleep(1000);
                                 sendString("SENS:PRESS:DATA?");
                                 readingStr = strTmp = readLine(500);
                                 double bpress = 0;
-                                Double.TryParse(readingStr, out bpress);
+                                Double.TryParse(readingStr, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out bpress);
                                 bpress = bpress * 0.0145037738;//convert pumpa
                                 readingStr = bpress.ToString();
                             }
@@ -461,7 +461,7 @@ namespace MELDARA.Cal
                         if (readingStr.Length > 0)
                         {
                             double dwtVal;
-                            if (Double.TryParse(readingStr, out dwtVal) && dwtVal > 0)
+                            if (Double.TryParse(readingStr, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out dwtVal) && dwtVal > 0)
                                 parsed = true;
                         }
                     }
@@ -862,7 +862,7 @@ namespace MELDARA.Cal
                 {
                     try
                     {
-                        setPressure = Double.Parse(setPressureStr);
+                        setPressure = Double.Parse(setPressureStr, System.Globalization.CultureInfo.InvariantCulture);
                         clearError();
                     }
                     catch (Exception)

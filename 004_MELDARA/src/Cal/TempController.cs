@@ -184,7 +184,7 @@ namespace MELDARA.Cal
                     // Uses the current culture, so a device reply with a different decimal
                     // separator throws. The catch below then keeps the reading only if parsing
                     // already succeeded.
-                    reading = double.Parse(readingStr);
+                    reading = double.Parse(readingStr, System.Globalization.CultureInfo.InvariantCulture);
                     deviceRead = true;
                     rawValue = reading;
                     if (usingCorrections)
@@ -588,7 +588,7 @@ namespace MELDARA.Cal
                         {
                             // Neslab Maximum delta 5 degrees per second change temperature
 
-                            if (deviceData.Equals("0") || (reading > 0 && Math.Abs(reading - Convert.ToDouble(deviceData)) > 5))
+                            if (deviceData.Equals("0") || (reading > 0 && Math.Abs(reading - Convert.ToDouble(deviceData, System.Globalization.CultureInfo.InvariantCulture)) > 5))
                             {
                                 deviceData = "";
                             }
@@ -754,7 +754,7 @@ namespace MELDARA.Cal
                     {
                         // Exact double compare. A read-back rounded by the device fails and is
                         // retried.
-                        if (double.Parse(check) == newSetPoint)
+                        if (double.Parse(check, System.Globalization.CultureInfo.InvariantCulture) == newSetPoint)
                         {
                             spValid = true;
                             if (newSetPoint > 0 && newSetPoint > reading)

@@ -288,7 +288,7 @@ namespace MELDARA.Cal
 
              if (ioType.StartsWith("ASRL"))
             {
-                retVal = Convert.ToDouble(GetData());
+                retVal = Convert.ToDouble(GetData(), System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -335,7 +335,7 @@ namespace MELDARA.Cal
             {
                 if (val != null)
                 {
-                    retVal = double.Parse(val);
+                    retVal = double.Parse(val, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception)
