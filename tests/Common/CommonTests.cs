@@ -27,6 +27,14 @@ namespace Tests.Common
             Assert.Equal(12, p.getInt(0));
             Assert.Equal(3.5, p.getDouble(1), 6);
         }
+
+        [Fact]
+        public void realTimeDaysRoundTrip()
+        {
+            DateTime dt = new DateTime(2024, 3, 5, 12, 0, 0);
+            Assert.Equal(dt, Parser.getDTFromRealTime(Parser.getRealTime(dt)));
+            Assert.Equal(new DateTime(1988, 1, 1), Parser.getDTFromRealTime(365));
+        }
     }
 
     public class WritersTests
@@ -110,6 +118,9 @@ namespace Tests.Common
                 mb.formatCommand(ModbusBase.cmd_MBPresetRegs, 0, 2, new byte[] { 0, 7, 0, 8 }, out expected),
                 mb.formatCommand(ModbusBase.cmd_MBReportID, -1, 0, null, out expected) })
                 Assert.Equal(frame.Length - 6, (frame[4] << 8) | frame[5]);
+            // A write's reply echoes 6 bytes after the 6-byte header.
+            mb.formatCommand(ModbusBase.cmd_MBPresetRegs, 0, 2, new byte[] { 0, 7, 0, 8 }, out expected);
+            Assert.Equal(12, expected);
         }
 
         [Fact]

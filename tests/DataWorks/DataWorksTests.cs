@@ -170,6 +170,13 @@ namespace Tests.DataWorks
                     Assert.Same(run.cdata, grid.DataSource);
                     Assert.Equal(30052.0, ((GridView)grid.MainView).GetRowCellValue(2, "PressureFrequency"));
                     Assert.Equal(new[] { "DialogForm", "MessageBoxForm" }, answer(() => toolbar(frm, "Save Data"), file(f2), close));
+                    // A calculated gauge checked and unchecked again: the frequency gauge keeps its
+                    // frequency fields.
+                    frm.AddGauges(new GaugeRunMgr { gaugeSN = "2", maxPressure = 1 });
+                    CheckedListBoxControl list = all(frm).OfType<CheckedListBoxControl>().Single();
+                    list.Items[1].CheckState = CheckState.Checked;
+                    list.Items[1].CheckState = CheckState.Unchecked;
+                    Assert.Equal(new[] { 30050.0, 30051, 30052 }, chart.Series[0].Points.Select(p => p.YValues[0]));
                 }
             });
             GaugeRunMgr back = new GaugeRunMgr();
@@ -194,7 +201,10 @@ namespace Tests.DataWorks
                 i.mode = "Normal";
                 i.escape = "Escape Off";
             }
-            string f1 = Path.GetTempFileName(), f2 = Path.GetTempFileName() + ".gicc";
+            string f0 = Path.GetTempFileName(), f1 = Path.GetTempFileName(), f2 = Path.GetTempFileName() + ".gicc";
+            c.timeFormat = 0;
+            File.WriteAllBytes(f0, c.createConfig());
+            c.timeFormat = 2;
             File.WriteAllBytes(f1, c.createConfig());
             start();
             withAppData(appData, delegate
@@ -202,6 +212,8 @@ namespace Tests.DataWorks
                 using (frmGICConfig frm = new frmGICConfig())
                 {
                     Assert.Equal(new[] { "CheckedMessageBox" }, answer(frm.Show, prompt(false, false)));
+                    // A second file with the clock also on still brings its own time format.
+                    Assert.Equal(new[] { "DialogForm" }, answer(() => toolbar(frm, "Load From File"), file(f0)));
                     Assert.Equal(new[] { "DialogForm" }, answer(() => toolbar(frm, "Load From File"), file(f1)));
                     Assert.Equal(60, all(frm).OfType<SpinEdit>().Single(k => k.Name == "seSampleRate").Value);
                     // One digit typed over the selected address, then Tab.
@@ -213,6 +225,7 @@ namespace Tests.DataWorks
             });
             c.modbusAddress = 7;
             Assert.Equal(c.createConfig(), File.ReadAllBytes(f2));
+            File.Delete(f0);
             File.Delete(f1);
             File.Delete(f2);
         }

@@ -34,6 +34,8 @@ namespace Tests.Gauge
                 i.escape = "Escape Off";
             }
             byte[] config = cfg.createConfig();
+            // Default control bits (Filter, PLL, Run, Revision) with the mux and its channel 1.
+            Assert.Equal(0x123A, BitConverter.ToUInt16(config, 0));
             CalibrationData cal = Tests.Cal.CalibrationDataTests.grid(CalibrationData.CalibrationTypes.CurveFit, 5);
             Assert.True(cal.generateCoefficients());
             cal.gaugeSN = "GIC1";
