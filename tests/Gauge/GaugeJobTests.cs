@@ -154,6 +154,10 @@ namespace Tests.Gauge
             Assert.Equal("12345", run.gaugeSN);
             Assert.Equal("A", run.dataType);
             Assert.Equal(30000, Assert.Single(run.cdata).pressFreq);
+            // Written as run data, a row without vibration has the header's columns.
+            dm.writeRunData(Path.Combine(d, "run.csv"));
+            string[] csv = File.ReadAllLines(Path.Combine(d, "run.csv"));
+            Assert.Equal(csv[0].Split(',').Length, csv[1].Split(',').Length);
             Directory.Delete(d, true);
         }
 
