@@ -342,5 +342,5 @@ namespace DataWorks
     }
 }
 
-// frmGICConfig.2.cs names this namespace in a using only.
+// frmGicConfig.Events.cs names this namespace in a using only.
 namespace MELDARA.GaugeUI.GageViews { }
