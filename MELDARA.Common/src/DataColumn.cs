@@ -95,7 +95,7 @@ namespace MELDARA.Common
             //Per the mssql user_type_id table, set the type descriptors
             switch (user_type_id)
             {
-                case 34:
+                case FT_IMAGE:
                     sqlType = "image";
                     javaType = csharpType = "byte[]";
                     break;
@@ -503,7 +503,7 @@ namespace MELDARA.Common
         public bool isBasicType()
         {
             bool ret = false;
-            if (basicType != 6)
+            if (basicType != DC_COMPLEX)
             {
                 ret = true;
             }

@@ -40,7 +40,7 @@ namespace MELDARA.Common
         public static ushort _connectFail = 0;
         public static ushort _noNetwork = 0;
 
-        private byte[] commandList = new byte[8] { 1, 3, 5, 6, 15, 16, 17, 24 };
+        private byte[] commandList = new byte[8] { cmd_MBReadCoil, cmd_MBReadRegs, cmd_MBForceCoil, cmd_MBWriteReg, cmd_MBPresetCoils, cmd_MBPresetRegs, cmd_MBReportID, cmd_MBReadFifoQ };
         private byte[] commandLength = new byte[8] { 6, 6, 6, 6, 7, 7, 2, 4 };
 
         public static string[] commandDesc = new string[8] { "Read Coil(s)", 
@@ -596,12 +596,11 @@ namespace MELDARA.Common
 
         private int readUInt16(BinaryReader reader, ref bool valid)
         {
-            byte l = reader.ReadByte();
-            byte h = reader.ReadByte();
+            byte hi = reader.ReadByte();
+            byte lo = reader.ReadByte();
 
-            // The first byte read is the high byte despite the variable names, so the value is
-            // big-endian.
-            return ((l << 8) | h);
+            // The first byte read is the high byte, so the value is big-endian.
+            return ((hi << 8) | lo);
         }
 
         public void addCRC(MemoryStream ms, BinaryWriter writer)
@@ -617,11 +616,11 @@ namespace MELDARA.Common
             }
 
             crc = crc & 0xffff;
-            // The CRC goes out low byte first: "hi" holds the low 8 bits.
-            byte lo = (byte)(crc >> 8);
-            byte hi = (byte)(crc & 0xff);
-            writer.Write(hi);
+            // The CRC goes out low byte first.
+            byte hi = (byte)(crc >> 8);
+            byte lo = (byte)(crc & 0xff);
             writer.Write(lo);
+            writer.Write(hi);
         }
 
         public void calcCRC(byte b, ref int crc)

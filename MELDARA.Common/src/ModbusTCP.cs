@@ -87,7 +87,7 @@ namespace MELDARA.Common
             PingReply reply = myPing.Send(_ipAddress);
             // Ping is used first so an unreachable host fails quickly and is counted in
             // _noNetwork.
-            if (reply.Status.ToString().Equals("Success"))
+            if (reply.Status == IPStatus.Success)
                 gotConnection = true;
 
             return gotConnection;
@@ -151,12 +151,11 @@ namespace MELDARA.Common
 
         public override bool writeData(byte[] data, int size)
         {
-            // Despite the name, true here means the write succeeded.
-            bool error = true;
+            bool written = true;
 
             if (tcpAsyCl == null)
             {
-                error = false;
+                written = false;
             }
             else
             {
@@ -166,10 +165,10 @@ namespace MELDARA.Common
                 }
                 catch
                 {
-                    error = false;
+                    written = false;
                 }
             }
-            return error;
+            return written;
         }
 
         public override int waitForData(int totalTime, int timeInterval)

@@ -1260,8 +1260,8 @@ namespace MELDARA.Common
 			validDate = true;
 			// A result of 0.0 doubles as the failure signal. A legitimate time of 1 January RefYr
 			// 00:00 therefore also marks validDate false.
-			double ignore = getRealTime( from, length );
-			if ( ignore == 0.0d )
+			double realTime = getRealTime( from, length );
+			if ( realTime == 0.0d )
 			{
 				validDate = false;
 			}
@@ -1277,13 +1277,13 @@ namespace MELDARA.Common
 		public double getRealTime ( int from, int length )
 		{
 			int day, month, hour, min, sec, year;
-			string strD, strM, strY;
+			string strD, strT, strY;
 			day = month = hour = min = sec = year = 0;
 			// Tokens are expected in the order dd-Mon, year, hh:mm:ss, at indexes from, from+1 and
 			// from+2. The length argument is not consulted.
 			strD = words[ from ];
 			strY = words[ from + 1 ];
-			strM = words[ from + 2 ];
+			strT = words[ from + 2 ];
 			try
 			{
 				int pos;
@@ -1314,22 +1314,22 @@ namespace MELDARA.Common
 				}
 				year = int.Parse( strY );
 
-				pos = strM.IndexOf( ':' );
+				pos = strT.IndexOf( ':' );
 				int pos2 = 0;
 				if ( pos > 0 )
 				{
 					// The hour is taken from the start up to the first ':'. Substring(pos2, pos)
 					// works only because pos2 is still 0 at this point.
-					hour = int.Parse( strM.Substring( pos2, pos ) );
+					hour = int.Parse( strT.Substring( pos2, pos ) );
 					pos2 = pos + 1;
-					pos = strM.IndexOf( ':', pos2 );
+					pos = strT.IndexOf( ':', pos2 );
 					if ( pos > 0 )
 					{
 						// Minutes are assumed to be exactly two digits, as in "2:49:00". Seconds
 						// are everything after the second colon.
-						min = int.Parse( strM.Substring( pos2, 2 ) );
+						min = int.Parse( strT.Substring( pos2, 2 ) );
 						// 2 should be length of minutes decimal encoded... 2:49:00, etc.
-						sec = int.Parse( strM.Substring( pos + 1 ) );
+						sec = int.Parse( strT.Substring( pos + 1 ) );
 					}
 				}
 
@@ -1666,12 +1666,12 @@ namespace MELDARA.Common
 			if ( sLower.StartsWith( "sec" ) == true )
 				SEC = 1.0;  //base unit is a sec
 			if ( sLower.StartsWith("min")== true )
-				SEC = 60.0;
+				SEC = SecPerMin;
 			if ( (sLower.StartsWith("hour")== true )
 				|| (sLower.StartsWith( "hr" )== true ) )
-				SEC = 60 * 60;
+				SEC = SecPerHour;
 			if ( sLower.StartsWith("day")== true )
-				SEC = 60 * 60 * 24;
+				SEC = SecPerDay;
 			return SEC;
 		}
 
@@ -2100,9 +2100,9 @@ namespace MELDARA.Common
 		/// <returns>Integer value consisting of two words.</returns>
 		public static int readHighInt32(BinaryReader reader)
 		{
-			// HrsPerDay equals 24, so this is a shift by 24. The first byte is most significant,
-			// and a high byte of 0x80 or above gives a negative int.
-			int a = reader.ReadByte() << HrsPerDay;
+			// The first byte is most significant, and a high byte of 0x80 or above gives a
+			// negative int.
+			int a = reader.ReadByte() << 24;
 			int b = reader.ReadByte() << 16;
 			int c = reader.ReadByte() << 8;
 			int d = reader.ReadByte();

@@ -26,8 +26,8 @@ namespace MELDARA.CommonUI {
 
         public void addMultipleChoice(string[] choices, bool[] checks, int across) {
             int cwidth;
-            int rheight = 20;
-            int cheight = 20;
+            int top = 20;
+            int left = 20;
             int per = (choices.Length / across) + 1;
             int i = 1;
             int lowy = 0;
@@ -43,17 +43,17 @@ namespace MELDARA.CommonUI {
                 r.Checked = checks[j];
                 r.Text = choices[j];
                 r.Name = getNextCtrlName();
-                r.Left = cheight;
-                r.Top = rheight;
+                r.Left = left;
+                r.Top = top;
                 r.Width = cwidth;
                 this.Controls.Add(r);
 
-                rheight += 30;
+                top += 30;
                 if (i++ == per) {
-                    lowy = rheight;
+                    lowy = top;
                     i = 1;
-                    rheight = 20;
-                    cheight += cwidth + 10;
+                    top = 20;
+                    left += cwidth + 10;
                 }
             }
             if (this.Height < (lowy + 100)) {
