@@ -92,8 +92,7 @@ namespace MELDARA.Gauge
 
 		public bool isPESP()
 		{
-			// Type 11 is the PESP entry in configTypes.
-			if (toolType == 11)
+			if (toolType == gtPESP)
 			{
 				return true;
 			}
@@ -257,7 +256,7 @@ namespace MELDARA.Gauge
 			if (gt.isPiezo)
 			{
 				 // Piezo gauges always use the PESP layout, whatever tool type the gauge reports.
-				 toolType = 11;// PEP
+				 toolType = gtPESP;
 			}
             // before setDefaults because it needs to know the FW in setDefaults()
             this.firmwareRev = gt.getFirmwareVal();
@@ -754,10 +753,10 @@ namespace MELDARA.Gauge
                     writer.Write((byte)ch.calibType);
                     writer.Write((double)ch.multiplier);
                     int order = ch.polyFit;	// up to 5
-                    // Channels 1 and 3 carry a square pressure matrix of (order+1)² doubles,
+                    // Pressure channels carry a square pressure matrix of (order+1)² doubles,
                     // written from the highest index down. Example: order 2 writes 9 values, [2,2]
                     // first and [0,0] last.
-                    if (chan == 1 || chan == 3)
+                    if (chan == chIntP || chan == chDisP)
                     {
                         if (ch.polyFit > 0)
                         {
@@ -770,7 +769,7 @@ namespace MELDARA.Gauge
                             }
                         }
                     }
-                    else if (chan == 5 && ch.motorTempSensor == 3)
+                    else if (chan == chMotT && ch.motorTempSensor == (int)eMotorTempSensors.UserDefined)
                     {
                         writer.Write((double)ch.resistor);
                         if (order > 0 && order < 20)
@@ -926,7 +925,7 @@ namespace MELDARA.Gauge
                             case chMotT:
                                 // motorTempSensor is not in the image; it must already be set on
                                 // the channel, or the wrong layout is read.
-                                if (ch.motorTempSensor == 3)
+                                if (ch.motorTempSensor == (int)eMotorTempSensors.UserDefined)
                                 {
                                     ch.resistor = reader.ReadDouble();
                                     if (order >0 && order < 20)

@@ -109,7 +109,7 @@ namespace MELDARA.Gauge
             if (GaugeTypes.isSpyPro(model) || prompt.Contains("P-ESP"))
             {
                 isPiezo = true;
-                toolType = DPRESS_FREQ;
+                toolType = ESPConfig.gtPESP;
                 maxVals = WATER_CUT;
             }
             bool[] chack = new bool[maxVals];
@@ -163,14 +163,14 @@ namespace MELDARA.Gauge
             {
                 toolType = 2;
                 if (chack[3]) //water cut
-                    toolType = WATER_CUT;
+                    toolType = ESPConfig.gtESP3500;
             }
             if (prompt.Equals("Q2WayESP0"))
-                toolType = VIBE_Y;
+                toolType = ESPConfig.gtQTZ2Way;
             if (prompt.Equals("ValueESP2"))
-                toolType = VIBE_TEMPFREQ;
+                toolType = ESPConfig.gtVAL2Way;
             if (prompt.Equals("ValueESP1"))
-                toolType = DTEMP_FREQ;
+                toolType = ESPConfig.gtESPVALUE;
 
             if(string.IsNullOrEmpty(model))
                 model = ESPConfig.getDefaultModel(toolType);
@@ -198,7 +198,7 @@ namespace MELDARA.Gauge
             if (config == null)
                 config = new ESPConfig(this);
             if(isPiezo)
-                config.toolType = DPRESS_FREQ;
+                config.toolType = ESPConfig.gtPESP;
 
             // Old firmware overrides the tool type given above with a choice based on prompt and
             // model.
@@ -206,7 +206,7 @@ namespace MELDARA.Gauge
             {
                 config.toolType = 1;
                 if (prompt.StartsWith("ESP-1500"))
-                    config.toolType = DTEMP_FREQ;
+                    config.toolType = ESPConfig.gtESPVALUE;
                 else if (model.Equals("ESP-3500"))
                     config.toolType = 7;
             }
@@ -454,11 +454,10 @@ namespace MELDARA.Gauge
                     }
                 }
             }
-            // TwoWay is worked out from toolType alone and overrides everything above, using the
-            // tool numbers 12, 13, 14, 11, 15 and 2.
+            // TwoWay is worked out from toolType alone and overrides everything above.
             if (feature == GaugeFeature.TwoWay)
             {
-                enabled = (toolType == VIBE_X || toolType == VIBE_Y || toolType == VIBE_TEMPFREQ || toolType == DPRESS_FREQ || toolType == WATER_CUT || toolType == 2);
+                enabled = (toolType == ESPConfig.gtCap2Way || toolType == ESPConfig.gtQTZ2Way || toolType == ESPConfig.gtVAL2Way || toolType == ESPConfig.gtPESP || toolType == ESPConfig.gtESP3500 || toolType == ESPConfig.gtESP2500);
             }
             return enabled;
         }

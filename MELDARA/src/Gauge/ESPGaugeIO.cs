@@ -1524,7 +1524,7 @@ namespace MELDARA.Gauge
                 {
                     espGauge.isPiezo = true;
                     espGauge.model = "PESP";
-                    espGauge.toolType = 11;
+                    espGauge.toolType = ESPConfig.gtPESP;
                 }
                 tool = espGauge;
             }

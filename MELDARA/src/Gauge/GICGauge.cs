@@ -184,7 +184,7 @@ namespace MELDARA.Gauge
             switchVolts = 100;
             lineVolts = 180;
             units = 12288;
-            timeFormat = 3;
+            timeFormat = (int)MELDARA.Gauge.timeFormat.DDDHHMMSS;
             pressureRatio = 10;
             modbusWatchDogCount = 0;
             modbusWatchDogCounter = 0;

@@ -675,8 +675,7 @@ namespace MELDARA.Gauge
             StringBuilder q = new StringBuilder();
             q.AppendFormat("UPDATE BaseGaugeTypes Set GaugeType='{0}',GaugeFamily='{1}' WHERE ID={2}", escapeSql(GaugeType), escapeSql(GaugeFamily), ID);
             // Writes only GaugeType and GaugeFamily. NickName and ComType are left unchanged.
-            bool result = conn.execSQL(q.ToString(), GaugeTypes.PCP3000);
-            return result;
+            return conn.execSQL(q.ToString(), 30);
         }
 
         public static string[] getESPTypes()

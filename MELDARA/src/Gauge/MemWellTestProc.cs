@@ -213,50 +213,50 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// Reads six bytes in the order day, month, year since 2000, hour, minute, second. A zero
-        /// day or month becomes 1. A day of 255 marks an unset date and resets everything but the
+        /// Reads six bytes in the order month, day, year since 2000, hour, minute, second. A zero
+        /// month or day becomes 1. A month of 255 marks an unset date and resets everything but the
         /// year. If the values still do not form a valid date, the date falls back to year 2255.
         /// </summary>
         private void getProgramDateTime(System.IO.BinaryReader reader)
         {
+            int month = reader.ReadByte();
+            if (month == 0)
+            {
+                month = 1;
+            }
+
             int day = reader.ReadByte();
+            int year = reader.ReadByte() + 2000;
+            int hour = reader.ReadByte();
+            int minute = reader.ReadByte();
+            int second = reader.ReadByte();
             if (day == 0)
             {
                 day = 1;
             }
 
-            int monat = reader.ReadByte();
-            int year = reader.ReadByte() + 2000;
-            int hour = reader.ReadByte();
-            int minute = reader.ReadByte();
-            int sekunde = reader.ReadByte();
-            if (monat == 0)
+            if (month == 255)
             {
-                monat = 1;
-            }
-
-            if (day == 255)
-            {
+                month = 1;
                 day = 1;
-                monat = 1;
                 hour = 0;
                 minute = 0;
-                sekunde = 0;
+                second = 0;
             }
 
             try
             {
-                this.programDate = new DateTime(year, day, monat, hour, minute, sekunde);
+                this.programDate = new DateTime(year, month, day, hour, minute, second);
             }
             catch (Exception)
             {
+                month = 1;
                 day = 1;
-                monat = 1;
                 hour = 0;
                 minute = 0;
-                sekunde = 0;
+                second = 0;
                 year = 2255;
-                this.programDate = new DateTime(year, day, monat, hour, minute, sekunde);
+                this.programDate = new DateTime(year, month, day, hour, minute, second);
             }
         }
 

@@ -116,20 +116,20 @@ namespace MELDARA.Gauge
                
                 if ((availablePorts != null) && (availablePorts.Count > 0))
                 {
-                    bool flag = false;
+                    bool found = false;
 					//look for new ports
                     foreach (string str in availablePorts)
                     {
-                        flag = false;
+                        found = false;
                         foreach (MELDARA.Gauge.PortStatus ps in this.ports)
                         {
                             if (ps.Port.Equals(str))
                             {
-                                flag = true;
+                                found = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!found)
                         {
                             MELDARA.Gauge.PortStatus item = new MELDARA.Gauge.PortStatus();
                             item.portDetected = DateTime.Now;
@@ -150,21 +150,21 @@ namespace MELDARA.Gauge
                     // Indices are gathered and removed after the loop, because ports cannot be
                     // changed while it is being enumerated.
                     int index = -1;
-                    System.Collections.Generic.List<int> list2 = new System.Collections.Generic.List<int>();
+                    System.Collections.Generic.List<int> removed = new System.Collections.Generic.List<int>();
                     //clear out removed com ports
                     foreach (MELDARA.Gauge.PortStatus ps in this.ports)
                     {
                         index++;
-                        flag = false;
+                        found = false;
                         foreach (string str in availablePorts)
                         {
                             if (str.Equals(ps.Port))
                             {
-                                flag = true;
+                                found = true;
                                 break;
                             }
                         }
-                        if (!flag)
+                        if (!found)
                         {
                             if (ps.gaugeIO != null)
                             {
@@ -172,17 +172,17 @@ namespace MELDARA.Gauge
                             }
 
                             // Type 5 also removes the port from the connected list via portUpdate.
-                            this.listenerUpdate(5, $"Port {ps.Port} Removed", ps);
-                            list2.Add(index);
+                            this.listenerUpdate(GaugeIOEventType.RemovingPort, $"Port {ps.Port} Removed", ps);
+                            removed.Add(index);
                         }
                     }
 
-                    if (list2.Count > 0)
+                    if (removed.Count > 0)
                     {
-                        list2.Reverse();
-                        foreach (int num3 in list2)
+                        removed.Reverse();
+                        foreach (int i in removed)
                         {
-                            ports.RemoveAt(num3);
+                            ports.RemoveAt(i);
                         }
                     }
                 }

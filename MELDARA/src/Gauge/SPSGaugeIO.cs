@@ -293,12 +293,12 @@ namespace MELDARA.Gauge
                         {
                             strActivity = "parse 3";
                             portUpdate(1, "Reading Channel Data");
-                            bool flag3 = false;
-                            bool flag4 = false;
+                            bool chan7Enabled = false;
+                            bool chan12Enabled = false;
                             ESPChannel espChannel;
 
                             /* test if volt/vibz sensor found under Hex Wye/Spare*/
-                            ESPChannel extra7 = new ESPChannel(); ESPChannel extra12 = new ESPChannel();
+                            ESPChannel chan7 = new ESPChannel(); ESPChannel chan12 = new ESPChannel();
                             if (!board.espHeader.isPESP())
                             {
                                 strActivity = "parse 4";
@@ -310,26 +310,26 @@ namespace MELDARA.Gauge
                                     espChannel.splitConfigBits(configbit);
                                     if (espChannel.name.Contains("Chan 7"))
                                     {
-                                        flag3 = espChannel.enabled;
-                                        extra7 = espChannel;
+                                        chan7Enabled = espChannel.enabled;
+                                        chan7 = espChannel;
                                     }
                                     if (espChannel.name.Equals("Chan 12"))
                                     {
-                                        flag4 = espChannel.enabled;
-                                        extra12 = espChannel;
+                                        chan12Enabled = espChannel.enabled;
+                                        chan12 = espChannel;
                                     }
                                 }
                                 // A non-PESP header with both Chan 7 and Chan 12 enabled is taken
                                 // as a PESP. The defaults are switched to tool type 11 and the
                                 // reader is rewound, so the PESP branch below parses these bytes
                                 // again.
-                                if (flag3 && flag4)
+                                if (chan7Enabled && chan12Enabled)
                                 {
                                     strActivity = "parse 5";
                                     board.espHeader.gauge.model = "PESP";
                                     board.espHeader.gauge.setDefaultModel();
-                                    board.espHeader.gauge.toolType = 11;
-                                    board.espHeader.setDefaults(11);
+                                    board.espHeader.gauge.toolType = ESPConfig.gtPESP;
+                                    board.espHeader.setDefaults(ESPConfig.gtPESP);
                                     // Rewinding matters because the PESP branch reads the twelve
                                     // bytes again. Without it that branch would read twelve bytes
                                     // further on and misalign everything after.
@@ -340,12 +340,12 @@ namespace MELDARA.Gauge
                                     board.spareLoud.descr = "Vibration Z";
                                     board.spareLoud.type = OEMLoudType.Vibe;
                                     board.spareLoud.setUnitType();
-                                    board.spareLoud.dec = (short)extra12.dec;
+                                    board.spareLoud.dec = (short)chan12.dec;
 
                                     board.flowLoud.descr = "Wye";
                                     board.flowLoud.type = OEMLoudType.Volt;
                                     board.flowLoud.setUnitType();
-                                    board.flowLoud.dec = (short)extra7.dec;
+                                    board.flowLoud.dec = (short)chan7.dec;
 
                                     // Any loud whose description contains "Z" or "Wye" picks up
                                     // the decimals just read from Chan 12 or Chan 7. The later

@@ -634,7 +634,7 @@ namespace MELDARA.Gauge
                 // The first call allocates espHeader and always applies defaults for its tool
                 // type.
                 if (data >= 6 && data <= 7 || data >= 9)
-                    this.espHeader.toolType = 11;
+                    this.espHeader.toolType = ESPConfig.gtPESP;
                 this.espHeader.toolModule = data;
 
                 this.espHeader.setDefaults(this.espHeader.toolType);
@@ -648,9 +648,9 @@ namespace MELDARA.Gauge
                 {
                     // Defaults are reapplied only when the type actually changes, so existing
                     // channel settings are kept otherwise.
-                    if (this.espHeader.toolType != 11)
+                    if (this.espHeader.toolType != ESPConfig.gtPESP)
                     {
-                        this.espHeader.toolType = 11;
+                        this.espHeader.toolType = ESPConfig.gtPESP;
                         this.espHeader.setDefaults(this.espHeader.toolType);
                     }
                 }
