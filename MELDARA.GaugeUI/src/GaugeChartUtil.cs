@@ -1041,7 +1041,7 @@ namespace MELDARA.GaugeUI
             {
                 // One object serves as both the provider and the formatter, so any requested
                 // format type gets this instance back.
-                return (object)this;
+                return this;
             }
 
             public string Format(string format, object arg, IFormatProvider formatProvider)

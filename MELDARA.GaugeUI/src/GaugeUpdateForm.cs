@@ -152,17 +152,17 @@ namespace MELDARA.GaugeUI
             {
                 defaultCommParams = GaugeTypes.getDefaultCommParams(text);
             }
-            string text2 = this.commStr.Text;
+            string commString = this.commStr.Text;
             // A port already configured through SetPortSetting takes precedence. In that case the
             // port combo and the COMM text box are ignored.
             if (this.serialport == null || this.mb == null)
             {
                 this.serialport = new SerialCommPort(this.ports.Text);
-                if (string.IsNullOrEmpty(text2))
+                if (string.IsNullOrEmpty(commString))
                 {
-                    text2 = defaultCommParams;
+                    commString = defaultCommParams;
                 }
-                this.serialport.setCommString(text2);
+                this.serialport.setCommString(commString);
             }
             this.serialport.getNewComPort();
             BaseGaugeIO baseGaugeIO = null;

@@ -1833,13 +1833,13 @@ namespace MELDARA.GaugeUI
             if (e is GaugeIOEvent)
             {
                 GaugeIOEvent t = (GaugeIOEvent)e;
-                // Type 1 with "Complete" closes the dialog. Type 13 carries a numeric progress
-                // value in its message.
-                if ((t.type == 1) && t.message.Contains("Complete"))
+                // A status update with "Complete" closes the dialog. A percent event carries a
+                // numeric progress value in its message.
+                if ((t.type == GaugeIOEventType.StatusUpdate) && t.message.Contains("Complete"))
                 {
                     progressMeterUpdate(this, ProgressMeterEvent.close());
                 }
-                else if (t.type == 13)
+                else if (t.type == GaugeIOEventType.PERCENT)
                 {
                     this.progressMeterUpdate(this, ProgressMeterEvent.meterEvent(Convert.ToDouble(t.message)));
                 }
@@ -1852,9 +1852,9 @@ namespace MELDARA.GaugeUI
                     this.progressMeterUpdate(this, ProgressMeterEvent.meterEvent(t.message));
                 }
 
-                // Type 3 outside programming flags new gauges; OnTick then builds the real-time
+                // FOUND outside programming flags new gauges; OnTick then builds the real-time
                 // tab and refills the grids.
-                if (t.type == 3 && currentMode != Modes.Stream)
+                if (t.type == GaugeIOEventType.FOUND && currentMode != Modes.Stream)
                 {
                     this.foundNewGauges = true;
                     return;
@@ -2078,19 +2078,19 @@ namespace MELDARA.GaugeUI
                     // Row 1 of the sensor info table is Sensor Type. Legacy and ESP sensors count
                     // as one family and Spy sensors as another; loading across families is
                     // refused.
-                    DataRow fileRow = ((DataTable)gcGaugeInfo.DataSource).Rows[1];
-                    DataRow currentRow = rtDt.Rows[1];
+                    DataRow currentRow = ((DataTable)gcGaugeInfo.DataSource).Rows[1];
+                    DataRow fileRow = rtDt.Rows[1];
                     bool equalTool = false;
-                    if (currentRow[1].Equals("Legacy") || currentRow[1].ToString().Contains("ESP"))
+                    if (fileRow[1].Equals("Legacy") || fileRow[1].ToString().Contains("ESP"))
                     {
-                        if (fileRow[1].Equals("Legacy") || fileRow[1].ToString().Contains("ESP"))
+                        if (currentRow[1].Equals("Legacy") || currentRow[1].ToString().Contains("ESP"))
                         {
                             equalTool = true;
                         }
                     }
                     else
                     {
-                        if (currentRow[1].ToString().Contains("Spy") && fileRow[1].ToString().Contains("Spy"))
+                        if (fileRow[1].ToString().Contains("Spy") && currentRow[1].ToString().Contains("Spy"))
                         {
                             equalTool = true;
                         }
@@ -2456,15 +2456,14 @@ namespace MELDARA.GaugeUI
                     return;
                 }
 
-                if (t.type == 3)
+                if (t.type == GaugeIOEventType.FOUND)
                 {
                     foundNewGauges = true;
                     return;
                 }
 
-                // Type 0 is new data. Any loss window is closed and the real-time page is
-                // refreshed.
-                if (t.type == 0)
+                // New data closes any loss window and refreshes the real-time page.
+                if (t.type == GaugeIOEventType.NewData)
                 {
                     this.CloseSPSError();
 
