@@ -187,7 +187,7 @@ namespace MELDARA.Common
         {
 
             //Closest value is by saying digits*10^scale
-            return ((double)(double)digits) * Math.Pow(10, scale);
+            return ((double)digits) * Math.Pow(10, scale);
         }
 
         /// <summary>

@@ -403,7 +403,7 @@ namespace MELDARA.Common
             }
 
             writer.Write((byte)address);
-            writer.Write((byte)cmd);
+            writer.Write(cmd);
 
             // A negative start (as Report ID passes) leaves out the address field altogether.
             if (pStartAddr >= 0)

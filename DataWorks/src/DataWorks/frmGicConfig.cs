@@ -378,8 +378,8 @@ namespace DataWorks
 
             // The raw bytes count in steps of 0.05 V for the switch and 0.1 V for the line. For
             // example, a raw 240 shows as 12.0 V switch or 24.0 V line.
-            seSwitchVolts.Value = Convert.ToDecimal(gicIO.config.switchVolts * (double)0.05);
-            seLineVolts.Value = Convert.ToDecimal(gicIO.config.lineVolts * (double)0.1);
+            seSwitchVolts.Value = Convert.ToDecimal(gicIO.config.switchVolts * 0.05);
+            seLineVolts.Value = Convert.ToDecimal(gicIO.config.lineVolts * 0.1);
             // The device stores the sample rate in tenths as a 32-bit value split into two 16-bit
             // halves. For example, high 1 and low 500 give (65536 + 500) / 10 = 6603.6.
             seSampleRate.Value = ((decimal)gicIO.config.sampleRateLow + (decimal)(gicIO.config.sampleRateHigh << 16)) / 10;

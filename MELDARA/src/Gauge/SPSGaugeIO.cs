@@ -151,21 +151,21 @@ namespace MELDARA.Gauge
             if (gaugeCount == 0 || (gaugeCount == 1 && (tool == null || string.IsNullOrWhiteSpace(tool.serialNumber))))
             {
                 noGaugeMode = true;
-                portUpdate(4, string.Format("No Gauges Found on Port {0}", (object)modBus.portName()));
-                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("No Gauges Found on Port {0}", (object)modBus.portName()));
+                portUpdate(4, string.Format("No Gauges Found on Port {0}", modBus.portName()));
+                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("No Gauges Found on Port {0}", modBus.portName()));
             }
             else if (tool.serialNumber.Equals("0"))
             {
                 noGaugeMode = true;
-                portUpdate(2, string.Format("SPS Not Ready on Port {0}", (object)modBus.portName()));
-                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("SPS Not Read on Port {0}", (object)modBus.portName()));
+                portUpdate(2, string.Format("SPS Not Ready on Port {0}", modBus.portName()));
+                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("SPS Not Read on Port {0}", modBus.portName()));
             }
             else
             {
                 hasShowData = true;
                 noGaugeMode = false;
-                portUpdate(3, string.Format("Found {0} Gauges on Port {1}", (object)gaugeCount, (object)modBus.portName()));
-                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("Found {0} Gauges on Port {1}", (object)gaugeCount, (object)modBus.portName()));
+                portUpdate(3, string.Format("Found {0} Gauges on Port {1}", gaugeCount, modBus.portName()));
+                Logger.writeItem("SPSGaugeIO.startReadTool", string.Format("Found {0} Gauges on Port {1}", gaugeCount, modBus.portName()));
             }
         }
 
@@ -248,7 +248,7 @@ namespace MELDARA.Gauge
 
                 if (!success || modBus.record.datalen == 0)
                 {
-                    string str = string.Format("Error Reading Header from Gauge {0} Adr={1}.  {2}", (object)modBus.portName(), (object)modBus.address, (object)modBus.getError());
+                    string str = string.Format("Error Reading Header from Gauge {0} Adr={1}.  {2}", modBus.portName(), modBus.address, modBus.getError());
                     setError(str);
                     modBus.close();
                     return false;
@@ -423,37 +423,37 @@ namespace MELDARA.Gauge
                             portUpdate(1, "Reading Streaming Data");
                             // Streaming words are read high byte first, in the order 2, 1, 3, 5,
                             // 6. Channel 4 has no streaming word in this packet.
-                            board.espHeader.channels[2].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                            board.espHeader.channels[1].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                            board.espHeader.channels[3].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                            board.espHeader.channels[5].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                            board.espHeader.channels[6].splitStreamConfigScout((int)Parser.readHighInt16(breader));
+                            board.espHeader.channels[2].splitStreamConfigScout(Parser.readHighInt16(breader));
+                            board.espHeader.channels[1].splitStreamConfigScout(Parser.readHighInt16(breader));
+                            board.espHeader.channels[3].splitStreamConfigScout(Parser.readHighInt16(breader));
+                            board.espHeader.channels[5].splitStreamConfigScout(Parser.readHighInt16(breader));
+                            board.espHeader.channels[6].splitStreamConfigScout(Parser.readHighInt16(breader));
                             // A 19-byte packet from a non-PESP carries four more words (10, 9, 11,
                             // 8). Anything else carries 7, 10, 11, 9, with 8 and 12 only from
                             // firmware major 4 up.
                             if (pktSize == 0x13 && !board.espHeader.isPESP()) //Not a PESP, has items swapped around
                             {
                                 strActivity = "parse 9";
-                                board.espHeader.channels[10].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[9].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[11].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[8].splitStreamConfigScout((int)Parser.readHighInt16(breader));
+                                board.espHeader.channels[10].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[9].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[11].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[8].splitStreamConfigScout(Parser.readHighInt16(breader));
                                 if (board.espHeader.channels.Length > 12)
                                     board.espHeader.channels[12].enabled = false;
                             }
                             else
                             {
                                 strActivity = "parse 10";
-                                board.espHeader.channels[7].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[10].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[11].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                board.espHeader.channels[9].splitStreamConfigScout((int)Parser.readHighInt16(breader));
+                                board.espHeader.channels[7].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[10].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[11].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                board.espHeader.channels[9].splitStreamConfigScout(Parser.readHighInt16(breader));
                                 // On firmware major below 4 the words for channels 8 and 12 are
                                 // absent, so those channels are disabled instead of read.
                                 if (Convert.ToInt32(board.firmwareMajor) >= 4)
                                 {
-                                    board.espHeader.channels[8].splitStreamConfigScout((int)Parser.readHighInt16(breader));
-                                    board.espHeader.channels[12].splitStreamConfigScout((int)Parser.readHighInt16(breader));
+                                    board.espHeader.channels[8].splitStreamConfigScout(Parser.readHighInt16(breader));
+                                    board.espHeader.channels[12].splitStreamConfigScout(Parser.readHighInt16(breader));
                                 }
                                 else
                                 {
@@ -491,7 +491,7 @@ namespace MELDARA.Gauge
             }
             catch (Exception ex)
             {
-                setError(string.Format("Exception reading header: {0}  at {1}  during: '{2}'", (object)ex.Message, (object)modBus.portName(), (object)strActivity));
+                setError(string.Format("Exception reading header: {0}  at {1}  during: '{2}'", ex.Message, modBus.portName(), strActivity));
                 // The error is recorded with the last parse step name and then rethrown to the
                 // caller.
                 throw ex;
@@ -546,20 +546,20 @@ namespace MELDARA.Gauge
 
                 if (failed)
                 {
-                    setError(string.Format("Unable to read SPS Version on port {0}", (object)modBus.portName()));
+                    setError(string.Format("Unable to read SPS Version on port {0}", modBus.portName()));
                     modBus.close();
                 }
                 else
                 {
                     if (modBus.hasError())
                     {
-                        string str = string.Format("Error Reading Info From Gauge {0} Adr={1}.  {2}", (object)modBus.portName(), (object)modBus.address, (object)modBus.getError());
+                        string str = string.Format("Error Reading Info From Gauge {0} Adr={1}.  {2}", modBus.portName(), modBus.address, modBus.getError());
                         setError(str);
                         modBus.close();
                     }
                     else
                     {
-                        strActivity = string.Format("parse Info ID='{0}'", (object)modBus.reportID);
+                        strActivity = string.Format("parse Info ID='{0}'", modBus.reportID);
                         if (board == null)
                             board = new SPSSurface();
                         board.firmwareRev = modBus.reportID;
@@ -571,7 +571,7 @@ namespace MELDARA.Gauge
                         // parsed again.
                         if (!modBus.sendCommand(1, (short)0, 19))
                         {
-                            string str = string.Format("Error Reading Registers (CFG) from Gauge {0} Adr={1}.  {2}", (object)modBus.portName(), (object)modBus.address, (object)modBus.getError());
+                            string str = string.Format("Error Reading Registers (CFG) from Gauge {0} Adr={1}.  {2}", modBus.portName(), modBus.address, modBus.getError());
                             setError(str);
                             modBus.close();
                         }
@@ -621,11 +621,11 @@ namespace MELDARA.Gauge
                                 if (sPSGauge.variables == null)
                                     sPSGauge.variables = new Hashtable();
                                 sPSGauge.variables.Clear();
-                                sPSGauge.variables.Add((object)"Board.Firmware", (object)board.firmwareRev);
-                                sPSGauge.variables.Add((object)"Board.SlaveID", (object)board.slaveID);
-                                sPSGauge.variables.Add((object)"Gauge.Serial", (object)sPSGauge.serialNumber);
-                                sPSGauge.variables.Add((object)"Board.OEMRegBase", (object)board.oemHoldingRegisterBase);
-                                sPSGauge.variables.Add((object)"Board.holdingRegisterBase", (object)board.holdingRegisterBase);
+                                sPSGauge.variables.Add("Board.Firmware", board.firmwareRev);
+                                sPSGauge.variables.Add("Board.SlaveID", board.slaveID);
+                                sPSGauge.variables.Add("Gauge.Serial", sPSGauge.serialNumber);
+                                sPSGauge.variables.Add("Board.OEMRegBase", board.oemHoldingRegisterBase);
+                                sPSGauge.variables.Add("Board.holdingRegisterBase", board.holdingRegisterBase);
                                 strActivity = "wait 2";
                                 WaitToCommunicate();
                                 // hasGaugeInfo may have been changed by the WaitToCommunicate call
@@ -647,7 +647,7 @@ namespace MELDARA.Gauge
             }
             catch (Exception ex)
             {
-                setError(string.Format("Exception reading configuration: {0}  at {1}  during: '{2}'", (object)ex.Message, (object)modBus.portName(), (object)strActivity));
+                setError(string.Format("Exception reading configuration: {0}  at {1}  during: '{2}'", ex.Message, modBus.portName(), strActivity));
                 portUpdate(2, "Error downloading data");
             }
         }
@@ -661,13 +661,13 @@ namespace MELDARA.Gauge
                     totalRegSize += oemLoud.len / 2;
                 if (modBus.sendCommand(3, (short)board.oemHoldingRegisterBase, totalRegSize))
                     return;
-                string str = string.Format("Error Reading OEM Registers  from SPS Port:{0} Adr:{1}.  {2}", (object)modBus.portName(), (object)modBus.address, (object)modBus.getError());
+                string str = string.Format("Error Reading OEM Registers  from SPS Port:{0} Adr:{1}.  {2}", modBus.portName(), modBus.address, modBus.getError());
                 setError(str);
                 modBus.close();
             }
             catch (Exception ex)
             {
-                setError(string.Format("Exception Reading OEM Registers Port:{0} Adr:{1}. {2}", (object)ex.Message, (object)modBus.address, (object)ex.Message));
+                setError(string.Format("Exception Reading OEM Registers Port:{0} Adr:{1}. {2}", ex.Message, modBus.address, ex.Message));
                 modBus.close();
             }
         }
@@ -682,13 +682,13 @@ namespace MELDARA.Gauge
             {
                 if (modBus.sendCommand(3, (short)board.holdingRegisterBase, holdingCount))
                     return;
-                string str = string.Format("Error Reading Control Registers from SPS Port:{0} Adr:{1}.  {2}", (object)modBus.portName(), (object)modBus.address, (object)modBus.getError());
+                string str = string.Format("Error Reading Control Registers from SPS Port:{0} Adr:{1}.  {2}", modBus.portName(), modBus.address, modBus.getError());
                 setError(str);
                 modBus.close();
             }
             catch (Exception ex)
             {
-                setError(string.Format("Error reading port {0} Address {1}", (object)ex.Message, (object)modBus.address));
+                setError(string.Format("Error reading port {0} Address {1}", ex.Message, modBus.address));
             }
         }
 
@@ -889,7 +889,7 @@ namespace MELDARA.Gauge
                             tool.addPoint(lastCombinedPoint);
                         }
 
-                        string str = string.Format("{0}, {1}, {2:F4}, {3:F4}\n", (object)lastCombinedPoint.dt.ToString("MM/dd/yyyy HH:mm:ss"), (object)tool.serialNumber, (object)lastCombinedPoint.tempFreq, (object)lastCombinedPoint.pressFreq);
+                        string str = string.Format("{0}, {1}, {2:F4}, {3:F4}\n", lastCombinedPoint.dt.ToString("MM/dd/yyyy HH:mm:ss"), tool.serialNumber, lastCombinedPoint.tempFreq, lastCombinedPoint.pressFreq);
                         portUpdate(0, str);
                         // This waits for the next poll and keeps waiting while paused or pausing.
                         do
@@ -905,7 +905,7 @@ namespace MELDARA.Gauge
                     }
 
 
-                    Logger.writeItem("SPSGaugeIO.setMode", string.Format("Stopping Gauge Runs id={0}", (object)BaseGaugeIO.id));
+                    Logger.writeItem("SPSGaugeIO.setMode", string.Format("Stopping Gauge Runs id={0}", BaseGaugeIO.id));
                     inReader = false;
                     tool.stopRun();
                     clearErrors();
@@ -925,7 +925,7 @@ namespace MELDARA.Gauge
 
         public void Program()
         {
-            Logger.writeItem("SPSGaugeIO.Program", string.Format("Start programming SPS {0}", (object)BaseGaugeIO.id));
+            Logger.writeItem("SPSGaugeIO.Program", string.Format("Start programming SPS {0}", BaseGaugeIO.id));
             readingMode = GaugeReadingMode.StartUpload;
             string checkHighLow = CheckHighLow();
             if (!string.IsNullOrEmpty(checkHighLow))
@@ -1001,7 +1001,7 @@ namespace MELDARA.Gauge
                 else
                     portUpdate(2, "Error sending control register to SPS");
             }
-            Logger.writeItem("SPSGaugeIO.Program", string.Format("Done programming SPS {0}", (object)BaseGaugeIO.id));
+            Logger.writeItem("SPSGaugeIO.Program", string.Format("Done programming SPS {0}", BaseGaugeIO.id));
             readingMode = GaugeReadingMode.Done;
         }
 
@@ -1087,7 +1087,7 @@ namespace MELDARA.Gauge
                 }
                 catch (Exception ex)
                 {
-                    setError(string.Format("Error erasing SPS on Port {0} Address {1}", (object)ex.Message, (object)modBus.address));
+                    setError(string.Format("Error erasing SPS on Port {0} Address {1}", ex.Message, modBus.address));
                     readingMode = GaugeReadingMode.Done;
                     break;
                 }
@@ -1172,10 +1172,10 @@ namespace MELDARA.Gauge
                         // bytes still to send to the downhole tool, stopping when it reaches zero.
                         for (int index2 = 0; index2 < 12; ++index2)
                         {
-                            portUpdate(1, string.Format("Waiting for SPS to program down hole tool bytes to send {0}", (object)packetCount2));
+                            portUpdate(1, string.Format("Waiting for SPS to program down hole tool bytes to send {0}", packetCount2));
                             Thread.Sleep(5000);
                             modBus.sendCommand((byte)3, (short)(board.holdingRegisterBase + 39), 1);
-                            packetCount2 = ((int)Parser.readHighInt16(new BinaryReader((Stream)new MemoryStream(modBus.record.data, false))) & 0xF);
+                            packetCount2 = (Parser.readHighInt16(new BinaryReader((Stream)new MemoryStream(modBus.record.data, false))) & 0xF);
                             if (packetCount2 <= 0)
                                 break;
                         }
@@ -1207,7 +1207,7 @@ namespace MELDARA.Gauge
             }
             catch (Exception ex)
             {
-                setError(string.Format("Error programming SPS on Port {0} Address {1}", (object)ex.Message, (object)modBus.address));
+                setError(string.Format("Error programming SPS on Port {0} Address {1}", ex.Message, modBus.address));
                 modBus.close();
                 return false;
             }
@@ -1310,7 +1310,7 @@ namespace MELDARA.Gauge
             }
             catch (Exception ex)
             {
-                setError(string.Format("Error reading port {0} Address {1}", (object)ex.Message, (object)modBus.address));
+                setError(string.Format("Error reading port {0} Address {1}", ex.Message, modBus.address));
                 portUpdate(1, "Download Config Complete");
             }
         }
