@@ -181,12 +181,11 @@ namespace MELDARA.Gauge
         /// </summary>
         public void addDetail(int index, double duration, double rate)
         {
-            int num2 = index;
-            this.time[num2] = duration;
-            this.sampleRate[num2] = rate;
-            this.sampleCounts[num2] = this.sampleRate[num2] != 0.0 ? Convert.ToInt32(this.time[num2] / this.sampleRate[num2] + 0.5) : 0;
-            this.totalTime += this.time[num2];
-            this.totalSamples += this.sampleCounts[num2];
+            this.time[index] = duration;
+            this.sampleRate[index] = rate;
+            this.sampleCounts[index] = this.sampleRate[index] != 0.0 ? Convert.ToInt32(this.time[index] / this.sampleRate[index] + 0.5) : 0;
+            this.totalTime += this.time[index];
+            this.totalSamples += this.sampleCounts[index];
         }
 
         /// <summary>
@@ -266,23 +265,22 @@ namespace MELDARA.Gauge
         /// </summary>
         public string getETStr(double time)
         {
-            double num2 = Math.Abs(time);
-            bool flag = false;
-            int num4;
-            int num5;
-            int num6;
+            double absTime = Math.Abs(time);
+            bool negative = false;
+            int hours;
+            int minutes;
+            int seconds;
             if (time < 0.0)
             {
-                flag = true;
+                negative = true;
             }
 
-            num4 = (int)(num2 / 3600.0 + 0.00005);
-            double num7 = num2 - (double)num4 * 3600.0;
-            num5 = (int)(num7 / 60.0 + 0.00005);
-            num6 = (int)(num7 - (double)num5 * 60.0 + 0.00005);
-            string str = "";
-            str = $"{num4}:{num5:D2}:{num6:D2}";
-            if (flag)
+            hours = (int)(absTime / 3600.0 + 0.00005);
+            double remainder = absTime - (double)hours * 3600.0;
+            minutes = (int)(remainder / 60.0 + 0.00005);
+            seconds = (int)(remainder - (double)minutes * 60.0 + 0.00005);
+            string str = $"{hours}:{minutes:D2}:{seconds:D2}";
+            if (negative)
             {
                 str = "-" + str;
             }
@@ -295,10 +293,10 @@ namespace MELDARA.Gauge
         /// </summary>
         private double getWellTestTime(System.IO.BinaryReader reader)
         {
-            byte num = reader.ReadByte();
-            byte num3 = reader.ReadByte();
-            byte num4 = reader.ReadByte();
-            return (double)num * 3600.0 + (double)num3 * 60.0 + (double)num4;
+            byte hours = reader.ReadByte();
+            byte minutes = reader.ReadByte();
+            byte seconds = reader.ReadByte();
+            return (double)hours * 3600.0 + (double)minutes * 60.0 + (double)seconds;
         }
 
         /// <summary>
@@ -307,11 +305,11 @@ namespace MELDARA.Gauge
         /// </summary>
         private double getWellTestTimeTenths(System.IO.BinaryReader reader)
         {
-            byte num = reader.ReadByte();
-            byte num3 = reader.ReadByte();
-            byte num4 = reader.ReadByte();
-            byte num5 = reader.ReadByte();
-            return (double)num * 3600.0 + (double)num3 * 60.0 + (double)num4 + (double)num5 / 10.0;
+            byte hours = reader.ReadByte();
+            byte minutes = reader.ReadByte();
+            byte seconds = reader.ReadByte();
+            byte tenths = reader.ReadByte();
+            return (double)hours * 3600.0 + (double)minutes * 60.0 + (double)seconds + (double)tenths / 10.0;
         }
 
         /// <summary>
@@ -319,10 +317,10 @@ namespace MELDARA.Gauge
         /// </summary>
         private long getRestart(System.IO.BinaryReader reader)
         {
-            byte num = reader.ReadByte();
-            byte num3 = reader.ReadByte();
-            byte num4 = reader.ReadByte();
-            return (long)((ulong)num * 65536UL + (ulong)num3 * 256UL + (ulong)num4);
+            byte high = reader.ReadByte();
+            byte mid = reader.ReadByte();
+            byte low = reader.ReadByte();
+            return (long)((ulong)high * 65536UL + (ulong)mid * 256UL + (ulong)low);
         }
 
         /// <summary>
@@ -330,11 +328,11 @@ namespace MELDARA.Gauge
         /// </summary>
         public void writeHigh16(System.IO.BinaryWriter writer, int v)
         {
-            int num = v & 65280;
-            int num2 = v & 255;
-            num = num >> 8;
-            writer.Write((byte)(num & 255));
-            writer.Write((byte)(num2 & 255));
+            int high = v & 65280;
+            int low = v & 255;
+            high = high >> 8;
+            writer.Write((byte)(high & 255));
+            writer.Write((byte)(low & 255));
         }
         
         public void writeWellTestTime(System.IO.BinaryWriter writer, double wellTime)
@@ -355,26 +353,26 @@ namespace MELDARA.Gauge
         /// </summary>
         public void writeWellTestTime(System.IO.BinaryWriter writer, double wellTime, bool tenths)
         {
-            int num2;
-            int num3;
-            int num4;
-            int num5;
-            int num = (int)Math.Floor(wellTime + 0.1);
-            num2 = num / 3600;
-            num3 = (num - (num2 * 3600)) / 60;
-            num4 = num - (num2 * 3600) - (num3 * 60);
-            writer.Write((byte)num2);
-            writer.Write((byte)num3);
-            writer.Write((byte)num4);
+            int hours;
+            int minutes;
+            int seconds;
+            int tenthByte;
+            int whole = (int)Math.Floor(wellTime + 0.1);
+            hours = whole / 3600;
+            minutes = (whole - (hours * 3600)) / 60;
+            seconds = whole - (hours * 3600) - (minutes * 60);
+            writer.Write((byte)hours);
+            writer.Write((byte)minutes);
+            writer.Write((byte)seconds);
             if (tenths)
             {
-                num5 = (int)((wellTime - (num2 * 3600) - (num3 * 60) - num4) * 10 + 0.01);
-                if (num5 < 0)
+                tenthByte = (int)((wellTime - (hours * 3600) - (minutes * 60) - seconds) * 10 + 0.01);
+                if (tenthByte < 0)
                 {
-                    num5 = 0;
+                    tenthByte = 0;
                 }
 
-                writer.Write((byte)num5);
+                writer.Write((byte)tenthByte);
             }
         }
 
