@@ -260,8 +260,7 @@ namespace MELDARA.GaugeUI
 					newVar.name = row["Name"].ToString();
                     // The grid shows types without the MB_ prefix, so it is put back here. A Type
                     // that names no MBVarType member makes Enum.Parse throw.
-                    MBVar.MBVarType typeConvert = (MBVar.MBVarType)Enum.Parse(typeof(MBVar.MBVarType), string.Format("MB_{0}", row["Type"].ToString()));
-                    newVar.type = typeConvert;
+                    newVar.type = (MBVar.MBVarType)Enum.Parse(typeof(MBVar.MBVarType), string.Format("MB_{0}", row["Type"].ToString()));
                     
 					// Decimals must hold a value, since Convert.ToInt32 cannot convert a database
 					// null.
@@ -286,8 +285,8 @@ namespace MELDARA.GaugeUI
 			{
 				DataRow ownerVal = this.currentMap.dtHeader.Rows.Find("Owner");
 
-				DevExpress.XtraGrid.Views.Grid.GridView notused = sender as DevExpress.XtraGrid.Views.Grid.GridView;
-                DataView dv = notused.DataSource as DataView;
+				DevExpress.XtraGrid.Views.Grid.GridView view = sender as DevExpress.XtraGrid.Views.Grid.GridView;
+                DataView dv = view.DataSource as DataView;
 
                 string hideKeys = "COILREGFROM,COILREGTO,INPUTREGFROM,INPUTREGTO,HOLDINGREGFROM,HOLDINGREGTO,TYPE,ISFULL";
 

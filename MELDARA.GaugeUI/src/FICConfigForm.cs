@@ -445,16 +445,16 @@ namespace MELDARA.GaugeUI
             }
             else
             {
-                ProgressMeterEvent f1 = e as ProgressMeterEvent;
-                if (f1 != null)
+                ProgressMeterEvent pme = e as ProgressMeterEvent;
+                if (pme != null)
                 {
-                    if (f1.type == ProgressMeterEventType.TextMessage && f1.message.Contains("Found"))
+                    if (pme.type == ProgressMeterEventType.TextMessage && pme.message.Contains("Found"))
                     { pb.progressMeterUpdate(this, ProgressMeterEvent.setBarMax(3)); }//factory(0) & port(1) & toolRead(2)
-                    if (f1.type == ProgressMeterEventType.Error || f1.type == ProgressMeterEventType.Terminate)
+                    if (pme.type == ProgressMeterEventType.Error || pme.type == ProgressMeterEventType.Terminate)
                     {
-                        if (f1.type == ProgressMeterEventType.Error)
+                        if (pme.type == ProgressMeterEventType.Error)
                         {
-                            pb.progressMeterUpdate(this, f1);
+                            pb.progressMeterUpdate(this, pme);
                             // closeMe makes FICConfigForm_Load report a load failure after the
                             // dialog returns.
                             closeMe = true;
@@ -1135,52 +1135,52 @@ namespace MELDARA.GaugeUI
             for (int i = 0; i < 8; i++)
             {
                 dr1 = dt.NewRow();
-                List<OEMLoud> tempLou = io.boards[0].ramChannels[i].loud;
-                OEMLoud test = tempLou[0];
-                dr1["Order"] = (test).order;
+                List<OEMLoud> louds = io.boards[0].ramChannels[i].loud;
+                OEMLoud loud = louds[0];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "Serial Number";
                 // Outside 2.x firmware, len is 1-based into FSKUnits.length, the inverse of
                 // readoemView. A len of 0 would index -1.
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.")?(test.len - 1).ToString(): FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.")?(loud.len - 1).ToString(): FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[1];
-                dr1["Order"] = (test).order;
+                loud = louds[1];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "Packet Time";
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[2];
-                dr1["Order"] = (test).order;
+                loud = louds[2];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "Packet Count";
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[3];
-                dr1["Order"] = (test).order;
+                loud = louds[3];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "Temperature";
-                dr1["Units"] = FSKUnits.temperatureUnits[test.units];
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Units"] = FSKUnits.temperatureUnits[loud.units];
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[4];
-                dr1["Order"] = (test).order;
+                loud = louds[4];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 // A serial containing "V" marks a vibration sensor. Its slot 4 is shown as
@@ -1188,36 +1188,36 @@ namespace MELDARA.GaugeUI
                 if (!io.boards[0].ramChannels[i].serial.Contains("V"))
                 {
                     dr1["Description"] = "Pressure";
-                    dr1["Units"] = FSKUnits.pressureUnits[test.units];
+                    dr1["Units"] = FSKUnits.pressureUnits[loud.units];
                 }
                 else
                 {
                     dr1["Description"] = "Vibration X";
                     dr1["Units"] = FSKUnits.vibrationUnits[0];
                 }
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[5];
-                dr1["Order"] = (test).order;
+                loud = louds[5];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "Vibration Y";
-                dr1["Units"] = FSKUnits.vibrationUnits[test.units];
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Units"] = FSKUnits.vibrationUnits[loud.units];
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 dt.Rows.Add(dr1);
 
                 dr1 = dt.NewRow();
-                test = tempLou[6];
-                dr1["Order"] = (test).order;
+                loud = louds[6];
+                dr1["Order"] = (loud).order;
                 dr1["Channel"] = i + 1;
                 dr1["Sensor"] = io.boards[0].ramChannels[i].serial;
                 dr1["Description"] = "TBD";
-                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (test.len - 1).ToString() : FSKUnits.length[test.len - 1]);
-                dr1["Decimals"] = test.dec;
+                dr1["Length"] = (io.boards[0].firmwareRev.Contains("2.") ? (loud.len - 1).ToString() : FSKUnits.length[loud.len - 1]);
+                dr1["Decimals"] = loud.dec;
                 // The TBD row stays read-only outside admin mode. recaclulateOEMAddresses changes
                 // this when the row is given an order.
                 dr1["ReadOnly"] = true;
@@ -1291,12 +1291,12 @@ namespace MELDARA.GaugeUI
             // Reads back the baud and slave ID that were just sent, so the reconnect uses the
             // board's new settings. For example, "19200 Baud" becomes "19200" after the suffix is
             // stripped.
-            string s1 = FSKUnits.modbusBaud[(io.boards[0].modbusConfig & 0xFF) - 1].Replace(" Baud", string.Empty).Trim();
+            string baud = FSKUnits.modbusBaud[(io.boards[0].modbusConfig & 0xFF) - 1].Replace(" Baud", string.Empty).Trim();
             io.port.address = (io.boards[0].modbusConfig >> 8).ToString();
             // Replaces the old speed text inside the port string with the new speed. The old speed
             // must still be in io.port.speed at this point, so the speed is assigned afterwards.
-            io.port.comString = io.port.comString.Replace(io.port.speed.ToString(), s1);
-            io.port.speed = Convert.ToInt32(s1);
+            io.port.comString = io.port.comString.Replace(io.port.speed.ToString(), baud);
+            io.port.speed = Convert.ToInt32(baud);
 
             // The new FSKGaugeIO is built on the port that was just reconfigured. The old io was
             // closed first so the port is free.
@@ -2141,12 +2141,12 @@ namespace MELDARA.GaugeUI
                                     if (ss != null)
                                     {
                                         //this could be a problem because it rebinds the graph back to the current runmanger
-                                        foreach (FSKGauge io1 in io.boards[0].gauges)
+                                        foreach (FSKGauge gauge in io.boards[0].gauges)
                                         {
-                                            if (temp.Text.Contains(io1.SerialNumber) && io1.CurrentRunMgr.cdata.Count > 0)
+                                            if (temp.Text.Contains(gauge.SerialNumber) && gauge.CurrentRunMgr.cdata.Count > 0)
                                             {
                                                 if (ss.gaugeRunManager == null)
-                                                { ss.gaugeRunManager = io1.CurrentRunMgr;}
+                                                { ss.gaugeRunManager = gauge.CurrentRunMgr;}
                                                 ss.RefreshData();
                                                 temp.PageVisible = true;
                                             }
@@ -2198,7 +2198,7 @@ namespace MELDARA.GaugeUI
             {
                 try
                 {
-                    foreach (BaseGauge io1 in io.boards[0].gauges)
+                    foreach (BaseGauge gauge in io.boards[0].gauges)
                     { 
                         int counter = 0;
                         string dataFile = "";
@@ -2209,31 +2209,31 @@ namespace MELDARA.GaugeUI
                                 // The file name is the serial plus the year, month, day, 12-hour
                                 // hour, minute and second. A _1, _2 and so on suffix is added
                                 // until the name is not already taken.
-                                dataFile =String.Format("{0}\\{1}_{2}{3}{4}{5}{6}{7}.csv", folderDlg.SelectedPath, io1.SerialNumber, DateTime.Now.ToString("yyyy"),
+                                dataFile =String.Format("{0}\\{1}_{2}{3}{4}{5}{6}{7}.csv", folderDlg.SelectedPath, gauge.SerialNumber, DateTime.Now.ToString("yyyy"),
                                     DateTime.Now.ToString("MM"), DateTime.Now.ToString("dd"), DateTime.Now.ToString("hh"),
                                     DateTime.Now.ToString("mm"), DateTime.Now.ToString("ss")); 
                             }
                             else
                             {
-                                dataFile = String.Format("{0}\\{1}_{2}{3}{4}{5}{6}{7}_{8}.csv", folderDlg.SelectedPath, io1.SerialNumber, DateTime.Now.ToString("yyyy"),
+                                dataFile = String.Format("{0}\\{1}_{2}{3}{4}{5}{6}{7}_{8}.csv", folderDlg.SelectedPath, gauge.SerialNumber, DateTime.Now.ToString("yyyy"),
                                     DateTime.Now.ToString("MM"), DateTime.Now.ToString("dd"), DateTime.Now.ToString("hh"),
                                     DateTime.Now.ToString("mm"), DateTime.Now.ToString("ss"), counter); 
                             }
                             counter++;
                         } while (System.IO.File.Exists(dataFile));
-                        io1.CurrentRunMgr.exportFile = dataFile;
-                        io1.CurrentRunMgr.EnabledFeatures = io1.EnabledChannels; 
-                        io1.CurrentRunMgr.HighSpeedChans = io1.HighSpeedChannels; 
-                        io1.CurrentRunMgr.FeatureUnits = io1.FeatureUnits; 
+                        gauge.CurrentRunMgr.exportFile = dataFile;
+                        gauge.CurrentRunMgr.EnabledFeatures = gauge.EnabledChannels; 
+                        gauge.CurrentRunMgr.HighSpeedChans = gauge.HighSpeedChannels; 
+                        gauge.CurrentRunMgr.FeatureUnits = gauge.FeatureUnits; 
 
-                        io1.toolIO.setStorageMode(gu);
-                        io1.toolIO.setSaveToDB(true);
-                        io1.CurrentRunMgr.setSavingData(true);
-                        io1.gaugeRunMgr.getExportName();
-                        sb.AppendFormat("Saving Sensor {0} to ", io1.serialNumber);
-                        if (!string.IsNullOrEmpty(io1.CurrentRunMgr.dataFile))
+                        gauge.toolIO.setStorageMode(gu);
+                        gauge.toolIO.setSaveToDB(true);
+                        gauge.CurrentRunMgr.setSavingData(true);
+                        gauge.gaugeRunMgr.getExportName();
+                        sb.AppendFormat("Saving Sensor {0} to ", gauge.serialNumber);
+                        if (!string.IsNullOrEmpty(gauge.CurrentRunMgr.dataFile))
                         {
-                            sb.AppendFormat(" file '{0}'", io1.CurrentRunMgr.dataFile);
+                            sb.AppendFormat(" file '{0}'", gauge.CurrentRunMgr.dataFile);
                         }
                         else
                         {
@@ -2251,11 +2251,11 @@ namespace MELDARA.GaugeUI
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("Saved Data to file ");
-            foreach (BaseGauge io1 in io.boards[0].gauges)
+            foreach (BaseGauge gauge in io.boards[0].gauges)
             {
-                io1.toolIO.setSaveToDB(false);
-                io1.setSavingData(false);
-                sb.Append(io1.CurrentRunMgr.dataFile);
+                gauge.toolIO.setSaveToDB(false);
+                gauge.setSavingData(false);
+                sb.Append(gauge.CurrentRunMgr.dataFile);
             }
         }
         private void setTabText(DevExpress.XtraTab.XtraTabPage tp, string text)

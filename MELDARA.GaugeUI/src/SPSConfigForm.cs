@@ -1231,10 +1231,10 @@ namespace MELDARA.GaugeUI
             inRecalcRegMap = true;
             try
             {
-                string gaugeGauge = gridViewCtrlReg.GetRowCellValue(baseAddressRow, gridViewCtrlReg.Columns[1]) as string;
+                string oemBaseText = gridViewCtrlReg.GetRowCellValue(baseAddressRow, gridViewCtrlReg.Columns[1]) as string;
 
                 int oemMapBaseAddress = 0;
-                if (int.TryParse(gaugeGauge, out oemMapBaseAddress))
+                if (int.TryParse(oemBaseText, out oemMapBaseAddress))
                 {
                     // Rows are kept sorted by Order with an insertion sort. A row goes in before
                     // the first entry with a strictly greater order, so rows with equal order keep
@@ -1296,9 +1296,9 @@ namespace MELDARA.GaugeUI
                     }
                     // confirm is conflict in OEM Map
                     int sStart = Convert.ToInt32(gridViewCtrlReg.GetRowCellValue(baseAddressRow - 1, gridViewCtrlReg.Columns[1]) as string) + 40001;
-                    int oStart = sStart + 50;
+                    int spsEnd = sStart + 50;
 
-                    if ((sStart <= oemGaugeRegister) && (oemMapBaseAddress + 40001 <= oStart))
+                    if ((sStart <= oemGaugeRegister) && (oemMapBaseAddress + 40001 <= spsEnd))
                     {
                         MapsOverlap = true;
                         MessageBox.Show("OEM and SPS Control maps are over lapping.");
@@ -1307,7 +1307,7 @@ namespace MELDARA.GaugeUI
                     {
                         // The range goes into the SPS base description so the user can see which
                         // registers the SPS block takes.
-                        gridViewCtrlReg.SetRowCellValue(baseAddressRow - 1, gridViewCtrlReg.Columns[0], string.Format("SPS Hold Register Base ({0} - {1})", sStart, oStart));
+                        gridViewCtrlReg.SetRowCellValue(baseAddressRow - 1, gridViewCtrlReg.Columns[0], string.Format("SPS Hold Register Base ({0} - {1})", sStart, spsEnd));
                         MapsOverlap = false;
                     }
                 }

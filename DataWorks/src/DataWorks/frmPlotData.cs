@@ -694,17 +694,17 @@ namespace DataWorks
                 "Leakage",
                 "MotorRTD"
             };
-            List<GaugeFeature> temp = new List<GaugeFeature>();
+            List<GaugeFeature> ordered = new List<GaugeFeature>();
             for (int i = 0; i < sortedList.Length; i++)
             {
-                foreach (GaugeFeature list in data)
+                foreach (GaugeFeature feature in data)
                 {
-                    if (list.ToString().Equals(sortedList[i]))
-                        temp.Add(list);
+                    if (feature.ToString().Equals(sortedList[i]))
+                        ordered.Add(feature);
                 }
             }
 
-            return temp;
+            return ordered;
         }
         #endregion
 
@@ -762,9 +762,9 @@ namespace DataWorks
                     gauge.storageMode = GaugeStorageMode.DataComplete;
                     gauge.usesDischarge = false;
                     gauge.usesVibration = false;
-                    StreamWriter test = gauge.writer;
+                    StreamWriter writer = gauge.writer;
                     gauge.flushAllPoints();
-                    test.Close();
+                    writer.Close();
                     gauge.writer = null;
                 }
                 else

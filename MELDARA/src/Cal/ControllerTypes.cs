@@ -219,8 +219,7 @@ namespace MELDARA.Cal {
         value = value.Substring(value.IndexOf('=') + 1);
       }
       string type = aParser[1];
-      Controller tempCtrl = getController(aParser[2], type, value);
-      return tempCtrl;
+      return getController(aParser[2], type, value);
     }
 
     /// <summary>

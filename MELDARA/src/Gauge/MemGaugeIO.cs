@@ -158,9 +158,9 @@ namespace MELDARA.Gauge {
 					// Download procedure 
 
 					// variables for control of download proc.
-					int todo = memTool.toolInternalRevision;
+					int downloadLevel = memTool.toolInternalRevision;
 					config.pmrFlag = isPMR();
-					if (todo > 1 || isPMR()) {
+					if (downloadLevel > 1 || isPMR()) {
 						// read the well test procedure
 						handleData("Reading well test procedure...");
 						config.wellTestProcData = readMemory(50, 0);
@@ -178,10 +178,10 @@ namespace MELDARA.Gauge {
 
 						if (!isPMR() && config.wellTestProcData[3] == 0) {
 							// only well test proc written, no data
-							if (todo < 4)
-								todo = 3;
+							if (downloadLevel < 4)
+								downloadLevel = 3;
 							else
-								todo = 5;
+								downloadLevel = 5;
 						}
 					}
 
@@ -189,19 +189,19 @@ namespace MELDARA.Gauge {
 					if (!isPMR()) {
 						// Battery voltage and backup data exist only from revision 4. Revision 1
 						// non-PMR tools download no memory at all.
-						if (todo >= 4) {
+						if (downloadLevel >= 4) {
 							// 85A-R1,EM40 
 							// 85A-R1S2 Dig Elec, Analog Elect
 							// read battery voltage data
 							handleData("Reading battery voltage data...");
 							config.batteryVoltageData = readMemory(86, 0);
 						}
-						if (todo > 1) {
+						if (downloadLevel > 1) {
 							// read well test memory
 							handleData("Reading well test data...");
 							config.memoryData = readMemory(51, 0);
 						}
-						if (todo >= 4) {
+						if (downloadLevel >= 4) {
 							if (readBackupWellTest) {
 								// read the well test procedure
 								handleData("Reading backup well test data...");
