@@ -203,7 +203,7 @@ namespace MELDARA.Common
                                             repeatPrefix = repeatName.Substring(0,bracketIndex + 1);
 
                                             int len = 0;
-                                            string leftBracket;
+                                            string startText;
                                             int iStart;
                                             int iEnd;
                                             int dotIndex = repeatName.IndexOf('.', bracketIndex);
@@ -217,21 +217,21 @@ namespace MELDARA.Common
                                             if (dotIndex > 0) //case where there is a range inside brackets such as [1..8]
                                             {
                                                 len = dotIndex - bracketIndex;
-                                                leftBracket = repeatName.Substring(bracketIndex + 1, len).Replace(".",string.Empty).Trim();
+                                                startText = repeatName.Substring(bracketIndex + 1, len).Replace(".",string.Empty).Trim();
                                               
                                                 len = rightBracketIndex - (dotIndex + 2);
-                                                string leftRight = repeatName.Substring(dotIndex + 2, len);
+                                                string endText = repeatName.Substring(dotIndex + 2, len);
 
-                                                iStart = Convert.ToInt32(leftBracket);
-                                                iEnd = Convert.ToInt32(leftRight);
+                                                iStart = Convert.ToInt32(startText);
+                                                iEnd = Convert.ToInt32(endText);
 
                                             }
                                             else //case where there is only 1 number inside brakets such as [3]
                                             {
                                                 len = rightBracketIndex - (bracketIndex + 1);
-                                                leftBracket = repeatName.Substring(bracketIndex + 1, len);
+                                                startText = repeatName.Substring(bracketIndex + 1, len);
 
-                                                iStart = Convert.ToInt32(leftBracket);
+                                                iStart = Convert.ToInt32(startText);
                                                 iEnd = iStart;
                                             }
 
@@ -374,10 +374,10 @@ namespace MELDARA.Common
         /// </summary>
         public void expandMBMap()
         {
-            List<MBVar> lo_list_i = new List<MBVar>();
+            List<MBVar> expanded = new List<MBVar>();
             foreach (MBVar var in variables)
             {
-                lo_list_i.Add(new MBVar(var));
+                expanded.Add(new MBVar(var));
                 if ((var.type == MBVar.MBVarType.MB_Long) || (var.type == MBVar.MBVarType.MB_Float))
                 {
                     for (int i = 1, lo_max_i = 2; i < lo_max_i; i++)
@@ -386,14 +386,14 @@ namespace MELDARA.Common
                         
                         var_new = new MBVar();
                         var_new.reg = var.reg + i;
-                        lo_list_i.Add(var_new);
+                        expanded.Add(var_new);
                     }
                 }
             }
             // The list is rebuilt in place so existing bindings to the same BindingList see the
             // change.
             variables.Clear();
-            foreach (MBVar var2 in lo_list_i)
+            foreach (MBVar var2 in expanded)
             {
                 variables.Add(var2);
             }

@@ -292,14 +292,14 @@ namespace MELDARA.Common
 
         public static void writeString(BinaryWriter writer, string s, int maxsize)
         {
-            byte tmpLen;
+            byte b;
             for (int i = 0; i < maxsize; i++)
             {
                 if (i < s.Length)
-                    tmpLen = (byte)s[i];
+                    b = (byte)s[i];
                 else
-                    tmpLen = 0;
-                writer.Write(tmpLen);
+                    b = 0;
+                writer.Write(b);
             }
         }
 

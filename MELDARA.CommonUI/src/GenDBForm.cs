@@ -100,20 +100,20 @@ namespace MELDARA.CommonUI {
                 ++colnum;
             }
 
-            string keyField;
+            string keyValue;
             bool changed = false;
 
-            keyField = "";
+            keyValue = "";
             changed = false;
             sql.AppendFormat("Update [{0}] set ", this.tableName);
-            int justOne = 0;
+            int changedCount = 0;
             for (int i = 0; i < dt.Columns.Count; ++i) {
                 if (dt.Columns[i].ColumnName.Equals(this.keyField)) {
-                    keyField = origValues[i];
+                    keyValue = origValues[i];
                     continue;
                 }
                 if (!newValues[i].Equals(origValues[i])) {
-                    if ((++justOne) > 1)
+                    if ((++changedCount) > 1)
                         sql.Append(", ");
                     sql.AppendFormat("{0}='{1}'", dt.Columns[i].ColumnName, newValues[i].Replace("'", "''"));
                     changed = true;
@@ -122,7 +122,7 @@ namespace MELDARA.CommonUI {
             if (!changed) {
                 return;
             }
-            sql.AppendFormat(" Where {0}='{1}'", this.keyField, keyField.Replace("'", "''"));
+            sql.AppendFormat(" Where {0}='{1}'", this.keyField, keyValue.Replace("'", "''"));
             try {
                 dc.execSQL(sql.ToString(), 30);
                 saveValues();
@@ -141,7 +141,7 @@ namespace MELDARA.CommonUI {
             int x2 = 200;
             int yinc = 10;
             int labelLen = 140;
-            int lenLen = 200;
+            int textWidth = 200;
             DataTable dt = data.getDataTable();
             int pos = bindingSrc.Position;
             int colnum = 0;
@@ -155,7 +155,7 @@ namespace MELDARA.CommonUI {
                 l.Top = y;
                 t = new TextBox();
                 t.Font = f;
-                t.Width = lenLen;
+                t.Width = textWidth;
                 t.Height = height;
                 t.Left = x2;
                 t.Top = y;
