@@ -59,8 +59,7 @@ namespace MELDARA.Common
 	        {
 		        flr[i] = reader.ReadByte();
 	        }
-	        double d = PICToDouble(flr);
-	        return d;
+	        return PICToDouble(flr);
         }
 
         /// <summary>
@@ -86,8 +85,7 @@ namespace MELDARA.Common
 		        }
 		        flr[i+extra] = pfVal[offset+i];
 	        }
-	        double d = PICToDouble(flr);
-	        return d;
+	        return PICToDouble(flr);
         }
 
         /// <summary>
@@ -101,8 +99,7 @@ namespace MELDARA.Common
             // only adds to errors, and the decoded value is still returned.
             byte[] flr = new byte[PICFloatSize];
             doubleToPICFloat(val, flr);
-            double d = PICToDouble(flr);
-            return d;
+            return PICToDouble(flr);
         }
 
         /// <summary>

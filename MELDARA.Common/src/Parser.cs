@@ -2089,8 +2089,7 @@ namespace MELDARA.Common
 			// Big-endian, so bytes 01 02 give 258.
 			int i = reader.ReadByte() << 8;
 			int j = reader.ReadByte();
-			int k = i + j;
-			return k;
+			return i + j;
 		}
 
 		/// <summary>

@@ -162,15 +162,13 @@ namespace MELDARA.Common
         public static double DegCToF(double degc)
         {
             // For example, 100 °C gives 212 °F, and -40 is the same on both scales.
-            double degf = (degc * 9.0 / 5.0) + 32.0;
-            return degf;
+            return (degc * 9.0 / 5.0) + 32.0;
         }
 
         public static double DegFToC(double degf)
         {
             // This is the inverse of DegCToF, so 212 °F gives 100 °C.
-            double degc = (degf - 32.0) * 5.0 / 9.0;
-            return degc;
+            return (degf - 32.0) * 5.0 / 9.0;
         }
 
         public struct UnitOption
