@@ -146,7 +146,6 @@ namespace DataWorks
                     break;
 
                 case "cbRealTimeClock":
-                    bool isFound = false;
                     // Entries 0 to 3 are fixed. "Real Time" exists, at index 4, only while the
                     // clock box is ticked. SelectedIndex below assumes config.timeFormat equals
                     // this list position.
@@ -158,16 +157,8 @@ namespace DataWorks
                     if (cbRealTimeClock.Checked)
                     {
                         cbTimeFormat.Items.Add("Real Time");
-                        isFound = true;
                     }                    
-                    // A saved REALTIME format with no clock falls back to index 0, "Delta Hours".
-                    // Setting SelectedIndex also fires cbTimeFormat_SelectedIndexChanged.
-                    if (!isFound && gicIO.config.timeFormat == (int)MELDARA.Gauge.timeFormat.REALTIME){
-                        cbTimeFormat.SelectedIndex = 0;
-                    }
-                    else{
-                        cbTimeFormat.SelectedIndex = gicIO.config.timeFormat;
-                    }
+                    selectTimeFormat();
                     break;
 
                 case "cbMutliplexer":
@@ -218,6 +209,20 @@ namespace DataWorks
                     }
                     cbExpansionMem.Enabled = true;
                     break;
+            }
+        }
+
+        /// <summary>
+        /// A saved REALTIME format with no clock falls back to index 0, "Delta Hours". Setting
+        /// SelectedIndex also fires cbTimeFormat_SelectedIndexChanged.
+        /// </summary>
+        private void selectTimeFormat()
+        {
+            if (!cbRealTimeClock.Checked && gicIO.config.timeFormat == (int)MELDARA.Gauge.timeFormat.REALTIME){
+                cbTimeFormat.SelectedIndex = 0;
+            }
+            else{
+                cbTimeFormat.SelectedIndex = gicIO.config.timeFormat;
             }
         }
 

@@ -343,11 +343,8 @@ namespace DataWorks
             cbPressureUnits.SelectedIndex = -1;
             cbTemUnits.SelectedIndex = Convert.ToInt32(gicIO.config.temperatureUnit);
             cbPressureUnits.SelectedIndex = gicIO.config.pressureUnit;
-            // As in the clock box's handler, a REALTIME format with no clock selects index 0.
-            if (!cbRealTimeClock.Checked && gicIO.config.timeFormat == (int)MELDARA.Gauge.timeFormat.REALTIME)
-                cbTimeFormat.SelectedIndex = 0;
-            else
-                cbTimeFormat.SelectedIndex = gicIO.config.timeFormat;
+            // The clock box's handler runs only when its state changes, so the format is set here too.
+            selectTimeFormat();
             
             cbJustifyColumnData.Checked = gicIO.config.enabledJustifyColumns;
 
