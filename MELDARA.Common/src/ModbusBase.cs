@@ -409,6 +409,8 @@ namespace MELDARA.Common
             if (pStartAddr >= 0)
                 writeHighLowInt(writer, (ushort)pStartAddr);
 
+            // Bytes a reply carries besides its body: the CRC or the transport header.
+            int framing = (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
             switch (cmd)
             {
                 case cmd_MBReadCoil:
@@ -425,17 +427,17 @@ namespace MELDARA.Common
                             writer.Write(modRegValues[i]);
                         }
                         // Single-register and multiple-write replies echo a fixed 6-byte frame,
-                        // whatever the register count, plus CRC or transport header.
-                        expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
+                        // whatever the register count.
+                        expectedBytes = 6 + framing;
                         break;
                     }
                 case cmd_MBReadDiscreteInputs:
                     writeHighLowInt(writer, noRegs);
-                    expectedBytes = (noRegs + 7) / 8 + 3 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
+                    expectedBytes = (noRegs + 7) / 8 + 3 + framing;
                     break;
                 case cmd_MBForceCoil:
                     writer.Write(modRegValues);
-                    expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
+                    expectedBytes = 6 + framing;
                     break;
                 case cmd_MBPresetCoils:
                 case cmd_MBPresetRegs:
@@ -447,7 +449,7 @@ namespace MELDARA.Common
 
                         // write out reg modifier data - expect high lo bytes
                         writer.Write(modRegValues);
-                        expectedBytes = 6 + (usesCRC ? 2 : 0) + (usesTransportHdr ? 6 : 0);
+                        expectedBytes = 6 + framing;
                         break;
                     }
                 default:
