@@ -110,7 +110,7 @@ namespace MELDARA.Common
             //A default ToString() of a double will return the first epsilon=15 significant digits. The last digit may have a bound offset.
             //By calling a.ToString("E16"), we guarantee to return 16 digits after the decimal. By truncating the decimal, we can brute force an implicit
             //converion from a double to a BigDecimal.
-            string strA = a.ToString("E16");
+            string strA = a.ToString("E16", System.Globalization.CultureInfo.InvariantCulture);
 
             int expIndex = strA.IndexOf("E");
             string preNumberPart = strA.Substring(0, expIndex);
@@ -149,15 +149,16 @@ namespace MELDARA.Common
             // maxDigits. Each division raises scale by one so the value is kept.
             while (BigInteger.Abs(digits) >= maxDigits)
             {
+                BigInteger mostlyLostDigit = digits % 10;
                 digits /= 10;
                 //Could be slow, force is Opportunity Cost = 2^(Digits Lost) * (2^8/(Longest) * (scale+offScale)). 
                 //This is reasoned in terms of powers of 2, which is the longest makeup of the digits. We also return 8 digits over the
                 //the proper result to make room for fluctuation. This is as fast as we can force rescaling so we don't lose any accuracy.
                 scale += 1;
 
-                BigInteger mostlyLostDigit = digits % 10;
+                // The dropped digit rounds the kept value.
                 if (mostlyLostDigit > 5)
-                    digits += 10;
+                    digits += 1;
                 if (mostlyLostDigit == 5)
                 {
                     if (digits.IsEven)
@@ -215,9 +216,11 @@ namespace MELDARA.Common
                 if (scale > 0)
                     return digString + new string('0', scale);
                 // For a negative scale, the point goes -scale places from the right. For example,
-                // 31415 with scale -4 gives "3.1415".
+                // 31415 with scale -4 gives "3.1415". Zeros are put after any sign first when
+                // every digit is fractional, so 5 with scale -2 gives "0.05".
+                if (digString.TrimStart('-').Length <= -scale)
+                    digString = digString.Insert(digits < 0 ? 1 : 0, new string('0', 1 - scale - digString.TrimStart('-').Length));
                 int swapIndex = digString.Length + scale;
-                // When every digit is fractional, a leading "0." is written instead of ".".
                 digString = digString.Insert(swapIndex, swapIndex == 0 ? "0." : ".");
 
             }
@@ -285,7 +288,11 @@ namespace MELDARA.Common
                     if (scale > int.MaxValue)
                         return "[Undisplayable]";
 
-                    int swapIndex = digString.Length - scale;
+                    if (scale > 0)
+                        return digString + new string('0', scale);
+                    if (digString.TrimStart('-').Length <= -scale)
+                        digString = digString.Insert(digits < 0 ? 1 : 0, new string('0', 1 - scale - digString.TrimStart('-').Length));
+                    int swapIndex = digString.Length + scale;
                     digString = digString.Insert(swapIndex, swapIndex == 0 ? "0." : ".");
                 }
                 return digString;

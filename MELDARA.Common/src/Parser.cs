@@ -218,8 +218,13 @@ namespace MELDARA.Common
 		/// <returns>Boolean true iff the value is found in the input.</returns>
 		public bool findFirst ( string value )
 		{
-			// The counters are reset, but the reader itself is not rewound. The search starts from
+			// A file is rewound to its start with the counters; other readers search on from
 			// wherever inp currently is.
+			if ( inp is StreamReader )
+			{
+				( (StreamReader)inp ).BaseStream.Seek( 0, SeekOrigin.Begin );
+				( (StreamReader)inp ).DiscardBufferedData();
+			}
 			lineno = 0;
 			pos = 0;
 			return find( value );

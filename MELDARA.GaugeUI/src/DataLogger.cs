@@ -87,9 +87,9 @@ namespace MELDARA.GaugeUI
             dataLoggerParameters.Add("AnalogOut1"); //33
             dataLoggerParameters.Add("AnalogOut2");  //34
             dataLoggerParameters.Add("Relay1Status");                 //35
-            dataLoggerParameters.Add("RelayTripTime");             //36
+            dataLoggerParameters.Add("Relay1TripTime");             //36
             dataLoggerParameters.Add("Relay2Status");    //37
-            dataLoggerParameters.Add("RelayTripTime");                 //38
+            dataLoggerParameters.Add("Relay2TripTime");                 //38
             dataLoggerParameters.Add("SurfaceLastReadTime");               //39
             dataLoggerParameters.Add("GaugeCount");                  //40
             dataLoggerParameters.Add("BoardCount"); //41

@@ -2106,12 +2106,12 @@ namespace MELDARA.GaugeUI
                 // Ensure correct Firmware revision
                 StringBuilder sb = new StringBuilder();
                 sb.Append("Configuration file firmware version doesn't match currently connected SPS firmware\n");
-                sb.AppendFormat("File Firmware:\t{0}\n", ctrl.Rows[1]["Data"].ToString());
-                sb.AppendFormat("Connected SPS Firmware:\t{0}", cur.Rows[1]["Data"].ToString());
+                sb.AppendFormat("File Firmware:\t{0}\n", ctrl.Rows[0]["Data"].ToString());
+                sb.AppendFormat("Connected SPS Firmware:\t{0}", cur.Rows[0]["Data"].ToString());
                 // A mismatch aborts the load for normal users. In admin mode the user may load
                 // anyway, and changedReg then writes the connected unit's value into the loaded
                 // table.
-                if (!cur.Rows[1]["Data"].ToString().Equals(ctrl.Rows[1]["Data"].ToString()))
+                if (!cur.Rows[0]["Data"].ToString().Equals(ctrl.Rows[0]["Data"].ToString()))
                 {
                     if (!bolAdmin)
                     {
@@ -2154,7 +2154,7 @@ namespace MELDARA.GaugeUI
                 }
                 if (changedReg)
                 {
-                    gridViewCtrlReg.SetRowCellValue(0, "Data", cur.Rows[1]["Data"].ToString());
+                    gridViewCtrlReg.SetRowCellValue(0, "Data", cur.Rows[0]["Data"].ToString());
                 }
                     
                 this.loadedFrom = filename;

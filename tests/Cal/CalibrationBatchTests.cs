@@ -125,5 +125,20 @@ namespace Tests.Cal
             Assert.True(bg.processID > 0);
             Assert.Equal("WO-1", bg.workOrder);
         }
+
+        // A controller's correction is stored with its fit, points and base-gauge flag.
+        [Fact]
+        public void controllerCorrectionIsStoredAndReadBack()
+        {
+            Db.open();
+            CtrlCorrection c = new CtrlCorrection { controllerID = 42, fitType = "Poly", eqnOrder = 1, isBaseGauge = true, effectiveDate = DateTime.Today };
+            c.coeffs[1] = 1.5;
+            c.details.Add(new CtrlCorrectionDtl { x = 10, y = 15 });
+            Assert.True(c.update());
+            CtrlCorrection back = Assert.Single(CtrlCorrection.getListWhere("CtrlCorrectionID=" + c.ctrlCorrectionID));
+            Assert.True(back.isBaseGauge);
+            Assert.Equal(1.5, back.coeffs[1]);
+            Assert.Equal(15, Assert.Single(back.details).y);
+        }
     }
 }

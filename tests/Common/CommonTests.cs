@@ -35,6 +35,19 @@ namespace Tests.Common
             Assert.Equal(dt, Parser.getDTFromRealTime(Parser.getRealTime(dt)));
             Assert.Equal(new DateTime(1988, 1, 1), Parser.getDTFromRealTime(365));
         }
+
+        [Fact]
+        public void findFirstSearchesAFileFromItsStart()
+        {
+            string fn = Path.GetTempFileName();
+            File.WriteAllText(fn, "head\nkey=1\ntail\n");
+            Parser p = new Parser();
+            p.open(fn);
+            Assert.True(p.findFirst("tail"));
+            Assert.True(p.findFirst("key"));
+            p.close();
+            File.Delete(fn);
+        }
     }
 
     public class WritersTests

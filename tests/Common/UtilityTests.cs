@@ -27,6 +27,25 @@ namespace Tests.Common
             Assert.Equal("1200", new BigDecimal(12, 2).ToString());
             Assert.Equal("-1.15", diff.ToString());
             Assert.True((a - a).isZero());
+
+            // A result past maxDigits is rounded by the digit it drops: 1999...98 keeps 2E+27.
+            BigDecimal big = new BigDecimal(System.Numerics.BigInteger.Parse(new string('9', 27)), 0) * 2m;
+            Assert.Equal("2", big.digits.ToString());
+            Assert.Equal(27, big.scale);
+            Assert.Equal("0.05", ((BigDecimal)0.05m).ToString());
+            Assert.Equal("1200", new BigDecimal(12, 2).ToString("N"));
+            Assert.Equal("-1.15", diff.ToString("N"));
+
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.35", (tenth + 1.25).ToString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

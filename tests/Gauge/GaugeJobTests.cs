@@ -177,5 +177,17 @@ namespace Tests.Gauge
             Assert.Equal("A-1", m.ClientName);
             Directory.Delete(d, true);
         }
+
+        // A memory image whose well test holds no samples is refused.
+        [Fact]
+        public void memImageWithoutSamplesIsRefused()
+        {
+            string fn = Path.GetTempFileName();
+            byte[] b = new byte[400];
+            b[2] = 1;
+            File.WriteAllBytes(fn, b);
+            Assert.False(new MemGauge().read(fn));
+            File.Delete(fn);
+        }
     }
 }

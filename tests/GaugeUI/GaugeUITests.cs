@@ -300,6 +300,9 @@ namespace Tests.GaugeUI
                 t.Tick += (s, e) => answer(path);
                 t.Start();
                 dl.Show();
+                // The top node offers each logger parameter once, so a map may use every one.
+                System.Collections.ArrayList names = (System.Collections.ArrayList)typeof(DataLogger).GetField("dataLoggerParameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dl);
+                Assert.Equal(names.Count, names.Cast<string>().Distinct().Count());
                 TreeView tree = all(dl).OfType<TreeView>().Single();
                 Assert.Equal("1-DataPro", tree.TopNode.Text);
                 tree.SelectedNode = tree.TopNode.Nodes[0];

@@ -71,11 +71,11 @@ namespace MELDARA.Cal {
       sql.Append("([effectiveDate],[ControllerID],[FitType],[eqnOrder],[c1],[c2],[c3],[c4],[c5],[c6],[comments],[isBaseGauge]) ");
       sql.Append("values ( ");
       // effectiveDate is formatted with the current culture and the doubles with the invariant
-      // culture. The bool is written as True or False.
-      sql.AppendFormat(CultureInfo.InvariantCulture, "'{0}',{1},'{2}',{3},{4},{5},{6},{7},{8},{9},'{10}',{11})",
+      // culture. The bool is written as the Y or N flag that getListWhere reads.
+      sql.AppendFormat(CultureInfo.InvariantCulture, "'{0}',{1},'{2}',{3},{4},{5},{6},{7},{8},{9},'{10}','{11}')",
         this.effectiveDate.ToString(), controllerID, sqlText(this.fitType), this.eqnOrder,
         coeffs[0], coeffs[1], coeffs[2], coeffs[3], coeffs[4], coeffs[5], sqlText(this.comments),
-        isBaseGauge);
+        isBaseGauge ? "Y" : "N");
       // Detail rows are written only after the header insert returns its identity, because each
       // detail needs the new ctrlCorrectionID.
       bool result = conn.insertIdentity(sql.ToString(), "ctrlCorrectionID",ref this.ctrlCorrectionID);
@@ -95,8 +95,8 @@ namespace MELDARA.Cal {
       DataConnection conn = DataConnections.getConnection(dbName);
       StringBuilder sql = new StringBuilder();
       sql.Append("Update CtrlCorrection set ");
-      sql.AppendFormat(CultureInfo.InvariantCulture, "[effectiveDate]='{0}',[ControllerID]={1},[FitType]='{2}',[eqnOrder]={3},[c1]={4},[c2]={5},[c3]={6},[c4]={7},[c5]={8},[c6]={9},[comments]='{10}',isBaseGauge={11}",
-        effectiveDate.ToString(), controllerID, sqlText(fitType), eqnOrder, coeffs[0], coeffs[1], coeffs[2], coeffs[3], coeffs[4], coeffs[5],sqlText(comments),isBaseGauge);
+      sql.AppendFormat(CultureInfo.InvariantCulture, "[effectiveDate]='{0}',[ControllerID]={1},[FitType]='{2}',[eqnOrder]={3},[c1]={4},[c2]={5},[c3]={6},[c4]={7},[c5]={8},[c6]={9},[comments]='{10}',isBaseGauge='{11}'",
+        effectiveDate.ToString(), controllerID, sqlText(fitType), eqnOrder, coeffs[0], coeffs[1], coeffs[2], coeffs[3], coeffs[4], coeffs[5],sqlText(comments),isBaseGauge ? "Y" : "N");
       sql.AppendFormat(" Where CtrlCorrectionID = {0}", ctrlCorrectionID);
 
       bool result = conn.execSQL(sql.ToString(), 30);

@@ -1118,9 +1118,9 @@ namespace MELDARA.Gauge
 				}
             }
 
-            // Four baud bytes are present only on streaming gauges; the writer's slowBaud
-            // constants fill them.
-            if (usesSlowBaud())
+            // Four baud bytes are present on streaming and two-way gauges, as createConfig writes
+            // them.
+            if (usesSlowBaud() || this.isTwoWay())
             {
                 cfgBaudScale = reader.ReadByte();//Baud Scale
                 cfgBaudCounter = reader.ReadByte();//Baud Counter

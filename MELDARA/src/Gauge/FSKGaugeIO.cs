@@ -77,6 +77,8 @@ namespace MELDARA.Gauge
 
         private const string Rev0_FSK_StatusRunStr     =   "Running";
         private const string Rev0_FSK_StatusIdleStr    =   "Idling";
+        // Status reads left unanswered before a board is given up for lost.
+        private const int FSK_StatusNoAnswerLimit = 3;
 
         private const short FSK_FuncCode_Reboot = 1;
         private const short FSK_FuncCode_ClearEEProm = 2;
@@ -1488,14 +1490,23 @@ namespace MELDARA.Gauge
                 board.parseConfigCoils(this.modBus.record.data);
                 this.portUpdate(1, string.Format("FIC found firmware: {0}", board.firmwareRev));
                 string status = "";
+                int unanswered = 0;
 
                 // Polls once a second until the status has "Running". "Idling" switches the board
-                // to no-gauge mode, and the failure states stop the read.
+                // to no-gauge mode, and the failure states or a board that stops answering stop
+                // the read.
                 while (status.Contains(Rev0_FSK_StatusRunStr) == false && board.NoGaugeMode == false)
                 {
                     status = GetCurrentFICStatus(addr);
                     if (status.Equals("EEFailure") || status.Equals("Flash Failure") || status.Equals("Overcurrent"))
                     {
+                        return;
+                    }
+                    if (status.Length == 0 && ++unanswered >= FSK_StatusNoAnswerLimit)
+                    {
+                        this.setError("Error Reading Status From FIC");
+                        this.port.close();
+                        this.portUpdate(2, "Error Reading Status From FIC");
                         return;
                     }
                     if (status.Contains(Rev0_FSK_StatusIdleStr))
@@ -1997,9 +2008,9 @@ namespace MELDARA.Gauge
                 this.port.speed = Convert.ToInt32(baud);
                 modBus = new ModBus(port);
 
-                if (changeVoltagesModbus())
+                if (changeVoltagesModbus(boardAddress))
                 {
-                    if (changeSurfaceControlModbus())
+                    if (changeSurfaceControlModbus(boardAddress))
                     {
                         portUpdate(1, "Complete");
                     }
@@ -2019,53 +2030,55 @@ namespace MELDARA.Gauge
             }
         }
 
-        public bool changeSurfaceControlModbus()
+        public bool changeSurfaceControlModbus(int boardAddress)
         {
             bool results = false;
-            if (this.boards[0].surfaceRev == 1)
+            FSKSurface surfaceBoard = getSurfaceBoard(boardAddress);
+            if (surfaceBoard.surfaceRev == 1)
             {
                 byte[] data = new byte[2];
                 ushort sfcCtrl = 0x0;
                 // The control bits are run control = 1, auto volt = 2, global rate = 4 and
                 // pull-down = 8. Only the low nibble is sent.
-                sfcCtrl |= (byte)(boards[0].BoardRunControlRam ? 1 : 0);
-                sfcCtrl |= (byte)(boards[0].AutoVoltRam ? 2 : 0);
-                sfcCtrl |= (byte)(boards[0].GlobalSampleRateRam ? 4 : 0);
-                sfcCtrl |= (byte)(boards[0].RcvrPullDownRam ? 8 : 0);
+                sfcCtrl |= (byte)(surfaceBoard.BoardRunControlRam ? 1 : 0);
+                sfcCtrl |= (byte)(surfaceBoard.AutoVoltRam ? 2 : 0);
+                sfcCtrl |= (byte)(surfaceBoard.GlobalSampleRateRam ? 4 : 0);
+                sfcCtrl |= (byte)(surfaceBoard.RcvrPullDownRam ? 8 : 0);
                 data[0] = 0x00;
                 data[1] = (byte)(sfcCtrl & 0xF);
-                results = this.modBus.sendCommandBytes(0x10, this.boards[0].holdingRegisterBase, 1, data);
+                results = this.modBus.sendCommandBytes(0x10, surfaceBoard.holdingRegisterBase, 1, data);
                 if (results)
                 {
                     // Register base + 100 gets the high byte of flagRegister, with the control
                     // nibble still in the low byte.
-                    data[0] = (byte)((this.boards[0].flagRegister & 0xFF00) >> 8);
-                    results = this.modBus.sendCommandBytes(0x10, this.boards[0].holdingRegisterBase+100, 1, data);
+                    data[0] = (byte)((surfaceBoard.flagRegister & 0xFF00) >> 8);
+                    results = this.modBus.sendCommandBytes(0x10, surfaceBoard.holdingRegisterBase+100, 1, data);
                 } 
             }
             return results;
         }
 
-        public bool changeVoltagesModbus()
+        public bool changeVoltagesModbus(int boardAddress)
         {
             bool results = false;
-            if (this.boards[0].surfaceRev == 1)
+            FSKSurface surfaceBoard = getSurfaceBoard(boardAddress);
+            if (surfaceBoard.surfaceRev == 1)
             {
                 byte[] data = new byte[2];
                 // Line voltage uses 0.129 per count and comm voltage 0.065 per count. For example,
                 // 12.9 gives 100 and 6.5 gives 100. Values are truncated to a byte.
-                data[0] = (byte)(boards[0].lineVolt / 0.129);
-                data[1] = (byte)(boards[0].comVolt / 0.065);
+                data[0] = (byte)(surfaceBoard.lineVolt / 0.129);
+                data[1] = (byte)(surfaceBoard.comVolt / 0.065);
                 // The same voltage word is written at +1 and +101, and the signal target at +2 and
                 // +102.
-                results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 1, 1, data);
-                results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 101, 1, data);
+                results = this.modBus.sendCommandBytes(0x06, surfaceBoard.holdingRegisterBase + 1, 1, data);
+                results = this.modBus.sendCommandBytes(0x06, surfaceBoard.holdingRegisterBase + 101, 1, data);
 
-                double targetSig = boards[0].sigTarget / 0.122;
+                double targetSig = surfaceBoard.sigTarget / 0.122;
                 data[0] = (byte)(((int)targetSig & 0xFF00) >> 8);
                 data[1] = (byte)((int)targetSig & 0x00FF);
-                results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 2, 1, data);
-                results = this.modBus.sendCommandBytes(0x06, this.boards[0].holdingRegisterBase + 102, 1, data);
+                results = this.modBus.sendCommandBytes(0x06, surfaceBoard.holdingRegisterBase + 2, 1, data);
+                results = this.modBus.sendCommandBytes(0x06, surfaceBoard.holdingRegisterBase + 102, 1, data);
             }
             return results;
         }
@@ -2222,14 +2235,20 @@ namespace MELDARA.Gauge
 			portUpdate(1,"Reboot sent surface board");
 			FICFunctionRegister(boardAddress, FSK_FuncCode_Reboot);
 			string status = "";
+			int unanswered = 0;
 
             // Waits for "Running" after the reboot, polling once a second, and stops on a failure
-            // status or shutdown.
+            // status, a board that does not answer again, or shutdown.
             while(status.Contains(Rev0_FSK_StatusRunStr) == false)
             {
                 status = GetCurrentFICStatus(boardAddress);
 				if (status.Equals("EEFailure") || status.Equals("Flash Failure") || status.Equals("Overcurrent"))
 				{
+					return;
+				}
+				if (status.Length == 0 && ++unanswered >= FSK_StatusNoAnswerLimit)
+				{
+					portUpdate(2, "FIC did not answer after the reboot");
 					return;
 				}
                 portUpdate(1,string.Format("FIC Status: {0}", status));

@@ -733,9 +733,9 @@ namespace MELDARA.Gauge
 					return false;
 
 				BinaryReader reader = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read));
-				// A false return from read(BinaryReader) is ignored here. Only an exception makes
-				// this method return false.
-				read(reader); 
+				// An image that read(BinaryReader) rejects, or an exception, makes this method return
+				// false.
+				returnCode = read(reader);
 			}
 			catch (Exception)
 			{

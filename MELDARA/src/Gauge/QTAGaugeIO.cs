@@ -240,12 +240,11 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// Only stops the loop when the counter is not open; with an open counter the loop keeps
-        /// running.
+        /// Stops the reading loop, which holds the counter open while it runs.
         /// </summary>
         public override void resetGauge()
         {
-            if (!agilentCounter.isOpen())
+            if (agilentCounter.isOpen())
             {
                 resetFlag = true;
             }

@@ -322,19 +322,17 @@ namespace MELDARA.Gauge
         }
 
         /// <summary>
-        /// Builds the five bytes into a uint. Shifting 40 bits through 32 leaves the last byte in
-        /// the low 8 bits, so the check always compares data[4] with itself.
+        /// The fifth byte is the low byte of the sum of the four value bytes.
         /// </summary>
         private double CheckSum(byte[] data) {
             uint sum = 0;
-            for (int i = 0; i < 5; i++) {
-                sum <<= 8;
+            for (int i = 0; i < 4; i++) {
                 sum += data[i];
             }
             if ((sum & 0xff) != data[4]) {
-                // On a mismatch the value would become Int32.MaxValue; these bytes are
-                // little-endian, so the reverse below would change them.
-                data = BitConverter.GetBytes(Int32.MaxValue);
+                // On a mismatch the value becomes Int32.MaxValue, its bytes big-endian as the
+                // gauge sends them.
+                data = new byte[] { 0x7F, 0xFF, 0xFF, 0xFF };
             }
             byte[] fourBytes = new byte[4];
             // The first four bytes are the big-endian value and the fifth is the check byte.
