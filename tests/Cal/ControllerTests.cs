@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -8,6 +9,7 @@ using System.Text;
 using System.Threading;
 using MELDARA.Cal;
 using MELDARA.Common;
+using MELDARA.Gauge;
 using Xunit;
 
 namespace Tests.Cal
@@ -107,6 +109,83 @@ namespace Tests.Cal
             Assert.Equal(1.2345, m.reading, 6);
             Assert.Equal("MEASure:VOLTage?", asked);
             m.close();
+            peer.Join(3000);
+            l.Stop();
+        }
+
+        // A QTD gauge on a socat pty pair answers '2' (temperature) with a good check byte and '3'
+        // (pressure) with a bad one (its value bytes sum to 0x0A); the bad reply reads as Int32.MaxValue.
+        [Fact]
+        public void qtdReplyWithBadCheckByteIsRefused()
+        {
+            Db.log();
+            string name = "COMQTD" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            using (new PtyPair(name, Path.GetFullPath(name + "P")))
+            using (SerialPort g = new SerialPort(Path.GetFullPath(name + "P"), 19200) { ReadTimeout = 3000 })
+            {
+                g.Open();
+                Thread peer = new Thread(() =>
+                {
+                    try
+                    {
+                        for (int i = 0; i < 2; i++)
+                            g.Write(g.ReadByte() == '2' ? new byte[] { 0x12, 0x34, 0x56, 0x78, 0x14 } : new byte[] { 1, 2, 3, 4, 0 }, 0, 5);
+                    }
+                    catch (TimeoutException) { }
+                }) { IsBackground = true };
+                peer.Start();
+                SerialCommPort port = new SerialCommPort();
+                port.setCommString(name.ToLower() + ",19200;N;8;1;None");
+                QTDGaugeIO io = new QTDGaugeIO(GaugeStorageMode.Ram, port) { pollingInterval = 1000 };
+                port.open();
+                port.setToBinary(20);
+                io.GetReading();
+                io.close();
+                peer.Join(3000);
+                Assert.Equal((double)0x12345678, io.lastCombinedPoint.dischTempFreq);
+                Assert.Equal((double)int.MaxValue, io.lastCombinedPoint.dischPressFreq);
+            }
+        }
+
+        // A QTA read through an Agilent switch and counter, each a VISA session to one TCP peer that
+        // answers the counter's READ? with a count; a reset ends the running read.
+        [Fact]
+        public void qtaResetStopsARunningRead()
+        {
+            Db.log();
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Environment.SetEnvironmentVariable("VISA_STUB_PORT", ((IPEndPoint)l.LocalEndpoint).Port.ToString());
+            Thread peer = new Thread(() =>
+            {
+                using (TcpClient sw = l.AcceptTcpClient())
+                using (TcpClient c = l.AcceptTcpClient())
+                {
+                    StreamReader r = new StreamReader(c.GetStream());
+                    byte[] b = Encoding.ASCII.GetBytes("+1.000000E+04\n");
+                    try
+                    {
+                        for (string s = r.ReadLine(); s != null; s = r.ReadLine())
+                            if (s == "READ?")
+                                c.GetStream().Write(b, 0, b.Length);
+                    }
+                    catch (IOException) { }
+                }
+            }) { IsBackground = true };
+            peer.Start();
+            QTAGaugeIO io = new QTAGaugeIO(GaugeStorageMode.Ram);
+            io.agilentSwitch = (AgilentSwitch)ControllerTypes.getController("Agilent Switch", "Relay");
+            io.agilentCounter = (AgilentCounter)ControllerTypes.getController("Controller=Counter,Meter,Agilent Counter,C1,,visa=TCPIP0::Counter1");
+            io.agilentSwitch.init();
+            io.agilentCounter.init();
+            io.setTool(new QTAGauge { serialNumber = "QA1", position = "1001" });
+            io.setCalibrationMode();
+            Assert.True(SpinWait.SpinUntil(() => io.lastCombinedPoint != null, 20000), io.getErrorMsg());
+            Assert.Equal(10000, io.lastCombinedPoint.tempFreq);
+            io.resetGauge();
+            bool ended = io.reader.Join(10000);
+            io.readingMode = GaugeReadingMode.Done; // ends an unmended read
+            Assert.True(ended);
             peer.Join(3000);
             l.Stop();
         }
