@@ -189,5 +189,19 @@ namespace Tests.Gauge
             Assert.False(new MemGauge().read(fn));
             File.Delete(fn);
         }
+
+        // A two-way ESP that is not streaming gets the baud bytes in its image, and its
+        // coefficient pointers are read past them.
+        [Fact]
+        public void twoWayEspImageParsesBack()
+        {
+            ESPGauge g = new ESPGauge { isTwoWay = true, serialNumber = "E1", firmwareRev = "4.1" };
+            ESPConfig cfg = new ESPConfig(g) { toolDate = "" };
+            cfg.setDefaults(g.toolType);
+            byte[] image = cfg.createConfig();
+            ESPConfig back = new ESPConfig(g);
+            back.parse(image);
+            Assert.Equal(image, back.createConfig());
+        }
     }
 }
