@@ -46,6 +46,34 @@ namespace Tests.Gauge
 
                     List<string> msgs = new List<string>();
                     io.listener += (s, e) => { lock (msgs) msgs.Add(((GaugeIOEvent)e).type + " " + ((GaugeIOEvent)e).message); };
+
+                    // A second board at address 2 is set up from the same coils, with its
+                    // registers at 3000 and its own voltages (13.0 V, 6.6 V), signal target
+                    // (36.7 mA) and run control bit. Its Modbus setting stays address 1, so the
+                    // port re-opened after its coil write still reaches the peer. Its upload
+                    // writes its own settings at 3000 on and leaves board 1's registers at 1000
+                    // alone.
+                    byte[] coilBytes = new byte[148];
+                    for (int i = 0; i < 74; i++)
+                    {
+                        coilBytes[2 * i] = (byte)(coils[i] >> 8);
+                        coilBytes[2 * i + 1] = (byte)coils[i];
+                    }
+                    FSKSurface second = new FSKSurface();
+                    second.init();
+                    second.parseConfigCoils(coilBytes);
+                    second.address = 2;
+                    second.holdingRegisterBase = 3000;
+                    second.lineVolt = 13.0;
+                    second.comVolt = 6.6;
+                    second.sigTarget = 36.7;
+                    second.BoardRunControlRam = true;
+                    io.boards.Add(second);
+                    io.startUploadConfigModbus(2);
+                    Assert.True(GaugeUITests.pump(() => { lock (msgs) return msgs.Contains("1 Complete"); }, 10000), string.Join("\n", msgs));
+                    Assert.Equal(new[] { 1, 0x6465, 300, 300, 0 }, new int[] { regs[3000], regs[3001], regs[3002], regs[3102], regs[1002] });
+                    lock (msgs) msgs.Clear();
+
                     io.boards[0].sigTarget = 48.88;
                     io.startUploadConfigModbus(io.boards[0].address);
                     Assert.True(GaugeUITests.pump(() => { lock (msgs) return msgs.Contains("1 Complete"); }, 10000), string.Join("\n", msgs));
@@ -56,6 +84,29 @@ namespace Tests.Gauge
                     io.readToolInfo();
                     Assert.True(io.reader.Join(10000));
                     Assert.Equal(48.88, io.boards[0].sigTarget, 1);
+
+                    // The board answers its report id and coils, then stops answering: the peer
+                    // is stopped once the firmware is reported. The read gives up after three
+                    // unanswered status polls, and so does a reboot of that board after it.
+                    // Each unanswered read tries 3 sends x 3 waits of 100 ms.
+                    io.close();
+                    io = new FSKGaugeIO(GaugeStorageMode.Ram, port);
+                    io.modBus.modbus_timeout = 100;
+                    io.listener += (s, e) =>
+                    {
+                        string m = ((GaugeIOEvent)e).type + " " + ((GaugeIOEvent)e).message;
+                        if (m.StartsWith("1 FIC found firmware"))
+                        {
+                            running = false;
+                            peer.Join(2000);
+                        }
+                        lock (msgs) msgs.Add(m);
+                    };
+                    io.readToolInfo();
+                    Assert.True(io.reader.Join(20000), string.Join("\n", msgs));
+                    Assert.Contains("2 Error Reading Status From FIC", msgs);
+                    io.startSurfaceReset(io.boards[0].address);
+                    Assert.True(GaugeUITests.pump(() => { lock (msgs) return msgs.Contains("2 FIC did not answer after the reboot"); }, 20000), string.Join("\n", msgs));
                 }
                 finally
                 {
