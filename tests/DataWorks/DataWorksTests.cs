@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -10,6 +11,7 @@ using DataWorks;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
+using MELDARA.CommonUI;
 using MELDARA.Gauge;
 using Tests.GaugeUI;
 using Xunit;
@@ -367,18 +369,20 @@ namespace Tests.DataWorks
         // Job 7: SPS Configuration (Serial) from the main window: Max Baud raised in its Ctrl Reg
         // cell and sent with the focus left there while the live pages are taken out and put back;
         // the board gets it, the screen reads it back and the first new poll shows on the pages.
+        // Then saved to disk and, with only the file's firmware changed, refused on load: the grid
+        // keeps the unit's.
         [Fact]
         public void toolSettingsEditedInACellAreSentAndReadBack()
         {
             Dictionary<string, string> board = new Dictionary<string, string>(sps);
             bool focused = false;
-            string baud = null, live = null;
+            string baud = null, live = null, dw = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dw"), refused = null, kept = null;
             withSps(board, m =>
             {
                 Action<Form> wait = f => { };
                 // The form is answered while it loads and used once its live page shows: the next
                 // ticks answer the dialogs it opens.
-                Assert.Equal(new[] { "SPSConfigForm", "ProgressBox", "MessageBoxForm", "ProgressBox" }, answer(all(m).OfType<Button>().Single(b => b.Text == "SPS Configuration (Serial)").PerformClick, f => f.Shown += delegate
+                Assert.Equal(new[] { "SPSConfigForm", "ProgressBox", "MessageBoxForm", "ProgressBox", "DialogForm", "MessageBoxForm", "DialogForm", "MessageBoxForm" }, answer(all(m).OfType<Button>().Single(b => b.Text == "SPS Configuration (Serial)").PerformClick, f => f.Shown += delegate
                 {
                     GridControl grid = (GridControl)all(f).Single(c => c.Name == "gridCtrlReg");
                     GridView view = (GridView)grid.MainView;
@@ -393,13 +397,26 @@ namespace Tests.DataWorks
                     toolbar(f, "Send To Unit");
                     GaugeUITests.pump(() => (live = tab("-Point")) != null);
                     baud = (string)view.GetRowCellValue(row, "Data");
+                    toolbar(f, "Save To Disk");
+                    DataSet ds = new DataSet();
+                    ds.ReadXml(dw, XmlReadMode.ReadSchema);
+                    ds.Tables["CtrlRegs"].Rows[0]["Data"] = "0.01";
+                    GridViewHelper h = new GridViewHelper();
+                    ds.Tables["Hash"].Rows[ds.Tables.IndexOf("CtrlRegs")]["Data"] = h.calculatSHA(h.Serialize(ds.Tables["CtrlRegs"]));
+                    ds.WriteXml(dw, XmlWriteMode.WriteSchema);
+                    toolbar(f, "Load From Disk");
+                    kept = view.GetRowCellValue(0, "Data") + " " + view.GetRowCellValue(1, "Data") + " " + view.GetRowCellValue(row, "Data");
                     f.Close();
-                }, wait, f => all(f).OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick(), wait, close));
+                }, wait, f => all(f).OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick(), wait, file(dw), close, file(dw),
+                f => { refused = (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f); f.Close(); }));
             });
             Assert.True(focused);
             Assert.Equal("0903", board["3/100"].Substring(10, 4)); // Max Baud, Min Baud
             Assert.Equal("9", baud);
             Assert.Equal("Real Time Waiting On Gauge Data-Point 1 of 2", live);
+            Assert.StartsWith("Configuration file firmware version doesn't match", refused);
+            Assert.Equal("4.12 SPS-1500 9", kept);
+            File.Delete(dw);
         }
 
         // Job 6: Real-Time Gauges scans the tool's port behind a progress box (the connect prompt
