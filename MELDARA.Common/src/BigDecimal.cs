@@ -218,10 +218,10 @@ namespace MELDARA.Common
                 // For a negative scale, the point goes -scale places from the right. For example,
                 // 31415 with scale -4 gives "3.1415". Zeros are put after any sign first when
                 // every digit is fractional, so 5 with scale -2 gives "0.05".
-                if (digString.TrimStart('-').Length <= -scale)
-                    digString = digString.Insert(digits < 0 ? 1 : 0, new string('0', 1 - scale - digString.TrimStart('-').Length));
-                int swapIndex = digString.Length + scale;
-                digString = digString.Insert(swapIndex, swapIndex == 0 ? "0." : ".");
+                int leadingZeros = 1 - scale - digString.TrimStart('-').Length;
+                if (leadingZeros > 0)
+                    digString = digString.Insert(digits < 0 ? 1 : 0, new string('0', leadingZeros));
+                digString = digString.Insert(digString.Length + scale, ".");
 
             }
             return digString;
@@ -281,21 +281,8 @@ namespace MELDARA.Common
             }
             else
             {
-                //Since 10^scale = 0.[some number], we use a zeroes added to the start digString to represent this. E##
-                if (scale != 0)
-                {
-
-                    if (scale > int.MaxValue)
-                        return "[Undisplayable]";
-
-                    if (scale > 0)
-                        return digString + new string('0', scale);
-                    if (digString.TrimStart('-').Length <= -scale)
-                        digString = digString.Insert(digits < 0 ? 1 : 0, new string('0', 1 - scale - digString.TrimStart('-').Length));
-                    int swapIndex = digString.Length + scale;
-                    digString = digString.Insert(swapIndex, swapIndex == 0 ? "0." : ".");
-                }
-                return digString;
+                // Any other format writes the plain decimal text, as ToString() does.
+                return ToString();
             }
         }
 
